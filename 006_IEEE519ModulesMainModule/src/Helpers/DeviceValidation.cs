@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using MvvmHelpers;
+using RENVETRO.DataModels.Config;
+using RENVETRO.DataModels.DB;
+using RENVETRO.DialogueService;
+using RENVETRO.Modules.Demo;
+using RENVETRO.Services.Interfaces.ConfigService;
+using RENVETRO.Services.Interfaces.Modbus;
+using RENVETRO.Services.Interfaces.OptionsService;
+using Prism.Services.Dialogs;
+using Renvetro.Utils;
+
+namespace IEEE519.Modules.MainModule.Helpers
+{
+  internal static class DeviceValidation
+  {
+    /// <summary>
+    /// Validates that device is online and reports parameters to compare with the restrictions
+    /// </summary>
+    /// <returns>
+    /// True if validation succeeded false otherwise
+    /// </returns>
+    internal static async Task<bool> ValidateDeviceOnlineAsync(IConfigProvider configProvider, IModbusProvider modbusProvider, IOptionsProvider optionsProvider, IDialogService dialogService, CommunicationParameters cp, CommunicationTypes protocol)
+    {
+      // A parameter name the model's configuration does not define throws here, before any device
+      // traffic.
+      Parameter[] parameters = new string[] {
+        "Device firmware version number",
+        "FW Build Major number",
+        "FW Build Minor number",
+        "Device model ID",
+        "PQ option",
+        "Device options (bitmap)",
+        "HW info"}.Select(
+        name =>
+          configProvider.GetParameterByName(cp.ModelName, name) ?? throw new ConfigurationErrorsException())
+          .ToArray();
+      // Polled values are read by position, so this array must keep the order of the parameter
+      // names above: firmware, build major, build minor, then the rest.
+      ConfigValue[] polled = (await modbusProvider.GetValues(cp, protocol, parameters)).ToArray();
+      // Runs before the firmware check and may end the process, so the firmware check is never
+      // reached for an unsuitable meter.
+      ValidateMeterType(polled, configProvider, optionsProvider, cp.ModelName);
+      return ValidateFirmwareVersion(polled, optionsProvider, dialogService);
+    }
+
+    private static bool ValidateFirmwareVersion(ConfigValue[] polled, IOptionsProvider optionsProvider,
+      IDialogService dialogService)
+    {
+      uint[] currentValues =
+      [
+        Tools.Int2Version(polled[0].GetValueAsModbusNativeType()?.ToString()).Item2,
+        Convert.ToUInt32(polled[1].GetValueAsModbusNativeType()),
+        Convert.ToUInt32(polled[2].GetValueAsModbusNativeType()),
+      ];
+      string strOption = optionsProvider.GetOption("MinimalFirmwareVersion");
+      // A part that is not a number becomes 0, so "2.x.5" gives [2, 0, 5]; only a wrong part count
+      // is reported.
+      uint[] minimalValues = strOption.Split('.').Select(n => uint.TryParse(n, out uint r) ? r : 0).ToArray();
+      if (minimalValues.Length != currentValues.Length)
+      {
+        // The dialog is started on a background task and not awaited, so false is returned without
+        // waiting for the user.
+        Task.Run(() =>
+        {
+          dialogService
+            .ShowDialogAsync("Configuration error",
+              $"MinimalFirmwareVersion [{strOption}] is wrong or missed.\nDevice with firmware [{string.Join('.', currentValues[..3])}] interactions may be incorrect.",
+              MessageBoxImage.Error, MessageBoxButton.OK).SafeFireAndForget();
+        });
+        return false;
+      }
+
+      // Each part is checked on its own rather than as a whole version: current 2.1.9 against
+      // minimal 1.5.0 fails because 1 < 5.
+      return currentValues.Zip(minimalValues, (current, minimal) => Convert.ToUInt32(current) >= minimal).All(less => less);
+    }
+
+
+    private static void ValidateMeterType(ConfigValue[] polled, IConfigProvider configProvider, IOptionsProvider optionsProvider, string modelName)
+    {
+      string strMessage = "";
+      ConfigValue? cvDeviceModelId = polled.FirstOrDefault(cv => cv.ParameterName == "Device model ID");
+      // A missing model ID value cannot match any listed ID, so the meter counts as unsuitable.
+      var v81P = new List<uint> { 13250, 13550, 17250, 17550, 72050 }.Contains(cvDeviceModelId?.GetValueAsModbusNativeType());
+
+      ConfigValue? cvHwInfo = polled.FirstOrDefault(cv => cv.ParameterName == "HW info");
+      var hw81Pplus = (cvHwInfo?.GetValueAsModbusNativeType() &
+                       1) ==
+                       1;
+
+      ConfigValue? cvDeviceOption = polled.FirstOrDefault(cv => cv.ParameterName == "Device options (bitmap)");
+      var optionsIEEE519 = (cvDeviceOption?.GetValueAsModbusNativeType() & 64 /* 0x40 */) == 64 /* 0x40 */;
+
+      IEnumerable<ModbusFunctionOption>? pqModes = configProvider.GetFunctionOptionsList("PQoption", modelName);
+      ConfigValue? cvModeIndex = polled.FirstOrDefault(cv => cv.ParameterName == "PQ option");
+      var modeSupported = cvModeIndex?.GetValueAsModbusNativeType() == pqModes?.FirstOrDefault(mf => mf.Value == "EN50160:2022")?.FunctionItemIndex;
+      // All four conditions must hold; any one failing shows the warning.
+      if (!v81P || !hw81Pplus || !optionsIEEE519 || !modeSupported)
+      {
+        MessageBox.Show("This device does not support IEEE 519 feature." + strMessage, "Warning",
+          MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK,
+          MessageBoxOptions.DefaultDesktopOnly);
+        // Only an option that parses as true keeps the process alive; a missing or unparsable
+        // option exits with code 7.
+        var boolValue = bool.TryParse(optionsProvider.GetOption("IgnoreDeviceType"), out bool result) && result;
+        if (!boolValue)
+          Environment.Exit(7);
+      }
+    }
+  }
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Configuration;
+using System.Windows;
+using CommandLineService;
+using IEEE519.Modules.MainModule.Views;
+using RENVETRO.DataAccess;
+using RENVETRO.DataModels.Config;
+using RENVETRO.Services.Interfaces.OptionsService;
+using Renvetro.Utils;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Regions;
+
+namespace IEEE519.Modules.MainModule
+{
+    public partial class IEEE519Module : IModule
+    {
+        private readonly IRegionManager _regionManager;
+        private readonly ICommandLineProvider _commandLineProvider;
+        private readonly IEventAggregator _eventAggregator;
+
+        public IEEE519Module(
+            IRegionManager regionManager,
+            ICommandLineProvider commandLineProvider,
+            IEventAggregator eventAggregator)
+        {
+            _regionManager = regionManager;
+            _commandLineProvider = commandLineProvider;
+            _eventAggregator = eventAggregator;
+        }
+
+        private void ApplyCommandLineOptions(Options o)
+        {
+            // Параметры подключения
+            var online = bool.TryParse(o.Online, out var result) && result;
+            if (!byte.TryParse(o.Id, out var deviceConnectionId))
+            {
+                // An Id that does not parse as 0–255 falls back to 255, so a missing Id does not
+                // stop startup.
+                deviceConnectionId = byte.MaxValue;
+            }
+
+            if (!Enum.TryParse(o.Protocol, out CommunicationTypes communicationType))
+            {
+                // The protocol text must name a CommunicationTypes member, otherwise startup
+                // throws.
+                throw new ArgumentOutOfRangeException(nameof(o.Protocol));
+            }
+
+            if (!double.TryParse(o.VRated, out double vRated) && vRated >= 0)
+                throw new ArgumentOutOfRangeException(nameof(o.VRated), o.VRated, "Rated voltage should be positive float.");
+
+            if (!float.TryParse(o.MaxDemandLoadCurrent, out float maxDemandLoadCurrent) && maxDemandLoadCurrent >= 0)
+                throw new ArgumentOutOfRangeException(nameof(o.MaxDemandLoadCurrent), o.MaxDemandLoadCurrent, "Maximum demand load current should be positive float value.");
+
+            if (!float.TryParse(o.CtPrimaryCurrent, out float ctPrimaryCurrent) && ctPrimaryCurrent >= 0)
+                throw new ArgumentOutOfRangeException(nameof(o.CtPrimaryCurrent), o.CtPrimaryCurrent, "CT Primary current should be positive float value.");
+            // Определяем соответствующую вьюху для данного запроса
+            if (string.Equals(o.View, "LOAD", StringComparison.OrdinalIgnoreCase))
+            {
+                // A LOAD request ends the process with exit code 0 before any view is chosen or
+                // navigated to.
+                Environment.Exit(0);
+            }
+
+            // The match ignores case. An unrecognised view name maps to an empty view name, which
+            // is still passed to navigation.
+            string view = o.View.ToLowerInvariant() switch
+            {
+                "open" => nameof(PreviewDatalog),
+                "upload" => nameof(PollLogs),
+                "setup" => nameof(Setup),
+                "generation" => nameof(Report),
+                _ => string.Empty
+            };
+            
+            var modelName = "EM235";
+            var parameters = new CommunicationParameters
+            {
+                DeviceConnectionId = deviceConnectionId,
+                ModelName = modelName,
+                TcpAddress = o.Ip,
+                Port = o.Port,
+                PortName = o.SerialPort,
+                BaudRate = o.BaudRate == 0 ? null : o.BaudRate,
+                DataFormat = o.DataFormat,
+                RtsMode = false
+            };
+
+            // The target view reads these keys by name. Mode repeats the resolved view name, such
+            // as PollLogs for "upload".
+            _regionManager.RequestNavigate("MainRegion", view, new NavigationParameters
+            {
+                { "Mode", view },
+                { "Online", online },
+                { "Params", parameters },
+                { "Protocol", communicationType },
+                { "Path", o.Path },
+                { "VRated", vRated },
+                { "MaxDemandLoadCurrent", maxDemandLoadCurrent },
+                { "CtPrimaryCurrent", ctPrimaryCurrent }
+            });
+        }
+
+        public void OnInitialized(IContainerProvider containerProvider)
+        {
+            try
+            {
+                _commandLineProvider.ParseCommandLine();
+            }
+            catch (ConfigurationErrorsException ex)
+            {
+                // DefaultDesktopOnly shows the message without an owner window, since no view
+                // exists yet.
+                MessageBox.Show(ex.Message, "IEEE 519 plugin call error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
+                // Exit code 1 tells the caller that the launch options could not be parsed.
+                Environment.Exit(1);
+            }
+            var options = _commandLineProvider.Options;
+            // Options are applied only after parsing succeeded, because a failed parse has already
+            // exited.
+            ApplyCommandLineOptions(options);
+        }
+    }
+}

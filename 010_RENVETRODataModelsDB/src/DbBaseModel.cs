@@ -1,0 +1,20 @@
+using System;
+using MessagePack;
+
+namespace RENVETRO.DataModels.DB;
+
+public class DbBaseModel : IEquatable<DbBaseModel>
+{
+    /// <summary>
+    ///     Уникальный идентификатор объекта
+    /// </summary>
+    [IgnoreMember]
+    [System.Xml.Serialization.XmlIgnore]
+    public virtual int Id { get; init; }
+
+    public virtual bool Equals(DbBaseModel? other)
+    {
+        // Throws when other is null; only the identifier is compared.
+        return other!.Id == Id;
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace RENVETRO.Modules.Demo.Views;
+
+public partial class MeterDetails
+{
+    public MeterDetails()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,25 @@
+using System.Globalization;
+using System.Windows.Data;
+
+namespace RENVETRO.Modules.Demo.XamlHelpers.Converters;
+
+public class TimeStampConverter : IValueConverter
+{
+    public object Convert(object? value, Type targetType, object parameter, CultureInfo culture)
+    {
+        var timeSpan = (value as TimeSpan?).GetValueOrDefault();
+        // A missing or non-TimeSpan value becomes zero, so it shows as the Unix epoch.
+        return DateTime.UnixEpoch + timeSpan;
+    }
+
+    public object ConvertBack(object? value, Type targetType, object parameter, CultureInfo culture)
+    {
+        if (value is not DateTime nullableDateTime)
+            return TimeSpan.Zero;
+
+        var dateTime = nullableDateTime;
+        // Only the time of day is kept, so the date part is dropped; for example, the epoch plus 1
+        // day and 2 hours converts back to 2 hours.
+        return dateTime.TimeOfDay;
+    }
+}

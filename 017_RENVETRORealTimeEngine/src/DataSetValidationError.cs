@@ -1,0 +1,4 @@
+namespace RENVETRO.RealTimeEngine
+{
+    public sealed record DataSetValidationError(string Code, string Message, string? Field = null);
+}

@@ -1,0 +1,24 @@
+using System;
+using RENVETRO.DataModels.Config;
+using RENVETRO.DataModels.DB;
+
+using System.Threading.Tasks;
+
+using Renvetro.Utils;
+
+namespace RENVETRO.Services.Interfaces.DataService;
+
+/// <summary>
+/// Device store that raises EntityChanged when its entities change.
+/// </summary>
+public interface IDeviceRepository : IGenericRepository<Device>
+{
+    event Action EntityChanged;
+
+    /// <summary>
+    /// Creates a device under the given parent group with the given link settings and name.
+    /// </summary>
+    public Task<Device> CreateNewDevice(int parentGroupId, CommunicationParameters parameters, string deviceName,
+                                        CommunicationTypes communicationTypes);
+    public Task RenameDevice(int deviceId, string newName);
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace RENVETRO.Services.Interfaces.Modbus;
+
+/// <summary>
+/// Scanner for serial links that lists the serial ports.
+/// </summary>
+public interface ISerialScannerProvider : IScannerProvider
+{
+	IEnumerable<string> GetExistingSerialPorts();
+}
