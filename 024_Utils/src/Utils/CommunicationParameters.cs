@@ -1,3 +1,5 @@
+using RENVETRO.DataModels.Config;
+using Renvetro.Utils;
 using System.Linq;
 using System.Text;
 
