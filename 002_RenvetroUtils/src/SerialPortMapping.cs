@@ -58,7 +58,7 @@ public class SerialPortMapping
                 SevenP => DataFormats.SevenP,                
                 EightN => DataFormats.EightN,
                 EightP => DataFormats.EightP,
-                _ => default,
+                _ => (DataFormats?)null,
             } : default;
     }
     /// <summary>
