@@ -57,7 +57,7 @@ namespace MdbEnc {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to PRAGMA cipher_default_use_hmac = ON; PRAGMA cipher_use_hmac = ON; ALTER TABLE [EncryptionVerify] ALTER COLUMN [Decoded] MEMO {0}; ATTACH DATABASE &quot;{1}&quot; AS [encrypted] KEY &quot;{0}&quot; COMMIT TRANSACTION; DETACH [encrypted];.
+        ///   Looks up a localized string similar to ALTER DATABASE PASSWORD NULL [{0}].
         /// </summary>
         internal static string commandEnc {
             get {
@@ -66,7 +66,7 @@ namespace MdbEnc {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to PRAGMA cipher_default_use_hmac = ON; PRAGMA cipher_use_hmac = ON; ALTER TABLE [EncryptionVerify] ALTER COLUMN [Decoded] MEMO {0}; BEGIN TRANSACTION; ATTACH DATABASE &quot;{1}&quot; AS [encrypted] KEY &quot;{0}&quot;.
+        ///   Looks up a localized string similar to ALTER DATABASE PASSWORD [{0}] NULL.
         /// </summary>
         internal static string commandOpen {
             get {
@@ -75,7 +75,7 @@ namespace MdbEnc {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Provider=Microsoft.ACE.OLEDB.12.0;Data Source={0};Extended Properties=&quot;MSAccess;PWD={1};&quot;;.
+        ///   Looks up a localized string similar to Provider=Microsoft.ACE.OLEDB.12.0;Data Source={0};Jet OLEDB:Database Password={1};Mode=Share Exclusive;.
         /// </summary>
         internal static string connectionStringEnc {
             get {
@@ -84,7 +84,7 @@ namespace MdbEnc {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Provider=Microsoft.ACE.OLEDB.12.0;Data Source={0};.
+        ///   Looks up a localized string similar to Provider=Microsoft.ACE.OLEDB.12.0;Data Source={0};Mode=Share Exclusive;.
         /// </summary>
         internal static string connectionStringOpen {
             get {

@@ -35,7 +35,17 @@ namespace RENVETRO.TcpTransport
             // this point is thrown from UpConnection.
             if (token.IsCancellationRequested) return null;
             var modbusConnection = new TcpModbusConnection(ip, strPort);
-            await modbusConnection.UpConnection(ip, strPort, deviceAddress, loggingLevel, timeout, token).ConfigureAwait(false);
+            try
+            {
+                await modbusConnection.UpConnection(ip, strPort, deviceAddress, loggingLevel, timeout, token).ConfigureAwait(false);
+            }
+            catch
+            {
+                // A refused, timed-out or cancelled connect leaves a half-built connection and its
+                // TcpClient; they are disposed here before the error goes to the caller.
+                modbusConnection.Dispose();
+                throw;
+            }
             // A null helper means UpConnection did not finish building the master, so the
             // half-built connection is disposed here rather than handed to the caller.
             if (modbusConnection._modbusHelper == null)
@@ -86,12 +96,13 @@ namespace RENVETRO.TcpTransport
             int port = int.Parse(strPort, NumberStyles.Integer, CultureInfo.InvariantCulture);
             _tcpClient = new TcpClient();
 
-            // The timeout and token apply only to establishing the link; the Modbus master below
-            // is created only after the connect succeeds, so a failed or cancelled connect leaves
-            // the helper null.
+            // The timeout and token apply to establishing the link; the Modbus master below is
+            // created only after the connect succeeds, so a failed or cancelled connect throws with
+            // the helper still null. The same timeout then bounds the wait for each reply.
             await _tcpClient.ConnectAsync(ip, port, timeout, token).ConfigureAwait(false);
             _deviceAddress = deviceAddress;
             _modbusHelper = NModbusHelper.CreateModbusMaster(_tcpClient, loggingLevel);
+            SetReadTimeoutMs(timeout * 1000);
         }
 
         /// <summary>

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
-using Renvetro.Utils;
+using ModbusWrapper.Abstractions;
+using Utils;
 
 namespace ModbusWrapper.Interfaces
 {
@@ -28,6 +30,7 @@ namespace ModbusWrapper.Interfaces
         Task<T[]> ReadValuesAsync<T>(int startPointId, int finishPointId) where T : struct, IComparable, IFormattable, IConvertible, IComparable<T>, IEquatable<T>;
         Task<T> ReadValueAsync<T>(int pointId) where T : struct, IComparable, IFormattable, IConvertible, IComparable<T>, IEquatable<T>;
         Task<T> ReadValueAsync<T>(ushort givenRegister) where T : struct, IComparable, IFormattable, IConvertible, IComparable<T>, IEquatable<T>;
+        Task<T> ReadValueAsync<T>(ushort givenRegister, CancellationToken token) where T : struct, IComparable, IFormattable, IConvertible, IComparable<T>, IEquatable<T>;
         /// <summary>
         /// Non-generic overload that reads a register range as text.
         /// </summary>
@@ -44,6 +47,7 @@ namespace ModbusWrapper.Interfaces
         /// </summary>
         Task<double> ReadFloatAsync<T>(int pointId,  double factor) where T : struct, IComparable, IFormattable, IConvertible, IComparable<T>, IEquatable<T>;
         Task<ushort[]> ReadHoldingRegistersAsync(ushort startRegister, ushort finishRegister);
+        Task<ushort[]> ReadHoldingRegistersAsync(ushort startRegister, ushort finishRegister, CancellationToken token);
         Task WriteValueAsync<T>(ushort startRegister, T value) where T : struct, IComparable, IFormattable, IConvertible, IComparable<T>, IEquatable<T>;
         /// <summary>
         /// Supplies the authorization register and password per call rather than relying on
@@ -52,8 +56,18 @@ namespace ModbusWrapper.Interfaces
         Task WriteValueAuthAsync<T>(ushort startRegister, T value, ushort authRegister, int password) where T : struct, IComparable, IFormattable, IConvertible, IComparable<T>, IEquatable<T>;
         Task WriteValuesAuthorizedAsync<T>(ushort startRegister, ushort finishRegister, T[] values) where T : struct, IComparable, IFormattable, IConvertible, IComparable<T>, IEquatable<T>;
         Task WriteValuesAsync<T>(ushort startRegister, IEnumerable<T> values) where T : struct, IComparable, IFormattable, IConvertible, IComparable<T>, IEquatable<T>;
-        Task<Dictionary<string, T>> ReadGroup<T>(string groupName) where T : struct, IComparable, IFormattable, IConvertible, IComparable<T>, IEquatable<T>;
         Task TryAuthorize();
+        /// <summary>
+        /// Authorizes with the stored password, then reads the authorization register back; false while
+        /// the device stays locked.
+        /// </summary>
+        Task<bool> TryAuthorizeAndVerifyAsync();
+
+        /// <summary>
+        /// Read timeout of the transport in milliseconds.
+        /// </summary>
+        int GetReadTimeoutMs();
+        void SetReadTimeoutMs(int ms);
 
         bool IsClosed { get; }
         string GetAddress();
@@ -62,6 +76,7 @@ namespace ModbusWrapper.Interfaces
         (string addr, string port) EndPoint();
 
         bool Equals(CommunicationParameters cp);
+        bool Equals(ConnectionDescriptor descriptor);
 
         /// <summary>
         /// Joins several 16-bit registers into one value chosen by the type name, so the result is

@@ -11,6 +11,11 @@ namespace ModbusWrapper.Utils
         Information=2,
         Warning=3,
         Error=4,
-        Critical=5
+        Critical=5,
+        /// <summary>
+        /// Above every level: nothing is logged.
+        /// </summary>
+        None=6,
+        Off=None
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using RENVETRO.DataModels.Config;
 using RENVETRO.DataModels.DB;
+using RENVETRO.Services.Interfaces.ConfigService.Dto;
 
 namespace RENVETRO.Services.Interfaces.ConfigService;
 
@@ -28,14 +29,7 @@ public interface IConfigProvider : IEnumerable<MeterModel>
     /// </summary>
     string GetExactParameterName(string approximateName, string modelName);
 
-    (Parameter serial,
-        Parameter model,
-        Parameter versionNumber,
-        Parameter status,
-        Parameter location,
-        Parameter datetime,
-        Parameter ptratio,
-        (Parameter pid, Parameter iid, Parameter snid)) GetEndpointParameters(string modelName);
+    ConfigCommunicationParameters GetEndpointParameters(string modelName);
 
     /// <summary>
     /// Register addresses the model forbids.

@@ -1,4 +1,4 @@
-using Utils;
+using RENVETRO.DataModels.Config;
 
 namespace RENVETRO.Services.Interfaces.Connection;
 

@@ -4,7 +4,7 @@ using RENVETRO.DataModels.DB;
 
 using System.Threading.Tasks;
 
-using Renvetro.Utils;
+using Utils;
 
 namespace RENVETRO.Services.Interfaces.DataService;
 

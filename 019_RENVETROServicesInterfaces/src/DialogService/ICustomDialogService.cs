@@ -1,4 +1,5 @@
 using Renvetro.Utils.Enums;
+using RENVETRO.DataModels.DB;
 using System.Security;
 using System.Windows.Input;
 
@@ -18,7 +19,7 @@ public interface ICustomDialogService
     /// <param name="okButtonName">Custom text for the OK button (default: "Yes")</param>
     /// <param name="cancelButtonName">Custom text for the Cancel button (default: "No")</param>
     /// <param name="token"></param>
-    /// <returns>DialogResult.Confirm if OK clicked, DialogResult.Cancel if Cancelled</returns>
+    /// <returns>DialogResult.OK if OK clicked, DialogResult.Cancel if Cancelled</returns>
     Task<DialogResult> ShowConfirmationAsync(string message, string title, string okButtonName = "Yes", string cancelButtonName = "No", string token = "");
 
     /// <summary>
@@ -48,7 +49,7 @@ public interface ICustomDialogService
     /// <param name="message">The message to display</param>
     /// <param name="title">The title of the window</param>
     /// <param name="token"></param>
-    /// <returns>DialogResult.Confirm if user clicks OK</returns>
+    /// <returns>DialogResult.OK if user clicks OK</returns>
     Task<DialogResult> ShowDialogAsync(string message, string title, string token = "");
 
     /// <summary>
@@ -57,7 +58,7 @@ public interface ICustomDialogService
     /// <param name="message">The error message to display</param>
     /// <param name="title">The title of the error window (optional, defaults to "Error")</param>
     /// <param name="token"></param>
-    /// <returns>DialogResult.Confirm if user clicks OK</returns>
+    /// <returns>DialogResult.OK if user clicks OK</returns>
     Task<DialogResult> ShowErrorAsync(string message, string title = "Error", string token = "");
 
     /// <summary>

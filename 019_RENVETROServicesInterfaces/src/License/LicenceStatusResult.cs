@@ -1,5 +1,3 @@
-using RENVETRO.DataModels.Licensing.Enums;
-
 namespace RENVETRO.Services.Interfaces.License;
 
 /// <summary>

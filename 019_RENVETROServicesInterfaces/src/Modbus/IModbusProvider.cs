@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using RENVETRO.DataModels.Config;
 using RENVETRO.DataModels.DB;
-using Renvetro.Utils;
+using Utils;
 
 namespace RENVETRO.Services.Interfaces.Modbus;
 

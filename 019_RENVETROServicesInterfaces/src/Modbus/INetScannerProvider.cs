@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Renvetro.Utils;
+using Utils;
 using RENVETRO.DataModels.Config;
 
 namespace RENVETRO.Services.Interfaces.Modbus;

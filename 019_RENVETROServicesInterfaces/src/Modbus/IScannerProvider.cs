@@ -1,7 +1,7 @@
 using System;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
-using Renvetro.Utils;
+using Utils;
 using System.Threading.Tasks;
 using RENVETRO.DataModels.Config;
 

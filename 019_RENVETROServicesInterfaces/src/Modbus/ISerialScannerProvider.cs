@@ -5,7 +5,8 @@ namespace RENVETRO.Services.Interfaces.Modbus;
 /// <summary>
 /// Scanner for serial links that lists the serial ports.
 /// </summary>
-public interface ISerialScannerProvider : IScannerProvider
+public interface ISerialScannerProvider : INewScannerProvider
 {
+	void StopScan();
 	IEnumerable<string> GetExistingSerialPorts();
 }

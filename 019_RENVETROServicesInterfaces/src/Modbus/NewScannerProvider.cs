@@ -46,7 +46,7 @@ public abstract class NewScannerProvider : INewScannerProvider
 
     /// <summary>Property resolved externally via injection to be identified in the modbus provider.</summary>
     [Injectable]
-    internal IModbusProvider ModbusProvider { get; init; }
+    internal IParameterProvider ModbusProvider { get; init; }
 
     /// <summary>Keeps track of how many devices have been processed so far.</summary>
     protected int ProcessedDevicesCounter = 0;

@@ -8,7 +8,7 @@ using RENVETRO.DataModels.DB;
 using RENVETRO.Services.Interfaces.ConfigService;
 using RENVETRO.Services.Interfaces.Modbus;
 using RENVETRO.Services.Interfaces.OptionsService;
-using Renvetro.Utils;
+using Utils;
 
 namespace RENVETRO.Services.Interfaces.Modbus;
 

@@ -107,7 +107,7 @@ public sealed record RecordingAutoStop
     public static RecordingAutoStop AfterRecords(int recordLimit) =>
         new()
         {
-            Mode = AutoStopReason.RecordCount,
+            Mode = AutoStopReason.RecordLimit,
             RecordLimit = recordLimit
         };
 

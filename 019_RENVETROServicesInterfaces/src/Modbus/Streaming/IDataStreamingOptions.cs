@@ -67,3 +67,19 @@ public sealed record DataStreamingOptions(
 public readonly record struct PreambleWrite(
     ushort Register,
     ushort Value);
+
+/// <summary>
+/// Options for the device data streaming protocol; see <see cref="DataStreamingOptions"/>.
+/// </summary>
+public interface IDataStreamingOptions
+{
+    TimeSpan PollCadence { get; }
+    ushort DataRegister { get; }
+    ushort StatusRegister { get; }
+    ushort ErrorRegister { get; }
+    ushort FunctionRegister { get; }
+    int MaxReadyWaitTicks { get; }
+    IReadOnlyList<PreambleWrite> PreambleWrites { get; }
+    IReadOnlyList<byte> RecordSuffix { get; }
+    ushort AuthorizationRegister { get; }
+}
