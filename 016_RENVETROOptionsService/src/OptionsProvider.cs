@@ -28,7 +28,7 @@ public class OptionsProvider : IOptionsProvider
             // The file name is the entry module's name plus ".config" in the base folder; a
             // missing file yields an empty configuration rather than an exception.
             return ConfigurationManager.OpenMappedExeConfiguration(
-                new ExeConfigurationFileMap { ExeConfigFilename = assembly.ManifestModule.Name + ".config" },
+                new ExeConfigurationFileMap { ExeConfigFilename = Path.Combine(AppContext.BaseDirectory, assembly.ManifestModule.Name + ".config") },
                 ConfigurationUserLevel.None);
         }
     }
@@ -43,8 +43,9 @@ public class OptionsProvider : IOptionsProvider
 
     public void SetOption<T>(string key, T? objectValue) where T : struct
     {
-        // A null value is stored as an empty string, which GetOption<T> reads back as null.
-        var value = objectValue?.ToString() ?? string.Empty;
+        // A null value is stored as an empty string, which GetOption<T> reads back as null; others in invariant
+        // culture, as GetOption parses them.
+        var value = Convert.ToString(objectValue, CultureInfo.InvariantCulture) ?? string.Empty;
         SetOption(key, value);
     }
 
