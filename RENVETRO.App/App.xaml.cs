@@ -5,9 +5,12 @@ using Microsoft.VisualStudio.Threading;
 using Prism;
 using Prism.Ioc;
 using RENVETRO.ConfigService;
+using RENVETRO.ModbusService;
 using RENVETRO.OptionsService;
 using RENVETRO.Services.Interfaces.ConfigService;
+using RENVETRO.Services.Interfaces.Connection;
 using RENVETRO.Services.Interfaces.MenuService;
+using RENVETRO.Services.Interfaces.Modbus;
 using RENVETRO.Services.Interfaces.OptionsService;
 using Renvetro.Utils.Attributes;
 
@@ -31,6 +34,14 @@ public partial class App : PrismApplication
         containerRegistry.RegisterSingleton<IOptionsProvider, OptionsProvider>();
         containerRegistry.RegisterSingleton<IMenuStateService, MenuStateService>();
         containerRegistry.RegisterSingleton<IDeviceConnectionStateService, DeviceConnectionStateService>();
+
+        // One pool behind both of its interfaces.
+        containerRegistry.RegisterSingleton<ModbusConnectionPool>();
+        containerRegistry.Register<IModbusConnectionPool>(c => c.Resolve<ModbusConnectionPool>());
+        containerRegistry.Register<IModbusConnectionInvalidator>(c => c.Resolve<ModbusConnectionPool>());
+        containerRegistry.RegisterSingleton<IUnitScaleProvider, UnitScaleProvider>();
+        containerRegistry.RegisterSingleton<IParameterProvider, ParameterProvider>();
+        containerRegistry.RegisterSingleton<IDeviceReachabilityService, DeviceReachabilityService>();
     }
 
     /// <summary>

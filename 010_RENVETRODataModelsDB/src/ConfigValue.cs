@@ -31,6 +31,24 @@ public class ConfigValue : DbBaseModel, IEquatable<ConfigValue>, IComparable<Con
     /// </summary>
     public virtual string? Value { get; set; }
 
+    /// <summary>
+    /// Set when the value read from the meter fell outside the parameter's range.
+    /// </summary>
+    [NotMapped]
+    public virtual bool IsOutOfRange { get; set; }
+
+    /// <summary>
+    /// The value as read when it was out of range (<see cref="Value"/> then holds the nearer bound).
+    /// </summary>
+    [NotMapped]
+    public virtual object? RawOutOfRangeValue { get; set; }
+
+    /// <summary>
+    /// Decimals to show, from a fractional unit scale (0.1 gives 1).
+    /// </summary>
+    [NotMapped]
+    public virtual int DecimalPlaces { get; set; }
+
     #region Object overrides
 
     public override string ToString()

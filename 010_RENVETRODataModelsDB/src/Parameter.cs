@@ -175,6 +175,13 @@ namespace RENVETRO.DataModels.DB
         [Key(11)]
         public virtual uint? PointId { get; init; }
 
+        /// <summary>
+        /// The catalogue's id of the parameter, by which datasets name it (compared ignoring case).
+        /// </summary>
+        [Key(12)]
+        [NotMapped]
+        public virtual string? ParameterId { get; init; }
+
         [IgnoreMember]
         [JsonIgnore]
         [System.Xml.Serialization.XmlIgnore]

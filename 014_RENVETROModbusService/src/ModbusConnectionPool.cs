@@ -37,7 +37,7 @@ public sealed class ModbusConnectionPool : IModbusConnectionPool, IDisposable, I
     /// </summary>
     private static Dictionary<CommunicationTypes, IModbusConnectionFactory> ConnectionFactories = new()
     {
-        [CommunicationTypes.TCP] = new TcpModbusConnectionFactory(),
+        [CommunicationTypes.Tcp] = new TcpModbusConnectionFactory(),
         [CommunicationTypes.Serial] = new SerialModbusConnectionFactory(),
         [CommunicationTypes.Usb] = new UsbModbusConnectionFactory()
     }; 

@@ -108,7 +108,7 @@ namespace RENVETRO.ModbusService
                         var configValue = new ConfigValue
                         {
                             Parameter = parameter,
-                            Value = value?.ToString(),
+                            Value = Convert.ToString(value, CultureInfo.InvariantCulture),
                         };
 
                         // Per-parameter scale lookup. Defaults to (HasScale=false, Scale=1.0) for
@@ -136,7 +136,7 @@ namespace RENVETRO.ModbusService
                         Parameter = parameter,
                         Value = null
                     };
-                });
+                }).ToList();
             }
             finally
             {
@@ -189,14 +189,14 @@ namespace RENVETRO.ModbusService
                 return;
 
             // Parse the raw numeric value; non-numeric content (string regs etc.) short-circuits.
-            if (!double.TryParse(configValue.Value, out var numericValue))
+            if (!double.TryParse(configValue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var numericValue))
                 return;
 
             if (hasScale)
             {
-                // The scaled value is written with the current culture, while the parse above also
-                // uses the current culture, so they agree on the decimal separator.
-                configValue.Value = (numericValue * scale).ToString(CultureInfo.CurrentCulture);
+                // The scaled value is written with the invariant culture, as the parse above and
+                // ConfigValue's range check read it, so they agree on the decimal separator.
+                configValue.Value = (numericValue * scale).ToString(CultureInfo.InvariantCulture);
             }
 
             // Take the range from the parameter options when no range is set.
@@ -205,7 +205,7 @@ namespace RENVETRO.ModbusService
             // Both bounds at negative infinity mark a range that was never set; only then are the
             // options parsed as a range, and the parameter object itself is updated.
             if (double.IsNegativeInfinity(minRange) && double.IsNegativeInfinity(maxRange)
-                && configValue.Parameter.Options.TryParseValueAsRange(ref optionsRange))
+                && configValue.Parameter.Options.TryParseValueAsRange(out optionsRange))
             {
                 configValue.Parameter.Range = optionsRange;
             }
@@ -223,8 +223,8 @@ namespace RENVETRO.ModbusService
         {
             if (configValue.Parameter is null) return;
 
-            // Parse the user-entered value once; skip non-numeric writes.
-            if (!double.TryParse(configValue.Value, out var value))
+            // Parse the user-entered value once (invariant, as read values are written); skip non-numeric writes.
+            if (!double.TryParse(configValue.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
                 return;
 
             // Without a model name the scale is resolved locally.
@@ -346,14 +346,22 @@ namespace RENVETRO.ModbusService
 
         public async Task<object?> GetSingleRangeValueAsync((ushort, ushort) range, CommunicationParameters cp, CommunicationTypes communicationType, CancellationToken token)
         {
-            using var conn = await _connectionPool.CreateConnection(cp, communicationType, token);
+            var conn = await _connectionPool.CreateConnection(cp, communicationType, token);
             if (conn is null)
             {
                 throw new ModbusWrapperException($"Could not connect to the {cp}");
             }
 
-            var result = await GetSingleRangeValues(conn, range, token);
-            return conn.StackWords(result, typeof(string).ToString());
+            try
+            {
+                var result = await GetSingleRangeValues(conn, range, token);
+                return conn.StackWords(result, typeof(string).ToString());
+            }
+            finally
+            {
+                // Through the pool, which keeps a connection another operation has acquired.
+                ResetAndDispose(conn);
+            }
         }
 
         public async Task<(ushort exceptionRegister, int exceptionCode)> SetValues(CommunicationParameters cp, CommunicationTypes communicationType, IEnumerable<ConfigValue> data, SecureString password, bool withAuthorization, bool finalize = true, CancellationToken token = default, int readTimeoutMs = 1000)
@@ -367,8 +375,9 @@ namespace RENVETRO.ModbusService
             var filteredData = data
                 .Select(configValue =>
                 {
-                    // ApplyWriteScale changes each ConfigValue in place, so the caller's objects
-                    // hold the scaled value after this call.
+                    // ApplyWriteScale changes a copy, so the caller's objects keep the entered value
+                    // and a retry (e.g. after a wrong password) is scaled once, not twice.
+                    configValue = new ConfigValue { Parameter = configValue.Parameter, Value = configValue.Value };
                     ApplyWriteScale(configValue, descriptor, cp.ModelName, token);
                     return configValue;
                 })
@@ -389,19 +398,13 @@ namespace RENVETRO.ModbusService
                 List<ushort> chunkWords = new();
                 foreach (var register in chunkList)
                 {
-                    // Only registers where a parameter starts contribute words; the other
-                    // registers of a multi-register parameter come from that parameter's own
-                    // words, which keeps the chunk length equal to the register count when word
-                    // counts match the spans.
-                    ushort[] words = convertedData.FirstOrDefault(e => e.Parameter.StartRegister == register).Item2;
-                    if (words is not null)
-                    {
-                        chunkWords.AddRange(words);
-                    }
+                    // Each register takes the word of the parameter spanning it at its offset in that
+                    // parameter, so a chunk that starts mid-parameter (a long run split at RequestSize)
+                    // keeps its words in place; registers beyond a shorter value (text) are zero.
+                    var (parameter, words) = convertedData.First(e => e.Parameter.StartRegister <= register && register <= e.Parameter.EndRegister);
+                    var offset = (int)(register - parameter.StartRegister!.Value);
+                    chunkWords.Add(offset < words.Length ? words[offset] : (ushort)0);
                 }
-                // A chunk that starts mid-parameter, because a long run was split at RequestSize,
-                // is written starting at its first register with only the words of parameters
-                // starting inside it.
                 mappedData.Add(chunkList.First(), chunkWords.ToArray());
             }
 
@@ -454,9 +457,10 @@ namespace RENVETRO.ModbusService
                     _unitScaleProvider.Invalidate(descriptor);
                 }
             }
-            catch
+            catch (ModbusWrapperException e) when (e.ExceptionCode != 0)
             {
-                throw;
+                // The device refused a write: report the register and its exception code.
+                return (e.Register, e.ExceptionCode);
             }
             finally
             {

@@ -1,5 +1,6 @@
 using ModbusWrapper.Utils;
 using Utils;
+using RENVETRO.DataModels.Config;
 using RJCP.IO.Ports;
 
 namespace RENVETRO.SerialTransport;

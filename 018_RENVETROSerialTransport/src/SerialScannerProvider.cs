@@ -5,14 +5,10 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks.Dataflow;
 using Microsoft.Extensions.Logging;
 using RENVETRO.DataModels.Config;
-using RENVETRO.DataModels.DeviceInfos;
-using RENVETRO.Services.ApplicationConfig;
 using RENVETRO.Services.Interfaces;
 using RENVETRO.Services.Interfaces.Connection;
 using RENVETRO.Services.Interfaces.Modbus;
 using RENVETRO.Services.Interfaces.Modbus.Dto;
-using RENVETRO.Services.Sessions;
-using RENVETRO.Services.Utils;
 using RENVETRO.SerialTransport.PortEnumeration;
 using Utils;
 
@@ -231,7 +227,7 @@ public sealed partial class SerialScannerProvider : NewScannerProvider, ISerialS
             {
                 foreach (var dataFormat in dataFormats)
                 {
-                    for (var deviceId = startId; deviceId <= endId; deviceId++)
+                    for (int deviceId = startId; deviceId <= endId; deviceId++)
                     {
                         // The cast is safe because the range comes from bytes; for example 1 to 50
                         // gives 50 endpoints per port, baud and format.
@@ -331,7 +327,7 @@ public sealed partial class SerialScannerProvider : NewScannerProvider, ISerialS
     private static DataFormats[] GetOrderedDataFormats()
     {
         // most popular format first
-        const DataFormats popularFormat = DataFormats.SerialVTSCAN1;
+        const DataFormats popularFormat = DataFormats.EightN;
 
         // Enum values are listed once each, with the preferred format moved to the front so it is
         // tried first.

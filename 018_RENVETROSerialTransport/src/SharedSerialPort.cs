@@ -1,6 +1,6 @@
 using RJCP.IO.Ports;
 using RENVETRO.Services.Interfaces.Modbus;
-using RENVETRO.Services.Utils;
+using RENVETRO.DataModels.Config;
 using Utils;
 using ModbusWrapper.Utils;
 

@@ -33,7 +33,7 @@ internal sealed class TcpModbusConnectionFactory : IModbusConnectionFactory
     public async Task<IModbusConnection?> CreateAsync(
         CommunicationParameters parameters, ushort timeout, CancellationToken token = default)
     {
-        var descriptor = CommunicationParametersBridge.ToDescriptor(parameters, CommunicationTypes.Modbus);
+        var descriptor = CommunicationParametersBridge.ToDescriptor(parameters, CommunicationTypes.Tcp);
         // The seconds timeout replaces whatever timeout the bridged descriptor carried.
         return await CreateAsync(descriptor with { TimeoutMs = timeout * 1000u }, token).ConfigureAwait(false);
     }

@@ -3,7 +3,7 @@ using System.Diagnostics;
 namespace RENVETRO.Tests.MdbEnc;
 
 /// <summary>
-/// Runs MdbEnc as users run it: its Release build (the test project references it so), from its folder, where the `fac` file lies.
+/// Runs MdbEnc as users run it: its Release build (the test project has it built so), from its folder, where the `fac` file lies.
 /// The databases are files of the Access-engine stand-in (stubs/System.Data.OleDb): a first line with the password, then data.
 /// </summary>
 public sealed class MdbEncTests : IDisposable
@@ -21,15 +21,18 @@ public sealed class MdbEncTests : IDisposable
 
     private static string Header(string path) => File.ReadLines(path).First();
 
+    private static readonly string ToolFolder =
+        Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../007_MdbEnc/bin/Release/net10.0"));
+
     private static (int Code, string Output) Run(params string[] args)
     {
         var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
         {
-            WorkingDirectory = AppContext.BaseDirectory,
+            WorkingDirectory = ToolFolder,
             RedirectStandardOutput = true,
             UseShellExecute = false,
         };
-        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "MdbEnc.dll"));
+        start.ArgumentList.Add(Path.Combine(ToolFolder, "MdbEnc.dll"));
         args.ToList().ForEach(start.ArgumentList.Add);
         using var process = Process.Start(start)!;
         string output = process.StandardOutput.ReadToEnd();
