@@ -7,11 +7,13 @@ using Prism.Ioc;
 using RENVETRO.ConfigService;
 using RENVETRO.ModbusService;
 using RENVETRO.OptionsService;
+using RENVETRO.SerialTransport;
 using RENVETRO.Services.Interfaces.ConfigService;
 using RENVETRO.Services.Interfaces.Connection;
 using RENVETRO.Services.Interfaces.MenuService;
 using RENVETRO.Services.Interfaces.Modbus;
 using RENVETRO.Services.Interfaces.OptionsService;
+using RENVETRO.UsbTransport;
 using Renvetro.Utils.Attributes;
 
 namespace RENVETRO.App;
@@ -42,6 +44,19 @@ public partial class App : PrismApplication
         containerRegistry.RegisterSingleton<IUnitScaleProvider, UnitScaleProvider>();
         containerRegistry.RegisterSingleton<IParameterProvider, ParameterProvider>();
         containerRegistry.RegisterSingleton<IDeviceReachabilityService, DeviceReachabilityService>();
+
+        // One scanner each, so StopScan reaches the running scan.
+        containerRegistry.RegisterSingleton<ISerialScannerProvider>(c => InjectProperties(c, new SerialScannerProvider()));
+        containerRegistry.RegisterSingleton<IUsbScannerProvider>(c => InjectProperties(c, new UsbScannerProvider(c.Resolve<ILogger>())));
+    }
+
+    /// <summary>
+    /// Stops the USB host program the USB connections started.
+    /// </summary>
+    protected override void OnExit(ExitEventArgs e)
+    {
+        UsbHostProcessManager.Instance.Dispose();
+        base.OnExit(e);
     }
 
     /// <summary>

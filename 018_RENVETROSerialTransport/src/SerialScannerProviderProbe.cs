@@ -18,6 +18,9 @@ public sealed partial class SerialScannerProvider
     /// </summary>
     private async Task<DeviceScanInfo> ProbeEndpointCoreAsync(SerialScanEndpoint endpoint, byte attempts, CancellationToken token)
     {
+        // The port may have been found while this probe waited for it.
+        if (_discoveredPorts.ContainsKey(endpoint.PortName)) return null;
+
         var descriptor = new ConnectionDescriptor
         {
             DeviceId  = endpoint.DeviceId,

@@ -179,6 +179,8 @@ namespace RENVETRO.UsbTransport
 
                 if (!_isWinDriverInitialized || _lastInitProductId != productId)
                 {
+                    // A failed init leaves the host with no device open, whichever product was open before.
+                    _isWinDriverInitialized = false;
                     uint initStatus = _sharedClient.Init(vid: 0x1204, (ushort)productId);
                     if (initStatus != 0)
                         throw new IOException($"USB Init failed with status: 0x{initStatus:X8}");

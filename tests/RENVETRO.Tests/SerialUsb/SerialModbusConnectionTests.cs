@@ -1,12 +1,20 @@
 using System.Diagnostics;
 using System.IO.Ports;
+using System.Reflection;
 using MeterStandIn;
+using Microsoft.Extensions.Logging.Abstractions;
 using ModbusWrapper.Abstractions;
 using ModbusWrapper.Interfaces;
 using ModbusWrapper.Utils;
+using RENVETRO.ConfigService;
 using RENVETRO.DataModels.Config;
+using RENVETRO.ModbusService;
+using RENVETRO.OptionsService;
 using RENVETRO.SerialTransport;
 using RENVETRO.SerialTransport.PortEnumeration;
+using RENVETRO.Services.Interfaces.Connection;
+using RENVETRO.Services.Interfaces.Modbus;
+using RENVETRO.Services.Interfaces.Modbus.Dto;
 
 namespace RENVETRO.Tests.SerialUsb;
 
@@ -101,6 +109,40 @@ public sealed class SerialModbusConnectionTests : IDisposable
         var missing = Record.Exception(() => SerialModbusConnection.CreateSerialModbusConnection(Path.Combine(_dir, "none"),
             BaudRates.B19200, 8, RJCP.IO.Ports.Parity.None, 1, false, 1, NModbusLoggingLevel.None));
         Assert.True(missing is IOException or UnauthorizedAccessException, missing?.ToString());
+    }
+
+    /// <summary>
+    /// A scan of the port through the Modbus services, its provider properties set as the desktop program's start
+    /// injects them.
+    /// </summary>
+    [Fact]
+    public async Task ScanFindsTheMeterOnThePort()
+    {
+        var catalogue = new ConfigProvider();
+        using var pool = new ModbusConnectionPool(NullLogger.Instance);
+        var scanner = new SerialScannerProvider();
+        foreach (var (name, value) in new (string, object)[]
+                 {
+                     ("ConfigProvider", catalogue), ("Logger", NullLogger.Instance),
+                     ("ModbusProvider", new ParameterProvider(catalogue, NullLogger.Instance, pool,
+                         new UnitScaleProvider(catalogue, pool, new OptionsProvider(), NullLogger.Instance)))
+                 })
+        {
+            typeof(NewScannerProvider).GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(scanner, value);
+        }
+
+        var reports = new List<DeviceScanInfo>();
+        scanner.ProgressReported += (_, info) => reports.Add(info);
+        await scanner.DiscoverDevicesAsync(new SerialScanConfig
+        {
+            PortName = PortName, BaudRate = BaudRates.B19200, DataFormat = DataFormats.EightN, DeviceIdRange = "1-1"
+        });
+
+        Assert.Equal([0, 1, 1], reports.Select(r => r.TotalEndpoints));
+        var found = reports[^1];
+        Assert.Equal("12345678", found.SerialNumber);
+        Assert.Equal(("PM130P", PortName, (byte?)1), (found.CommunicationParameters.ModelName,
+            found.CommunicationParameters.PortName, found.CommunicationParameters.DeviceConnectionId));
     }
 
     /// <summary>Port names from several sources, one of which fails, as GetExistingSerialPorts merges them.</summary>
