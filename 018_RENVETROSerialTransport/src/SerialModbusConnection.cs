@@ -40,7 +40,7 @@ public sealed class SerialModbusConnection : ModbusConnectionBase
     /// <summary>
     /// Gets whether the underlying port is still usable.
     /// </summary>
-    public bool IsHealthy => !_isDisposed && !IsClosed;
+    public bool IsHealthy => !IsClosed;
 
     /// <summary>
     /// The port name.
