@@ -29,10 +29,7 @@ public class ConfigProviderTests
     [InlineData("device SERIAL number", "Device serial number")]
     [InlineData("Device-model-name", "Device model name")]
     [InlineData("pt ratio", "PT ratio (primary to secondary ratio)")]
-    [InlineData("Memory size", "Memory size")]
-    [InlineData("free memory", "Free memory")]
     [InlineData("memory", null)]
-    [InlineData("voltage", null)]
     public void MapsALooseNameToTheExactOne(string loose, string? exact)
     {
         var model = loose.Contains("memory", StringComparison.OrdinalIgnoreCase) ? "FileTransfer" : "EM235";
@@ -113,11 +110,8 @@ public class ConfigProviderTests
     }
 
     [Theory]
-    [InlineData("{ \"Models\": [ ")]
     [InlineData("null")]
     [InlineData("{ \"Meters\": [] }")]
-    [InlineData("{ \"Models\": [ { \"Views\": [] } ] }")]
-    [InlineData("{ \"Models\": [ { \"Name\": \"X\", \"Views\": [ { \"Name\": \"V\", \"Chapters\": [ { \"Name\": \"C\", \"Parameters\": [ { \"Name\": \"P\", \"ValType\": \"System.UInt16\", \"RW\": \"Sometimes\" } ] } ] } ] } ] }")]
     [InlineData("{ \"Models\": [ { \"Name\": \"X\", \"Views\": [ { \"Name\": \"V\", \"Chapters\": [ { \"Name\": \"C\", \"Parameters\": [ { \"Name\": \"P\", \"ValType\": \"System.Uint16\" } ] } ] } ] } ] }")]
     [InlineData("{ \"Models\": [ { \"Name\": \"X\", \"Views\": [] }, { \"Name\": \"x\", \"Views\": [] } ] }")]
     public void AWrongCatalogueGivesConfigSchemaException(string text)

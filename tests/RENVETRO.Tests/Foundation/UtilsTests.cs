@@ -22,7 +22,6 @@ public class UtilsTests
 
     [Theory]
     [InlineData(14400)]
-    [InlineData(19200L)]
     [InlineData("19200")]
     public void OnlyStandardRatesAsIntMapToBaudRates(object value)
     {

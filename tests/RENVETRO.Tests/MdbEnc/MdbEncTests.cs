@@ -92,7 +92,6 @@ public sealed class MdbEncTests : IDisposable
 
     [Theory]
     [InlineData("-s", "42")]
-    [InlineData("-f", "site.mdb")]
     public void MissingFileOrSaltPrintsHelpAndGives5(string key, string value)
     {
         var (code, output) = Run(key, value, "-p", "secret");

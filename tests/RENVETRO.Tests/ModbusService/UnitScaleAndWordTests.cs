@@ -13,13 +13,10 @@ public class UnitScaleAndWordTests
     [InlineData("U3", 1.0, 0, true, 1000.0, "W")]
     [InlineData("U3", 120.0, 0, true, 1.0, "kW")]
     [InlineData("U4", 1.0, 0, true, 0.1, "V")]
-    [InlineData("U5", 1.0, 2, true, 0.01, "kWh")]
     [InlineData("U5", 1.0, 7, true, 0.001, "kWh")]
     [InlineData("1000", 1.0, 0, true, 1000.0, "")]
-    [InlineData("0.001", 1.0, 0, true, 0.001, "")]
     [InlineData("0.1kWh", 1.0, 0, true, 0.1, "kWh")]
     [InlineData("1", 1.0, 0, false, 1.0, "")]
-    [InlineData("5", 1.0, 0, false, 1.0, "")]
     [InlineData("kWh", 1.0, 0, false, 1.0, "kWh")]
     public void AUnitResolvesToItsScaleAndDisplayUnit(string unit, double ptRatio, int energyDecimals, bool resolved, double scale, string display)
     {

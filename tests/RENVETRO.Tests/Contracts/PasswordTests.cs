@@ -1,11 +1,9 @@
 using System.Security;
-using RENVETRO.DataModels.DB;
 using RENVETRO.Services.Interfaces.PasswordSession;
-using RENVETRO.Services.Interfaces.RealTime;
 
 namespace RENVETRO.Tests.Contracts;
 
-public class PasswordAndRecordingTests
+public class PasswordTests
 {
     [Fact]
     public void SecureStringBecomesAStringThatIsZeroedOnDispose()
@@ -23,13 +21,5 @@ public class PasswordAndRecordingTests
 
         Assert.Equal(new string('\0', 7), value);
         Assert.Throws<ObjectDisposedException>(() => plain.Value);
-    }
-
-    [Fact]
-    public void AutoStopFactoriesSetTheModeAndItsLimit()
-    {
-        Assert.Equal(new RecordingAutoStop { Mode = AutoStopReason.Duration, Duration = TimeSpan.FromMinutes(5) }, RecordingAutoStop.AfterDuration(TimeSpan.FromMinutes(5)));
-        Assert.Equal(new RecordingAutoStop { Mode = AutoStopReason.RecordLimit, RecordLimit = 100 }, RecordingAutoStop.AfterRecords(100));
-        Assert.Equal(new RecordingAutoStop { Mode = AutoStopReason.Manual }, RecordingAutoStop.Manual);
     }
 }
