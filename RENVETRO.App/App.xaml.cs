@@ -7,6 +7,7 @@ using Prism.Ioc;
 using RENVETRO.ConfigService;
 using RENVETRO.ModbusService;
 using RENVETRO.OptionsService;
+using RENVETRO.RealTimeEngine;
 using RENVETRO.SerialTransport;
 using RENVETRO.Services.Interfaces.ConfigService;
 using RENVETRO.Services.Interfaces.Connection;
@@ -44,6 +45,7 @@ public partial class App : PrismApplication
         containerRegistry.RegisterSingleton<IUnitScaleProvider, UnitScaleProvider>();
         containerRegistry.RegisterSingleton<IParameterProvider, ParameterProvider>();
         containerRegistry.RegisterSingleton<IDeviceReachabilityService, DeviceReachabilityService>();
+        containerRegistry.RegisterSingleton<IParameterChapterFinder, ParameterChapterFinder>();
 
         // One scanner each, so StopScan reaches the running scan.
         containerRegistry.RegisterSingleton<ISerialScannerProvider>(c => InjectProperties(c, new SerialScannerProvider()));

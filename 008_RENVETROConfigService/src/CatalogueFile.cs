@@ -44,6 +44,11 @@ namespace RENVETRO.ConfigService
         public required string Name { get; init; }
 
         /// <summary>
+        /// The id by which datasets name the parameter (Parameter.ParameterId).
+        /// </summary>
+        public string? Id { get; init; }
+
+        /// <summary>
         /// CLR type name of the value, e.g. System.UInt16 or System.String.
         /// </summary>
         public required string ValType { get; init; }

@@ -225,6 +225,9 @@ namespace RENVETRO.ConfigService
                 p.Start,
                 p.End,
                 p.Min ?? double.NegativeInfinity,
-                p.Max ?? double.NegativeInfinity);
+                p.Max ?? double.NegativeInfinity)
+            {
+                ParameterId = p.Id
+            };
     }
 }
