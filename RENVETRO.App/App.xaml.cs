@@ -5,12 +5,20 @@ using Microsoft.VisualStudio.Threading;
 using Prism;
 using Prism.Ioc;
 using RENVETRO.ConfigService;
+using RENVETRO.DataAccess;
+using RENVETRO.DataService.Repositories;
+using RENVETRO.DialogueService;
+using RENVETRO.DialogueService.ViewModels;
+using RENVETRO.DialogueService.Views;
 using RENVETRO.ModbusService;
 using RENVETRO.OptionsService;
 using RENVETRO.RealTimeEngine;
 using RENVETRO.SerialTransport;
 using RENVETRO.Services.Interfaces.ConfigService;
 using RENVETRO.Services.Interfaces.Connection;
+using RENVETRO.Services.Interfaces.DataService;
+using RENVETRO.Services.Interfaces.DialogService;
+using RENVETRO.Services.Interfaces.Files;
 using RENVETRO.Services.Interfaces.MenuService;
 using RENVETRO.Services.Interfaces.Modbus;
 using RENVETRO.Services.Interfaces.OptionsService;
@@ -24,12 +32,21 @@ namespace RENVETRO.App;
 /// </summary>
 public partial class App : PrismApplication
 {
-    protected override Window CreateShell() => Container.Resolve<MainWindow>();
+    protected override Window CreateShell()
+    {
+        // The database named by DataSource (App.config) lies beside the program; its tables are made at start.
+        AppDomain.CurrentDomain.SetData("DataDirectory", AppContext.BaseDirectory);
+        using (var context = Container.Resolve<DbAccess>())
+            context.Database.EnsureCreated();
+        return Container.Resolve<MainWindow>();
+    }
 
     protected override void RegisterTypes(IContainerRegistry containerRegistry)
     {
         // Made here, on the UI thread, so the view-models can switch back to it.
-        containerRegistry.RegisterInstance(new JoinableTaskContext());
+        var joinableTaskContext = new JoinableTaskContext();
+        containerRegistry.RegisterInstance(joinableTaskContext);
+        DialogServiceExtensions.Configure(joinableTaskContext);
         containerRegistry.RegisterInstance<ILogger>(LoggerFactory.Create(builder => builder.AddDebug()).CreateLogger("RENVETRO"));
         containerRegistry.RegisterInstance(TimeProvider.System);
 
@@ -37,6 +54,16 @@ public partial class App : PrismApplication
         containerRegistry.RegisterSingleton<IOptionsProvider, OptionsProvider>();
         containerRegistry.RegisterSingleton<IMenuStateService, MenuStateService>();
         containerRegistry.RegisterSingleton<IDeviceConnectionStateService, DeviceConnectionStateService>();
+
+        // A context of its own for each caller (a context is not for several threads); a device repository
+        // finds groups on its own context.
+        containerRegistry.Register<DbAccess>(c => new DbAccess(c.Resolve<IOptionsProvider>()));
+        containerRegistry.Register<IGroupRepository>(c => new GroupRepository(c.Resolve<DbAccess>()));
+        containerRegistry.Register<IDeviceRepository>(c =>
+        {
+            var context = c.Resolve<DbAccess>();
+            return new DeviceRepository(context, new GroupRepository(context), c.Resolve<IConfigProvider>());
+        });
 
         // One pool behind both of its interfaces.
         containerRegistry.RegisterSingleton<ModbusConnectionPool>();
@@ -46,6 +73,16 @@ public partial class App : PrismApplication
         containerRegistry.RegisterSingleton<IParameterProvider, ParameterProvider>();
         containerRegistry.RegisterSingleton<IDeviceReachabilityService, DeviceReachabilityService>();
         containerRegistry.RegisterSingleton<IParameterChapterFinder, ParameterChapterFinder>();
+
+        // One dialog service behind both of its interfaces (it keeps the stack of open dialogs); the views'
+        // view-models are made by auto-wiring, the start-recording one with its [Injectable] dialog service.
+        containerRegistry.RegisterSingleton<IAlertService, AlertService>();
+        containerRegistry.RegisterSingleton<CustomDialogService>();
+        containerRegistry.Register<ICustomDialogService>(c => c.Resolve<CustomDialogService>());
+        containerRegistry.Register<IDatasetEditorDialogService>(c => c.Resolve<CustomDialogService>());
+        containerRegistry.RegisterSingleton<IFilePickerService, FilePickerService>();
+        containerRegistry.Register<StartRecordingDialogViewModel>(c => InjectProperties(c, new StartRecordingDialogViewModel()));
+        containerRegistry.RegisterDialog<RequestPasswordDialog, RequestPasswordDialogViewModel>("RequestPasswordDialog");
 
         // One scanner each, so StopScan reaches the running scan.
         containerRegistry.RegisterSingleton<ISerialScannerProvider>(c => InjectProperties(c, new SerialScannerProvider()));

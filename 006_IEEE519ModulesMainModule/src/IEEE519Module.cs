@@ -3,10 +3,9 @@ using System.Configuration;
 using System.Windows;
 using CommandLineService;
 using IEEE519.Modules.MainModule.Views;
-using RENVETRO.DataAccess;
 using RENVETRO.DataModels.Config;
 using RENVETRO.Services.Interfaces.OptionsService;
-using Renvetro.Utils;
+using Utils;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
@@ -41,20 +40,21 @@ namespace IEEE519.Modules.MainModule
                 deviceConnectionId = byte.MaxValue;
             }
 
-            if (!Enum.TryParse(o.Protocol, out CommunicationTypes communicationType))
+            // The command line names the links TCP and SerialPort in any case (see CommandLineProvider);
+            // SerialPort is the member Serial.
+            if (!Enum.TryParse(string.Equals(o.Protocol, "SerialPort", StringComparison.OrdinalIgnoreCase) ? nameof(CommunicationTypes.Serial) : o.Protocol, true, out CommunicationTypes communicationType))
             {
-                // The protocol text must name a CommunicationTypes member, otherwise startup
-                // throws.
+                // Any other protocol text is reported like a command-line error.
                 throw new ArgumentOutOfRangeException(nameof(o.Protocol));
             }
 
-            if (!double.TryParse(o.VRated, out double vRated) && vRated >= 0)
+            if (!double.TryParse(o.VRated, out double vRated) || vRated < 0)
                 throw new ArgumentOutOfRangeException(nameof(o.VRated), o.VRated, "Rated voltage should be positive float.");
 
-            if (!float.TryParse(o.MaxDemandLoadCurrent, out float maxDemandLoadCurrent) && maxDemandLoadCurrent >= 0)
+            if (!float.TryParse(o.MaxDemandLoadCurrent, out float maxDemandLoadCurrent) || maxDemandLoadCurrent < 0)
                 throw new ArgumentOutOfRangeException(nameof(o.MaxDemandLoadCurrent), o.MaxDemandLoadCurrent, "Maximum demand load current should be positive float value.");
 
-            if (!float.TryParse(o.CtPrimaryCurrent, out float ctPrimaryCurrent) && ctPrimaryCurrent >= 0)
+            if (!float.TryParse(o.CtPrimaryCurrent, out float ctPrimaryCurrent) || ctPrimaryCurrent < 0)
                 throw new ArgumentOutOfRangeException(nameof(o.CtPrimaryCurrent), o.CtPrimaryCurrent, "CT Primary current should be positive float value.");
             // Определяем соответствующую вьюху для данного запроса
             if (string.Equals(o.View, "LOAD", StringComparison.OrdinalIgnoreCase))
@@ -64,15 +64,15 @@ namespace IEEE519.Modules.MainModule
                 Environment.Exit(0);
             }
 
-            // The match ignores case. An unrecognised view name maps to an empty view name, which
-            // is still passed to navigation.
+            // The match ignores case. An unrecognised view name is reported like a command-line
+            // error.
             string view = o.View.ToLowerInvariant() switch
             {
                 "open" => nameof(PreviewDatalog),
                 "upload" => nameof(PollLogs),
                 "setup" => nameof(Setup),
                 "generation" => nameof(Report),
-                _ => string.Empty
+                _ => throw new ArgumentOutOfRangeException(nameof(o.View), o.View, "View should be open, upload, setup, generation or LOAD.")
             };
             
             var modelName = "EM235";
@@ -108,8 +108,12 @@ namespace IEEE519.Modules.MainModule
             try
             {
                 _commandLineProvider.ParseCommandLine();
+                var options = _commandLineProvider.Options;
+                // Options are applied only after parsing succeeded; a value they cannot use is
+                // reported as a parse error is.
+                ApplyCommandLineOptions(options);
             }
-            catch (ConfigurationErrorsException ex)
+            catch (Exception ex) when (ex is ConfigurationErrorsException or ArgumentOutOfRangeException)
             {
                 // DefaultDesktopOnly shows the message without an owner window, since no view
                 // exists yet.
@@ -117,10 +121,6 @@ namespace IEEE519.Modules.MainModule
                 // Exit code 1 tells the caller that the launch options could not be parsed.
                 Environment.Exit(1);
             }
-            var options = _commandLineProvider.Options;
-            // Options are applied only after parsing succeeded, because a failed parse has already
-            // exited.
-            ApplyCommandLineOptions(options);
         }
     }
 }

@@ -18,7 +18,6 @@ using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 using RENVETRO.DataModels.DB;
-using RENVETRO.DataModels.DTO;
 using RENVETRO.Services.Interfaces.OptionsService;
 using IsolationLevel = System.Data.IsolationLevel;
 
@@ -119,11 +118,11 @@ public class DbAccess : DbContext {
 			});
 			
 			// Only the Jet provider raises CommandExecuted.
-			optionsBuilder.AddInterceptors(new CommandInterceptor(CommandExecuted));
+			optionsBuilder.AddInterceptors(new CommandInterceptor(() => CommandExecuted?.Invoke()));
 		}
 		// These interceptors are added for both providers.
 		optionsBuilder.AddInterceptors(new ParameterReuseInterceptor());
-		optionsBuilder.AddInterceptors(new LogValueReadInterceptor(LogValueReadFromDb));
+		optionsBuilder.AddInterceptors(LogValueReadCounter);
 
 		optionsBuilder.UseLazyLoadingProxies();
         optionsBuilder.LogTo(s => { Debug.WriteLine(s); }, LogLevel.Warning);
@@ -155,6 +154,13 @@ public class DbAccess : DbContext {
         });
     }
     
+    /// <summary>
+    /// One for all contexts: a new materialization interceptor per context would make EF build its
+    /// internal services for each context, and EF refuses that after twenty.
+    /// </summary>
+    private static readonly LogValueReadInterceptor LogValueReadCounter =
+        new((context, count) => ((DbAccess)context).LogValueReadFromDb?.Invoke(count));
+
     public event Action CommandExecuted;
     public event Action<int> NewEntitiesAdded;
     public event Action<int> LogValueReadFromDb;
@@ -222,6 +228,27 @@ public class DbAccess : DbContext {
             _ = d.Property(dev => dev.Model)
                  .IsRequired();
 
+            // A device's configuration values go with it.
+            d.HasMany(dev => dev.ConfigValue)
+             .WithOne()
+             .OnDelete(DeleteBehavior.Cascade);
+
+        });
+
+        // Recordings and reports are reached through Set<T>() by the repositories; a session's polls
+        // go with it.
+        modelBuilder.Entity<RecordingSession>();
+        modelBuilder.Entity<RecordingPoll>(p => {
+            p.HasOne<RecordingSession>()
+             .WithMany()
+             .HasForeignKey(poll => poll.SessionId)
+             .OnDelete(DeleteBehavior.Cascade);
+        });
+        modelBuilder.Entity<CommissioningReport>(r => {
+            r.HasOne<Device>()
+             .WithMany()
+             .HasForeignKey(report => report.DeviceId)
+             .OnDelete(DeleteBehavior.Cascade);
         });
     }
 }

@@ -1,16 +1,19 @@
+using System.Runtime.CompilerServices;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using RENVETRO.DataModels.DB;
 
 namespace RENVETRO.DataAccess;
 
 /// <summary>
-/// The count runs for the interceptor's whole lifetime, not per query, so the third LogValue read
-/// reports 3.
+/// The count runs for a context's whole lifetime, not per query, so the third LogValue read
+/// reports 3. One instance serves every context (EF keeps materialization interceptors among its
+/// internal services, which a new instance per context would build anew each time).
 /// </summary>
-public class LogValueReadInterceptor(Action<int> onEntitiesRead) : IMaterializationInterceptor
+public class LogValueReadInterceptor(Action<DbContext, int> onEntitiesRead) : IMaterializationInterceptor
 {
-	private readonly Action<int> _onEntitiesRead = onEntitiesRead;
-	private int _recordCount;
+	private readonly Action<DbContext, int> _onEntitiesRead = onEntitiesRead;
+	private readonly ConditionalWeakTable<DbContext, StrongBox<int>> _recordCounts = new();
 
 	public object? InitializedInstance(
 		MaterializationInterceptionData materializationData,
@@ -18,8 +21,8 @@ public class LogValueReadInterceptor(Action<int> onEntitiesRead) : IMaterializat
 	{
 		if (entity is LogValue)
 		{
-			Interlocked.Increment(ref _recordCount);
-			_onEntitiesRead?.Invoke(_recordCount);
+			var recordCount = _recordCounts.GetOrCreateValue(materializationData.Context);
+			_onEntitiesRead?.Invoke(materializationData.Context, Interlocked.Increment(ref recordCount.Value));
 		}
 
 		return entity;

@@ -63,8 +63,6 @@ public class ConfigValue : DbBaseModel, IEquatable<ConfigValue>, IComparable<Con
     {
         if (other == null) return false;
         if (ReferenceEquals(this, other)) return true;
-        // Equality compares only Parameter, while the hash also mixes in Value, so two equal
-        // entries with different values can hash differently.
         return Parameter == other.Parameter;
     }
 
@@ -74,8 +72,7 @@ public class ConfigValue : DbBaseModel, IEquatable<ConfigValue>, IComparable<Con
 
     /// <inheritdoc/>
     public override int GetHashCode() =>
-        (ParameterIdentifier.HasValue ? ParameterIdentifier.GetHashCode() : 0) * 397 ^
-               (Value != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(Value) : 0);
+        ParameterIdentifier.HasValue ? ParameterIdentifier.GetHashCode() : 0;
 
     /// <inheritdoc/>
     public int CompareTo(ConfigValue? other)

@@ -32,6 +32,17 @@ namespace RENVETRO.DataModels.DB
         /// </summary>
         public virtual Group? Group { get; set; }
 
+        /// <summary>
+        /// A device of a temporary connection.
+        /// </summary>
+        public virtual bool IsTemporary { get; set; }
+
+        /// <summary>
+        /// The configuration value of that parameter (same parameter, <see cref="Parameter.Equals(Parameter?)"/>), or null.
+        /// </summary>
+        public ConfigValue? GetConfigValueByParameterData(Parameter? parameter) =>
+            ConfigValue?.FirstOrDefault(cv => cv.Parameter == parameter);
+
         public override string ToString()
         {
             return $"[{Id}]\t{Name}\t" +

@@ -182,12 +182,12 @@ namespace RENVETRO.DataModels.DB
         [NotMapped]
         public virtual string? ParameterId { get; init; }
 
-        [IgnoreMember]
+        [Key(13)]
         [JsonIgnore]
         [System.Xml.Serialization.XmlIgnore]
         public virtual double RangeMin { get; set; }
 
-        [IgnoreMember]
+        [Key(14)]
         [JsonIgnore]
         [System.Xml.Serialization.XmlIgnore]
         public virtual double RangeMax { get; set; }
@@ -301,19 +301,19 @@ namespace RENVETRO.DataModels.DB
             // Covers name, types, access, registers, unit, options and range, but not chapter or
             // point. Parameters that differ only by chapter therefore share this value.
             return (((((((((((ParameterName != null
-                                  ? StringComparer.OrdinalIgnoreCase.GetHashCode(ParameterName)
+                                  ? StableHash(ParameterName, true)
                                   : 0) * 397
                               ^ (ParameterValType != null
-                                  ? StringComparer.OrdinalIgnoreCase.GetHashCode(ParameterValType)
+                                  ? StableHash(ParameterValType, true)
                                   : 0)) * 397
                              ^ (int)RW) * 397
                             ^ StartRegister.GetHashCode()) * 397
                            ^ EndRegister.GetHashCode()) * 397
                           ^ Queryable.GetHashCode()) * 397
-                         ^ (Unit != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(Unit) : 0)) * 397
-                        ^ (DbType != null ? DbType.GetHashCode() : 0)) * 397
-                       ^ (DataMetaType != null ? DataMetaType.GetHashCode() : 0)) * 397
-                      ^ (Options != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(Options) : 0)) * 397
+                         ^ (Unit != null ? StableHash(Unit, true) : 0)) * 397
+                        ^ (DbType != null ? StableHash(DbType.FullName, false) : 0)) * 397
+                       ^ (DataMetaType != null ? StableHash(DataMetaType, false) : 0)) * 397
+                      ^ (Options != null ? StableHash(Options, true) : 0)) * 397
                      ^ RangeMin.GetHashCode()) * 397
                    ^ RangeMax.GetHashCode();
         }
@@ -322,7 +322,24 @@ namespace RENVETRO.DataModels.DB
         {
             if (_hash.HasValue) return _hash.Value;
             // The full hash adds the chapter to the similarity hash. PointId is not included.
-            return GetSimilarityHashCode() * 397 ^ (ChapterName?.GetHashCode() ?? 0);
+            return GetSimilarityHashCode() * 397 ^ (ChapterName != null ? StableHash(ChapterName, false) : 0);
+        }
+
+        /// <summary>
+        /// FNV-1a over the text's characters: the same in every process (string hash codes are not), as the stored
+        /// UniqueIdentifier needs.
+        /// </summary>
+        private static int StableHash(string? text, bool ignoreCase)
+        {
+            unchecked
+            {
+                uint hash = 2166136261;
+                foreach (var c in text ?? string.Empty)
+                {
+                    hash = (hash ^ (ignoreCase ? char.ToUpperInvariant(c) : c)) * 16777619;
+                }
+                return (int)hash;
+            }
         }
 
         public static bool operator ==(Parameter left, Parameter right)

@@ -1,6 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 
-using Renvetro.Utils;
+using Utils;
 
 using RENVETRO.DataAccess;
 using RENVETRO.DataModels.Config;
@@ -200,13 +200,11 @@ namespace RENVETRO.DataService.Repositories
                 progress?.Report(($"Loading Section {section.Id} records {(page + 1) * pageSize}/{totalRecords}", page * pageSize, totalRecords));
 
                 // Each page is a separate untracked query, so records are not kept by the change
-                // tracker and memory stays bounded by one page plus its included fields.
+                // tracker and memory stays bounded by one page; the fields come from each record's blob.
                 var query = orderedQuery
                     .AsNoTracking()
                     .Skip(page * pageSize)
-                    .Take(pageSize)
-                    .Include(r => r.StableFields).ThenInclude(sf => sf.Parameter)
-                    .Include(r => r.DynamicFields).ThenInclude(df => df.Parameter);
+                    .Take(pageSize);
 
                 await foreach (var record in query.AsAsyncEnumerable().WithCancellation(cancellationToken))
                 {
@@ -221,9 +219,8 @@ namespace RENVETRO.DataService.Repositories
             // reports it before the query runs.
             var totalRecords = await Context.Set<LogValue>().CountAsync(cancellationToken);
             RecordsCounted?.Invoke(totalRecords);
-            // Both include chains repeat the path down to Records so that stable and dynamic
-            // fields with their parameters are loaded in the same query. An unknown id throws
-            // instead of returning null.
+            // The include chain goes down to Records; their stable and dynamic fields come from
+            // each record's blob. An unknown id throws instead of returning null.
             var device = await Context.Set<Device>()
                                   .Where(d => deviceId == d.Id)
                                   .AsNoTracking()
@@ -233,14 +230,6 @@ namespace RENVETRO.DataService.Repositories
                                   .ThenInclude(data => data.DataLogs)  // Load all DataLogs within Data
                                   .ThenInclude(dl => dl.Sections)      // Load Sections within each DataLog
                                   .ThenInclude(section => section.Records)  // Load Records within each Section
-                                  .ThenInclude(record => record.StableFields)  // Load StableFields from DataLogRecord
-                                  .ThenInclude(lv => lv.Parameter)  // Load Parameter for each LogValue in StableFields
-                                  .Include(d => d.Data)   // Load the Data object
-                                  .ThenInclude(data => data.DataLogs)  // Load all DataLogs within Data
-                                  .ThenInclude(dl => dl.Sections)      // Load Sections within each DataLog
-                                  .ThenInclude(section => section.Records)  // Load Records within each Section
-                                  .ThenInclude(record => record.DynamicFields)  // Load DynamicFields of each DataLogRecord
-                                  .ThenInclude(lv => lv.Parameter)  // Load Parameter for each LogValue in DynamicFields
                                   .FirstOrDefaultAsync(cancellationToken) ?? throw new ArgumentNullException(nameof(deviceId));
 
             return device;

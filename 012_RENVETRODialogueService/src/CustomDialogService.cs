@@ -123,7 +123,8 @@ public sealed class CustomDialogService : ICustomDialogService, IDatasetEditorDi
         // Without a host, the result comes from the dialog's own IDialogResultable value, which
         // may be null when the prompt is dismissed.
         return await DialogExtension.GetResultAsync<SecureString?>(
-            Dialog.Show<DialogViews.RequestPasswordDialog>(token));
+            Dialog.Show<DialogViews.RequestPasswordDialog>(token)
+                .Initialize<RequestPasswordDialogViewModel>(vm => vm.Title = title));
     }
 
     public async Task<PasswordWithRememberResult?> ShowPasswordWithRememberDialogAsync(
@@ -187,7 +188,7 @@ public sealed class CustomDialogService : ICustomDialogService, IDatasetEditorDi
         {
             AuthorizationDialogOutcome.Confirmed when dialogResult.Password is not null
                 => AuthorizationDialogResult.Confirm(dialogResult.Password, dialogResult.RememberPassword),
-            AuthorizationDialogOutcome.BackRequested
+            AuthorizationDialogOutcome.Back
                 => AuthorizationDialogResult.BackRequested(),
             _ => AuthorizationDialogResult.Cancelled(),
         };

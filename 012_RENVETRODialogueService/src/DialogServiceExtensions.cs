@@ -117,7 +117,7 @@ namespace RENVETRO.DialogueService
             var topmost = Application.Current.Windows
                 .OfType<Window>()
                 .Where(w => w.Topmost)
-                .MaxBy(w => w.Activate());
+                .MaxBy(w => w.IsActive);
 
             return topmost ?? Application.Current.MainWindow;
         }

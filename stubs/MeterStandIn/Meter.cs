@@ -28,6 +28,9 @@ namespace MeterStandIn
         /// <summary>First of the two registers of the authorization register.</summary>
         public ushort? AuthRegister { get; set; }
 
+        /// <summary>The meter's data-log files; null when the register file names none.</summary>
+        public DataLogFiles? DataLogs { get; set; }
+
         private bool IsLocked => Password.HasValue && !_unlocked;
 
         /// <summary>Sets registers from address on.</summary>
@@ -75,10 +78,25 @@ namespace MeterStandIn
                 {
                     meter.AuthRegister = ushort.Parse(value, CultureInfo.InvariantCulture);
                 }
+                else if (key.Equals("logs", StringComparison.OrdinalIgnoreCase))
+                {
+                    var r = value.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(a => ushort.Parse(a, CultureInfo.InvariantCulture)).ToArray();
+                    meter.DataLogs = r.Length == 7
+                        ? new DataLogFiles(r[0], r[1], r[2], r[3], r[4], r[5], r[6])
+                        : throw new FormatException($"Line {lineNumber}: expected 'logs = <file> <position> <reset> <count> <instruction> <window start> <window end>'.");
+                }
                 else
                 {
                     var words = Regex.Matches(value, "\"[^\"]*\"|\\S+").SelectMany(m => ToWords(m.Value, lineNumber)).ToArray();
-                    meter.SetWords(ushort.Parse(key, CultureInfo.InvariantCulture), words);
+                    if (key.StartsWith("log ", StringComparison.OrdinalIgnoreCase))
+                    {
+                        (meter.DataLogs ?? throw new FormatException($"Line {lineNumber}: a 'logs' line must come first."))
+                            .AddRecord(ushort.Parse(key[4..].Trim(), CultureInfo.InvariantCulture), words);
+                    }
+                    else
+                    {
+                        meter.SetWords(ushort.Parse(key, CultureInfo.InvariantCulture), words);
+                    }
                 }
             }
 
@@ -194,6 +212,11 @@ namespace MeterStandIn
                 return true;
             }
 
+            if (DataLogs?.TryRead(address, out word) == true)
+            {
+                return true;
+            }
+
             return _registers.TryGetValue(address, out word);
         }
 
@@ -223,6 +246,12 @@ namespace MeterStandIn
                     continue;
                 }
 
+                if (DataLogs?.NeedsPassword(start + i) is { } needsPassword)
+                {
+                    touchesOthers |= needsPassword;
+                    continue;
+                }
+
                 if (!_registers.ContainsKey(start + i))
                 {
                     return Error(16, IllegalDataAddress);
@@ -234,7 +263,8 @@ namespace MeterStandIn
             var auth = AuthRegister ?? -1;
             var authOffset = auth - start;
             var touchesAuth = IsAuthAddress(start) || IsAuthAddress(start + count - 1) || (authOffset >= 0 && authOffset < count);
-            // The authorization register is written whole (both words), and other registers only while open.
+            // The authorization register is written whole (both words), and other registers only while open (of the data-log
+            // registers only the instruction register is locked).
             if ((touchesAuth && (authOffset < 0 || authOffset + 1 >= count)) || (touchesOthers && IsLocked))
             {
                 return Error(16, IllegalDataValue);
@@ -242,7 +272,11 @@ namespace MeterStandIn
 
             for (var i = 0; i < count; i++)
             {
-                if (!IsAuthAddress(start + i))
+                if (DataLogs?.NeedsPassword(start + i) is not null)
+                {
+                    DataLogs.Write(start + i, words[i]);
+                }
+                else if (!IsAuthAddress(start + i))
                 {
                     _registers[start + i] = words[i];
                 }

@@ -18,6 +18,14 @@
 //                                     an odd length padded with NUL
 //   password = <int>                  the meter's password (a 32-bit number); without it writes need no password
 //   auth = <address>                  the authorization register: two words read as one 32-bit number
+//   logs = <file> <position> <reset> <count> <instruction> <window start> <window end>
+//                                     the data-log registers (see DataLogFiles.cs): writing a log number to <file>
+//                                     selects that log; <position> reads/sets its read position (<position>+1 a
+//                                     section number, kept as written), writing <reset> sets
+//                                     it to 0; <count> reads its number of records; <window start>..<window end> read
+//                                     the record at the position; writing 1 to <instruction> deletes the log's records
+//                                     (needs the password, the others do not)
+//   log <n> = <value> <value> ...     one record of data log n (values as above), appended to the log in file order
 // Example:
 //   auth = 44378
 //   password = 1234

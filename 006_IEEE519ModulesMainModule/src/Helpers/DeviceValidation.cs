@@ -8,12 +8,12 @@ using MvvmHelpers;
 using RENVETRO.DataModels.Config;
 using RENVETRO.DataModels.DB;
 using RENVETRO.DialogueService;
-using RENVETRO.Modules.Demo;
 using RENVETRO.Services.Interfaces.ConfigService;
 using RENVETRO.Services.Interfaces.Modbus;
 using RENVETRO.Services.Interfaces.OptionsService;
 using Prism.Services.Dialogs;
 using Renvetro.Utils;
+using CommunicationParameters = Utils.CommunicationParameters;
 
 namespace IEEE519.Modules.MainModule.Helpers
 {
@@ -25,7 +25,7 @@ namespace IEEE519.Modules.MainModule.Helpers
     /// <returns>
     /// True if validation succeeded false otherwise
     /// </returns>
-    internal static async Task<bool> ValidateDeviceOnlineAsync(IConfigProvider configProvider, IModbusProvider modbusProvider, IOptionsProvider optionsProvider, IDialogService dialogService, CommunicationParameters cp, CommunicationTypes protocol)
+    internal static async Task<bool> ValidateDeviceOnlineAsync(IConfigProvider configProvider, IParameterProvider modbusProvider, IOptionsProvider optionsProvider, IDialogService dialogService, CommunicationParameters cp, CommunicationTypes protocol)
     {
       // A parameter name the model's configuration does not define throws here, before any device
       // traffic.
@@ -76,9 +76,9 @@ namespace IEEE519.Modules.MainModule.Helpers
         return false;
       }
 
-      // Each part is checked on its own rather than as a whole version: current 2.1.9 against
-      // minimal 1.5.0 fails because 1 < 5.
-      return currentValues.Zip(minimalValues, (current, minimal) => Convert.ToUInt32(current) >= minimal).All(less => less);
+      // Compared as a whole version, the first differing part deciding: current 2.1.9 passes against
+      // minimal 1.5.0.
+      return currentValues.Zip(minimalValues, (current, minimal) => current.CompareTo(minimal)).FirstOrDefault(c => c != 0) >= 0;
     }
 
 
@@ -86,20 +86,20 @@ namespace IEEE519.Modules.MainModule.Helpers
     {
       string strMessage = "";
       ConfigValue? cvDeviceModelId = polled.FirstOrDefault(cv => cv.ParameterName == "Device model ID");
-      // A missing model ID value cannot match any listed ID, so the meter counts as unsuitable.
-      var v81P = new List<uint> { 13250, 13550, 17250, 17550, 72050 }.Contains(cvDeviceModelId?.GetValueAsModbusNativeType());
+      // A missing model ID value reads as 0 and matches no listed ID, so the meter counts as unsuitable.
+      var v81P = new List<uint> { 13250, 13550, 17250, 17550, 72050 }.Contains(Convert.ToUInt32(cvDeviceModelId?.GetValueAsModbusNativeType()));
 
       ConfigValue? cvHwInfo = polled.FirstOrDefault(cv => cv.ParameterName == "HW info");
-      var hw81Pplus = (cvHwInfo?.GetValueAsModbusNativeType() &
+      var hw81Pplus = (Convert.ToInt64(cvHwInfo?.GetValueAsModbusNativeType()) &
                        1) ==
                        1;
 
       ConfigValue? cvDeviceOption = polled.FirstOrDefault(cv => cv.ParameterName == "Device options (bitmap)");
-      var optionsIEEE519 = (cvDeviceOption?.GetValueAsModbusNativeType() & 64 /* 0x40 */) == 64 /* 0x40 */;
+      var optionsIEEE519 = (Convert.ToInt64(cvDeviceOption?.GetValueAsModbusNativeType()) & 64 /* 0x40 */) == 64 /* 0x40 */;
 
       IEnumerable<ModbusFunctionOption>? pqModes = configProvider.GetFunctionOptionsList("PQoption", modelName);
       ConfigValue? cvModeIndex = polled.FirstOrDefault(cv => cv.ParameterName == "PQ option");
-      var modeSupported = cvModeIndex?.GetValueAsModbusNativeType() == pqModes?.FirstOrDefault(mf => mf.Value == "EN50160:2022")?.FunctionItemIndex;
+      var modeSupported = cvModeIndex is not null && Convert.ToInt64(cvModeIndex.GetValueAsModbusNativeType()) == pqModes?.FirstOrDefault(mf => mf.Value == "EN50160:2022")?.FunctionItemIndex;
       // All four conditions must hold; any one failing shows the warning.
       if (!v81P || !hw81Pplus || !optionsIEEE519 || !modeSupported)
       {

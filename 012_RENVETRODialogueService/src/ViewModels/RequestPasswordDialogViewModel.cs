@@ -1,3 +1,4 @@
+using HandyControl.Tools.Extension;
 using RENVETRO.DialogueService.Helpers;
 using Prism.Commands;
 using Prism.Mvvm;
@@ -12,9 +13,9 @@ namespace RENVETRO.DialogueService.ViewModels
 {
     /// <summary>
     /// Collects a password from the view and returns it under the "password" key when OK is
-    /// pressed.
+    /// pressed. Shown by CustomDialogService, it closes with the password as its Result (null on Cancel).
     /// </summary>
-    public class RequestPasswordDialogViewModel : BindableBase, IDialogAware, IPasswordConsumer
+    public class RequestPasswordDialogViewModel : BindableBase, IDialogAware, IPasswordConsumer, IDialogResultable<SecureString?>
     {
         private SecureString? _password;
         private string? _message;
@@ -61,6 +62,10 @@ namespace RENVETRO.DialogueService.ViewModels
             set => SetProperty(ref _title, value);
         }
 
+        public SecureString? Result { get; set; }
+
+        public Action CloseAction { get; set; }
+
         public bool CanCloseDialog()
         {
             return true;
@@ -92,6 +97,8 @@ namespace RENVETRO.DialogueService.ViewModels
         private void OnCancel()
         {
             RequestClose?.Invoke(new DialogResult(ButtonResult.Cancel));
+            Result = null;
+            CloseAction?.Invoke();
         }
 
         /// <summary>
@@ -104,6 +111,8 @@ namespace RENVETRO.DialogueService.ViewModels
                 { "password", _password! }
             };
             RequestClose?.Invoke(new DialogResult(ButtonResult.OK, parameters));
+            Result = _password;
+            CloseAction?.Invoke();
         }
     }
 }

@@ -32,7 +32,7 @@ namespace RENVETRO.DialogueService.ViewModels
             // Предотвращаем закрытие окна если пароль пустой
             OkCommand = new DelegateCommand(() =>
                 {
-                    _outcome = AuthorizationDialogOutcome.OK;
+                    _outcome = AuthorizationDialogOutcome.Confirmed;
                     CloseAction?.Invoke();
                 },
                 () => _password?.Length > 0  // CanExecute
@@ -112,10 +112,10 @@ namespace RENVETRO.DialogueService.ViewModels
                     return new PasswordWithRememberDialogResult(AuthorizationDialogOutcome.Back, null, false);
                 }
 
-                if (_outcome == AuthorizationDialogOutcome.OK && _password != null)
+                if (_outcome == AuthorizationDialogOutcome.Confirmed && _password != null)
                 {
                     return new PasswordWithRememberDialogResult(
-                        AuthorizationDialogOutcome.OK,
+                        AuthorizationDialogOutcome.Confirmed,
                         _password,
                         _rememberPassword
                     );

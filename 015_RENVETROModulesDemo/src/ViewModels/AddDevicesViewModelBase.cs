@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using MvvmHelpers.Interfaces;
-using Renvetro.Utils;
+using Utils;
 using RENVETRO.Core.Mvvm;
 using RENVETRO.DataModels.Config;
 using RENVETRO.Modules.Demo.Events;
@@ -30,7 +30,7 @@ public abstract class AddDevicesViewModelBase : RegionViewModelBase
 
     protected AddDevicesViewModelBase(IDialogService dialogService, IDeviceRepository deviceRepository,
         IRegionManager regionManager, IEventAggregator eventAggregator, IConfigProvider configService,
-        IOptionsProvider optionsProvider, IModbusProvider modBusProvider, ILogger loggerService) : base(regionManager, eventAggregator,
+        IOptionsProvider optionsProvider, IParameterProvider modBusProvider, ILogger loggerService) : base(regionManager, eventAggregator,
         configService, optionsProvider, modBusProvider, dialogService, loggerService)
     {
         DeviceRepository = deviceRepository;
@@ -87,8 +87,9 @@ public abstract class AddDevicesViewModelBase : RegionViewModelBase
 
     public override void OnNavigatedTo(NavigationContext navigationContext)
     {
-        // "Id" is the parent group; GetValue gives 0 and null when the parameter is absent.
+        // "Id" is the parent group; GetValue gives 0 when it is absent, and an absent "ItemName" keeps
+        // the "Root folder" text.
         ParentGroupId = navigationContext.Parameters.GetValue<int>("Id");
-        ParentGroupName = navigationContext.Parameters.GetValue<string>("ItemName");
+        ParentGroupName = navigationContext.Parameters.GetValue<string>("ItemName") ?? "Root folder";
     }
 }

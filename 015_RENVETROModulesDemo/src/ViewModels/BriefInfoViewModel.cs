@@ -15,7 +15,7 @@ public class BriefInfoViewModel : ViewportBaseViewModel
     private double _groupHeaderFontSize = 16;
 
     public BriefInfoViewModel(IRegionManager regionManager, IDeviceRepository deviceRepository,
-        IModbusProvider modBusProvider, IEventAggregator eventAggregator, IConfigProvider configService,
+        IParameterProvider modBusProvider, IEventAggregator eventAggregator, IConfigProvider configService,
         IOptionsProvider optionsProvider, IDialogService dialogService, ILogger loggerService) : base(deviceRepository,
         regionManager, eventAggregator, configService, optionsProvider, modBusProvider, dialogService, loggerService)
     {

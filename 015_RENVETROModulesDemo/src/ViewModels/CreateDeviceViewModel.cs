@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using MvvmHelpers.Commands;
 using MvvmHelpers.Interfaces;
-using Renvetro.Utils;
+using Utils;
 using RENVETRO.Core.Mvvm;
 using RENVETRO.DataModels.Config;
 using RENVETRO.Services.Interfaces.ConfigService;
@@ -26,7 +26,7 @@ namespace RENVETRO.Modules.Demo.ViewModels;
 public class CreateDeviceViewModel : AddDevicesViewModelBase
 {
     private string _deviceName = string.Empty;
-    private DataFormats? _selectedDataFormat = DataFormats.Float;
+    private DataFormats? _selectedDataFormat = DataFormats.EightN;
     private CommunicationTypes? _selectedCommunication;
     /// <summary>
     /// Defaults give a ready TCP form: loopback, port 502, Modbus unit 1.
@@ -42,7 +42,7 @@ public class CreateDeviceViewModel : AddDevicesViewModelBase
 
     public CreateDeviceViewModel(IDialogService dialogService, IDeviceRepository deviceRepository,
         IRegionManager regionManager, ISerialScannerProvider serialScannerProvider,
-        IModbusProvider modBusProvider, IEventAggregator eventAggregator, IConfigProvider configService,
+        IParameterProvider modBusProvider, IEventAggregator eventAggregator, IConfigProvider configService,
         IOptionsProvider optionsProvider, ILogger loggerService)
         : base(dialogService, deviceRepository, regionManager, eventAggregator,
             configService, optionsProvider, modBusProvider, loggerService)
@@ -76,7 +76,7 @@ public class CreateDeviceViewModel : AddDevicesViewModelBase
                 case CommunicationTypes.Tcp:
                     await TryAddTcpEndPointDeviceAsync();
                     break;
-                case CommunicationTypes.Rtu:
+                case CommunicationTypes.Serial:
                     await TryAddSerialEndPointDeviceAsync();
                     break;
                 default:
@@ -117,7 +117,7 @@ public class CreateDeviceViewModel : AddDevicesViewModelBase
             ModelName = SelectedModelName
         };
 
-        await TryAddEndPointDeviceAsync(parameters, CommunicationTypes.Rtu, ParentGroupId, DeviceName);
+        await TryAddEndPointDeviceAsync(parameters, CommunicationTypes.Serial, ParentGroupId, DeviceName);
     }
 
     public string DeviceName
@@ -256,7 +256,7 @@ public class CreateDeviceViewModel : AddDevicesViewModelBase
                     names = new[] { this[nameof(DeviceConnectionId)], this[nameof(SelectedModelName)], this[nameof(TcpAddress)],
                         this[nameof(Port)], this[nameof(DeviceName)] };
                     break;
-                case CommunicationTypes.Rtu:
+                case CommunicationTypes.Serial:
                     names = new[]
                     {
                         this[nameof(DeviceConnectionId)], this[nameof(SelectedModelName)],

@@ -1,11 +1,9 @@
 #region using
 using Microsoft.Extensions.Logging;
-using RENVETRO.Services.Interfaces.AppLog;
 using RENVETRO.Services.Interfaces.ConfigService;
 using RENVETRO.Services.Interfaces.DataService;
 using RENVETRO.Services.Interfaces.Modbus;
 using RENVETRO.Services.Interfaces.OptionsService;
-using RENVETRO.Services.Interfaces.Utils;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,7 +17,6 @@ using Prism.Regions;
 using Prism.Services.Dialogs;
 using RENVETRO.DataModels.DB;
 using RENVETRO.Modules.Demo.Events;
-using RENVETRO.Utils.EventArgs;
 using System.Windows;
 using System.Linq;
 using System.Data;
@@ -36,7 +33,7 @@ namespace RENVETRO.Modules.Demo.ViewModels
         #region Ctor
         public DataLogsViewModel(IRegionManager regionManager,
                                   IEventAggregator eventAggregator,
-                                  IModbusProvider modBusProvider,
+                                  IParameterProvider modBusProvider,
                                   IOptionsProvider optionsProvider,
                                   IConfigProvider configService,
                                   IDeviceRepository deviceRepository,

@@ -119,8 +119,8 @@ namespace RENVETRO.Modules.Demo.ViewModels
             string oldDeviceName = Device.Name;
             try
             {
-                // The entity holds the new name before the save. After a failure only
-                // DisplayMember is reverted, so Device.Name still carries the rejected name.
+                // The entity holds the new name before the save. After a failure both the entity
+                // and DisplayMember get the old name back, so a later save does not store it.
                 Device.Name = DisplayMember;
                 await _deviceRepository.SaveAsync();
             }
@@ -129,6 +129,7 @@ namespace RENVETRO.Modules.Demo.ViewModels
                 await DialogService.ShowErrorAsync("Unexpected error occurred while renaming device.");
                 LoggerService.LogError(e, "An error occurred while renaming device with Id:{Id}; OldName:{OldName}; NewName:{NewName}", Id, oldDeviceName, Device.Name);
                 await JoinableTaskContext.Factory.SwitchToMainThreadAsync();
+                Device.Name = oldDeviceName;
                 DisplayMember = oldDeviceName;
             }
             finally

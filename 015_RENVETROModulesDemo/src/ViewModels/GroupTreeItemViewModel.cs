@@ -48,7 +48,7 @@ namespace RENVETRO.Modules.Demo.ViewModels
             string oldGroupName = _group.Name;
             try
             {
-                // Only DisplayMember is reverted on failure; _group.Name keeps the new value.
+                // On failure both _group.Name and DisplayMember get the old name back.
                 _group.Name = DisplayMember;
                 await _groupRepository.SaveAsync();
             }
@@ -57,6 +57,7 @@ namespace RENVETRO.Modules.Demo.ViewModels
                 await DialogService.ShowErrorAsync("Unexpected error occurred while renaming group.");
                 LoggerService.LogError(e, "An error occurred while renaming group with Id:{Id}; OldName:{OldName}; NewName:{NewName}", Id, oldGroupName, _group.Name);
                 await JoinableTaskContext.Factory.SwitchToMainThreadAsync();
+                _group.Name = oldGroupName;
                 DisplayMember = oldGroupName;
             }
             finally

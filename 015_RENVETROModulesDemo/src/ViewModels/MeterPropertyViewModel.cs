@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using RENVETRO.Core.Mvvm;
 using RENVETRO.DataModels.Config;
+using RENVETRO.Modules.Demo.ViewModels.MeterProperties;
 using RENVETRO.Modules.Demo.XamlHelpers;
-using ModbusProvider = RENVETRO.Services.Interfaces.Modbus.IModbusProvider;
+using ModbusProvider = RENVETRO.Services.Interfaces.Modbus.IParameterProvider;
 using OptionsProvider = RENVETRO.Services.Interfaces.OptionsService.IOptionsProvider;
 using ConfigProvider = RENVETRO.Services.Interfaces.ConfigService.IConfigProvider;
 using IEventAggregator = Prism.Events.IEventAggregator;
@@ -18,7 +19,7 @@ namespace RENVETRO.Modules.Demo.ViewModels;
 /// One row in the meter settings list; it filters by name and sorts by chapter, then name, then
 /// value.
 /// </summary>
-public class MeterPropertyViewModel : ViewModelBase, IFilterable, IComparable<MeterPropertyViewModel>
+public class MeterPropertyViewModel : MeterPropertyViewModelBase, IFilterable, IComparable<MeterPropertyViewModel>
 {
     private readonly IEnumerable<ModbusFunctionOption>? _modbusFunctionOptions;
     private int _enumIndex = int.MaxValue;
@@ -66,6 +67,7 @@ public class MeterPropertyViewModel : ViewModelBase, IFilterable, IComparable<Me
 
 
         Options = parameter.Options;
+        RW = parameter.RW;
 
         // The type strings are matched case-sensitively. Any unknown type with a non-null option
         // list becomes an Enum, even when that list is empty.
@@ -77,7 +79,7 @@ public class MeterPropertyViewModel : ViewModelBase, IFilterable, IComparable<Me
             "version" => ControlMetaType.Version,
             "min" => ControlMetaType.TimeStamp,
             _ when EnumValues != null => ControlMetaType.Enum,
-            _ => parameter.RW == ReadWrite.ReadOnly ? ControlMetaType.TextBoxReadOnly : ControlMetaType.TextBox
+            _ => parameter.RW == ReadWrite.ReadOnly ? ControlMetaType.Label : ControlMetaType.String
         };
 
         Initialize();
@@ -85,7 +87,7 @@ public class MeterPropertyViewModel : ViewModelBase, IFilterable, IComparable<Me
 
     public (double Min, double Max) Range { get; set; }
 
-    public string Chapter { get; }
+    public override string Chapter { get; }
 
     public int EnumIndex
     {
@@ -96,11 +98,13 @@ public class MeterPropertyViewModel : ViewModelBase, IFilterable, IComparable<Me
     public IEnumerable<object>? EnumValues { get; }
 
     public double FontSize { get; }
-    public string Name { get; }
+    public override string Name { get; }
 
     public string? Options { get; set; }
 
-    public ControlMetaType Type { get; }
+    public new ControlMetaType Type { get; }
+
+    protected override string TemplateKey => Type.ToString();
 
     public string Unit
     {

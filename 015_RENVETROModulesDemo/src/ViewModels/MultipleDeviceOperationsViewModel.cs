@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using RENVETRO.Core.Mvvm;
 using System.Threading.Tasks;
-using ModbusProvider = RENVETRO.Services.Interfaces.Modbus.IModbusProvider;
+using ModbusProvider = RENVETRO.Services.Interfaces.Modbus.IParameterProvider;
 using RegionManager = Prism.Regions.IRegionManager;
 using EventAggregator = Prism.Events.IEventAggregator;
 using ConfigProvider = RENVETRO.Services.Interfaces.ConfigService.IConfigProvider;
@@ -43,20 +43,14 @@ public class MultipleDeviceOperationsViewModel : RegionViewModelBase
 
     public override void OnNavigatedTo(NavigationContext navigationContext)
     {
-        // This throws if "SelectedItems" is absent, because Select runs on a null list. The query
-        // is lazy, so it is enumerated only inside the task.
+        // This throws if "SelectedItems" is absent, because Select runs on a null list.
         IEnumerable<string> items =
             navigationContext.Parameters
             .GetValue<List<TreeItemViewModel>>("SelectedItems")
             .Select(item => item.DisplayMember);
-        // The collection is changed on a thread-pool thread. A collection bound in WPF normally
-        // has to be changed on the UI thread.
-        Task.Run(() =>
-        {
-            SelectedDevices.Clear();
-            SelectedDevices.AddRange(items);
-            return;
-        });
+        // Navigation runs on the UI thread, the thread the bound collection must be changed on.
+        SelectedDevices.Clear();
+        SelectedDevices.AddRange(items);
     }
 
     public override string Error { get; }

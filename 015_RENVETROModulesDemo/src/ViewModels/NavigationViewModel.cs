@@ -6,7 +6,7 @@ using Prism.Events;
 using Prism.Regions;
 using System.Collections.Generic;
 using System;
-using ModbusProvider = RENVETRO.Services.Interfaces.Modbus.IModbusProvider;
+using ModbusProvider = RENVETRO.Services.Interfaces.Modbus.IParameterProvider;
 using RegionManager = Prism.Regions.IRegionManager;
 using EventAggregator = Prism.Events.IEventAggregator;
 using ConfigProvider = RENVETRO.Services.Interfaces.ConfigService.IConfigProvider;

@@ -1,4 +1,4 @@
-using ModbusProvider = RENVETRO.Services.Interfaces.Modbus.IModbusProvider;
+using ModbusProvider = RENVETRO.Services.Interfaces.Modbus.IParameterProvider;
 using RegionManager = Prism.Regions.IRegionManager;
 using EventAggregator = Prism.Events.IEventAggregator;
 using ConfigProvider = RENVETRO.Services.Interfaces.ConfigService.IConfigProvider;

@@ -4,7 +4,7 @@ using Renvetro.Utils;
 using RENVETRO.DataModels.DB;
 using RENVETRO.Services.Interfaces.DataService;
 using System.Collections.Generic;
-using ModbusProvider = RENVETRO.Services.Interfaces.Modbus.IModbusProvider;
+using ModbusProvider = RENVETRO.Services.Interfaces.Modbus.IParameterProvider;
 using DeviceRepository = RENVETRO.Services.Interfaces.DataService.IDeviceRepository;
 using GroupRepository = RENVETRO.Services.Interfaces.DataService.IGroupRepository;
 using OptionsProvider = RENVETRO.Services.Interfaces.OptionsService.IOptionsProvider;
@@ -79,12 +79,12 @@ namespace RENVETRO.Modules.Demo.ViewModels;
             _ = SetProperty(ref _displayMember, value);
             if (IsDevice)
             {
-                // This blocks on the async rename, so the UI thread waits for storage during
-                // editing.
-                _deviceRepository?.RenameDevice(Id, _displayMember).Wait();
+                // The rename runs on the thread pool and is waited for there, so its continuations
+                // do not need the UI thread this setter blocks.
+                if (_deviceRepository is not null) Task.Run(() => _deviceRepository.RenameDevice(Id, value)).Wait();
                 return;
             } 
-            _groupRepository?.RenameGroup(Id, _displayMember).Wait();
+            if (_groupRepository is not null) Task.Run(() => _groupRepository.RenameGroup(Id, value)).Wait();
         }
     }
 

@@ -84,9 +84,8 @@ namespace RENVETRO.Modules.Demo.ViewModels
 
         public void Move(int index)
         {
-            // Index 0 is refused, so this method never moves an item to the first slot. An item
-            // with no parent is left where it is.
-            if (index <= 0 || _parent == null)
+            // A negative index is refused. An item with no parent is left where it is.
+            if (index < 0 || _parent == null)
             {
                 return;
             }
@@ -142,14 +141,15 @@ namespace RENVETRO.Modules.Demo.ViewModels
                 return false;
             }
 
-            // Two items are equal when they share both Id and DisplayMember. Renaming an item
-            // therefore changes its equality, which matters for ObservableUniqueCollection.
-            return x.Id == y.Id && x.DisplayMember == y.DisplayMember;
+            // Two items are equal when they are of one kind (device ids and group ids come from
+            // different tables) and share both Id and DisplayMember. Renaming an item therefore
+            // changes its equality, which matters for ObservableUniqueCollection.
+            return x.GetType() == y.GetType() && x.Id == y.Id && x.DisplayMember == y.DisplayMember;
         }
 
         public virtual bool Equals(TreeItemViewModelBase other) => Equals(this, other);
 
-        public virtual int GetHashCode(TreeItemViewModelBase obj) => obj.GetHashCode();
+        public virtual int GetHashCode(TreeItemViewModelBase obj) => HashCode.Combine(obj.GetType(), obj.Id, obj.DisplayMember);
 
         public override string ToString() => Id + " " + DisplayMember;
 

@@ -428,7 +428,7 @@ public sealed class GroupRowViewModel : ValidatableViewModelBase
             if (p is null) continue;
             // Write-only or non-queryable parameters are never offered. ComputeFindResults applies
             // the same rule, so both lists agree.
-            if (!p.Queryable || p.RW == DataModels.Config.ReadWrite.Write) continue;
+            if (!p.Queryable || p.RW == DataModels.Config.ReadWrite.WriteOnly) continue;
             // Falls back to the name when the id is blank. For example, a parameter with id "" and
             // name "Temp" gets the id "Temp".
             var id = !string.IsNullOrWhiteSpace(p.ParameterId) ? p.ParameterId : p.ParameterName;
@@ -717,9 +717,7 @@ public sealed class GroupRowViewModel : ValidatableViewModelBase
     private void EnsureAddCandidatesView()
     {
         if (_addCandidatesView is not null) return;
-        // Uses the default view of AvailableParameters, which is shared with any other binding to
-        // that collection, so this filter affects those too.
-        _addCandidatesView = CollectionViewSource.GetDefaultView(AvailableParameters);
+        _addCandidatesView = new ListCollectionView(AvailableParameters);
         _addCandidatesView.Filter = item =>
         {
             if (item is not ParameterChipViewModel chip) return false;
@@ -879,7 +877,7 @@ public sealed class GroupRowViewModel : ValidatableViewModelBase
             foreach (var p in _finder.GetRtdsGroupParameters(modelName, chapterName))
             {
                 if (p is null) continue;
-                if (!p.Queryable || p.RW == DataModels.Config.ReadWrite.Write) continue;
+                if (!p.Queryable || p.RW == DataModels.Config.ReadWrite.WriteOnly) continue;
                 var id = !string.IsNullOrWhiteSpace(p.ParameterId) ? p.ParameterId : p.ParameterName;
                 // An id is marked seen before the text filter runs, so a non-matching first copy
                 // still hides later ones.

@@ -1,0 +1,12 @@
+namespace Utils.Enums
+{
+    /// <summary>
+    /// Unit of a timer amount.
+    /// </summary>
+    public enum TimerUnits
+    {
+        Seconds,
+        Minutes,
+        Hours
+    }
+}
