@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.VisualStudio.Threading;
 using Prism;
 using Prism.Ioc;
+using Prism.Modularity;
 using RENVETRO.ConfigService;
 using RENVETRO.DataAccess;
 using RENVETRO.DataService.Repositories;
@@ -11,6 +12,7 @@ using RENVETRO.DialogueService;
 using RENVETRO.DialogueService.ViewModels;
 using RENVETRO.DialogueService.Views;
 using RENVETRO.ModbusService;
+using RENVETRO.Modules.Demo;
 using RENVETRO.OptionsService;
 using RENVETRO.RealTimeEngine;
 using RENVETRO.SerialTransport;
@@ -40,6 +42,11 @@ public partial class App : PrismApplication
             context.Database.EnsureCreated();
         return Container.Resolve<MainWindow>();
     }
+
+    /// <summary>
+    /// The Demo module: the device tree, the device pages and their navigation.
+    /// </summary>
+    protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog) => moduleCatalog.AddModule<DemoModule>();
 
     protected override void RegisterTypes(IContainerRegistry containerRegistry)
     {
@@ -71,6 +78,7 @@ public partial class App : PrismApplication
         containerRegistry.Register<IModbusConnectionInvalidator>(c => c.Resolve<ModbusConnectionPool>());
         containerRegistry.RegisterSingleton<IUnitScaleProvider, UnitScaleProvider>();
         containerRegistry.RegisterSingleton<IParameterProvider, ParameterProvider>();
+        containerRegistry.RegisterSingleton<DataLogProvider>();
         containerRegistry.RegisterSingleton<IDeviceReachabilityService, DeviceReachabilityService>();
         containerRegistry.RegisterSingleton<IParameterChapterFinder, ParameterChapterFinder>();
 

@@ -219,13 +219,17 @@ namespace RENVETRO.DataService.Repositories
             // reports it before the query runs.
             var totalRecords = await Context.Set<LogValue>().CountAsync(cancellationToken);
             RecordsCounted?.Invoke(totalRecords);
-            // The include chain goes down to Records; their stable and dynamic fields come from
-            // each record's blob. An unknown id throws instead of returning null.
+            // Both include chains repeat the path down to Records; the records' stable and dynamic
+            // fields come from their blobs. An unknown id throws instead of returning null.
             var device = await Context.Set<Device>()
                                   .Where(d => deviceId == d.Id)
                                   .AsNoTracking()
                                   .Include(d => d.ConfigValue)
                                   .ThenInclude(cv => cv.Parameter)
+                                  .Include(d => d.Data)   // Load the Data object
+                                  .ThenInclude(data => data.DataLogs)  // Load all DataLogs within Data
+                                  .ThenInclude(dl => dl.Sections)      // Load Sections within each DataLog
+                                  .ThenInclude(section => section.Records)  // Load Records within each Section
                                   .Include(d => d.Data)   // Load the Data object
                                   .ThenInclude(data => data.DataLogs)  // Load all DataLogs within Data
                                   .ThenInclude(dl => dl.Sections)      // Load Sections within each DataLog

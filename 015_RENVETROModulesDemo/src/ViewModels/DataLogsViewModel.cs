@@ -85,8 +85,10 @@ namespace RENVETRO.Modules.Demo.ViewModels
 
                 DataLogList.AddRange(logCollection);
                 var lastLog = DataLogList.LastOrDefault();
+                if (lastLog != null)
+                    await InitializeAndLoadDataAsync(lastLog.Sections.SelectMany(section => section.Records).ToArray());
 
-            }));
+            }, ThreadOption.UIThread));
         }
         protected override void DefineCommands()
         {
@@ -100,7 +102,19 @@ namespace RENVETRO.Modules.Demo.ViewModels
                           // Setting this flag disables the command through its CanExecute check,
                           // so a second fetch can't start while one is running.
                           IsModbusOperationInProgress = true;
-                          await DeviceWrapper?.FetchDatalogFromDeviceAsync(Id,DateTime.MinValue,DateTime.MaxValue);
+                          try
+                          {
+                              await (DeviceWrapper?.FetchDatalogFromDeviceAsync(Id,DateTime.MinValue,DateTime.MaxValue) ?? Task.CompletedTask);
+                          }
+                          catch (Exception e)
+                          {
+                              LoggerService.LogWarning(e, "Reading the data logs of device {Id} failed", Id);
+                              StatusMessage = $"The data logs could not be read: {e.Message}";
+                          }
+                          finally
+                          {
+                              IsModbusOperationInProgress = false;
+                          }
                       },
                       _ => IsModbusOperationInProgress == false
                   );

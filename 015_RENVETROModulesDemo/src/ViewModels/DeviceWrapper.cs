@@ -1,5 +1,9 @@
+using Prism.Events;
+using Prism.Ioc;
 using RENVETRO.DataModels.Config;
 using RENVETRO.DataModels.DB;
+using RENVETRO.ModbusService;
+using RENVETRO.Modules.Demo.Events;
 using RENVETRO.Services.Interfaces.ConfigService;
 using RENVETRO.Services.Interfaces.DataService;
 using Utils;
@@ -53,8 +57,20 @@ public class DeviceWrapper(int id, IDeviceRepository deviceRepository, IConfigPr
     public IEnumerable<DataLog> GetDataLogs() => Device?.Data?.DataLogs ?? [];
 
     /// <summary>
-    /// Reading the data logs from the meter belongs to the data-log page, which is not in this build yet.
+    /// Reads each data log of the device's model (the catalogue's DataLogNames) with its records in the time range from
+    /// the meter, keeps them with the device and then publishes <see cref="ShowLastDataLogEvent"/> for the device.
     /// </summary>
-    public Task FetchDatalogFromDeviceAsync(int id, DateTime start, DateTime end)
-        => throw new NotImplementedException("Reading data logs from the meter is not part of this build yet.");
+    public async Task FetchDatalogFromDeviceAsync(int id, DateTime start, DateTime end)
+    {
+        var device = Device ?? await LoadAsync() ?? throw new InvalidOperationException($"Device {Id} is not in the database.");
+        var (parameters, type) = GetCommunication();
+        var dataLogProvider = ContainerLocator.Container.Resolve<DataLogProvider>();
+        var model = configProvider.First(m => string.Equals(m.Name, device.Model, StringComparison.OrdinalIgnoreCase));
+        device.Data ??= new Data();
+        device.Data.DataLogs ??= [];
+        foreach (var dataLogNumber in model.DataLogNames.Keys)
+            device.Data.DataLogs.Add(await dataLogProvider.GetDataLogAsync(parameters, type, dataLogNumber, start, end));
+        await deviceRepository.SaveAsync();
+        ContainerLocator.Container.Resolve<IEventAggregator>().GetEvent<ShowLastDataLogEvent>().Publish(new ShowLastDataLogEventArgs(id));
+    }
 }

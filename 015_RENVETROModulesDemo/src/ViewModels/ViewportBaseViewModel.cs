@@ -142,7 +142,7 @@ public abstract class ViewportBaseViewModel : ViewModelBase, INavigationAware
         DeviceWrapper = Id > 0 ? new DeviceWrapper(Id, DeviceRepository, ConfigProvider) : null;
         StatusMessage = string.Empty;
         ClearRows();
-        ObserveAsync(OnNavigatedToAsync(navigationContext));
+        Observe(OnNavigatedToAsync(navigationContext));
     }
 
     /// <summary>
@@ -333,7 +333,7 @@ public abstract class ViewportBaseViewModel : ViewModelBase, INavigationAware
         HasChanges = false;
     }
 
-    private async void ObserveAsync(Task task)
+    private async void Observe(Task task)
     {
         try
         {
