@@ -44,10 +44,15 @@ public class DemoModule(IRegionManager regionManager, IEventAggregator eventAggr
 
     public void OnInitialized(IContainerProvider containerProvider)
     {
+        HandOffTreeEvents();
+        regionManager.RegisterViewWithRegion(NavigationRegion, typeof(DeviceTree));
+    }
+
+    private void HandOffTreeEvents()
+    {
         eventAggregator.GetEvent<TreeItemSelectedEvent>().Subscribe(args =>
         {
-            var parameters = new NavigationParameters { { "Id", args.Id } };
-            regionManager.RequestNavigate(NavigationRegion, nameof(Navigation), parameters);
+            regionManager.RequestNavigate(NavigationRegion, nameof(Navigation), new NavigationParameters { { "Id", args.Id } });
             regionManager.RequestNavigate(ContentRegion, nameof(BriefInfo), new NavigationParameters { { "Mode", nameof(BriefInfo) }, { "Id", args.Id } });
         }, ThreadOption.PublisherThread, true);
         eventAggregator.GetEvent<InitAddingDeviceEvent>().Subscribe(args =>
@@ -56,7 +61,5 @@ public class DemoModule(IRegionManager regionManager, IEventAggregator eventAggr
         eventAggregator.GetEvent<SeveralDevicesSelected>().Subscribe(args =>
             regionManager.RequestNavigate(ContentRegion, nameof(MultipleDeviceOperations),
                 new NavigationParameters { { "SelectedItems", args.SelectedItems } }), ThreadOption.PublisherThread, true);
-
-        regionManager.RegisterViewWithRegion(NavigationRegion, typeof(DeviceTree));
     }
 }

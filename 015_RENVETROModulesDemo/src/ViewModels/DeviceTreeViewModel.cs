@@ -1,11 +1,9 @@
 using System.Collections.ObjectModel;
-using System.Windows;
 using Microsoft.Extensions.Logging;
 using Microsoft.VisualStudio.Threading;
 using Prism.Services.Dialogs;
 using RENVETRO.Core.Mvvm;
 using RENVETRO.DataModels.DB;
-using RENVETRO.DialogueService;
 using RENVETRO.Modules.Demo.Events;
 using RENVETRO.Modules.Demo.Events.Tree;
 using RENVETRO.Services.Interfaces.ConfigService;
@@ -148,7 +146,7 @@ public class DeviceTreeViewModel : ViewModelBase
         catch (Exception e)
         {
             LoggerService.LogError(e, "Removing {Item} failed", item);
-            await DialogService.ShowDialogAsync("Error", $"{item.DisplayMember} could not be deleted.", MessageBoxImage.Error);
+            await DialogService.ShowErrorAsync($"{item.DisplayMember} could not be deleted.");
         }
     }
 

@@ -94,16 +94,16 @@ public sealed class DataLogTests : IDisposable
             return new DeviceRepository(context, new GroupRepository(context), Catalogue);
         }
         var site = await new GroupRepository(new DbAccess(options)).CreateNewGroup("Site", 0);
-        var devices = Devices();
-        var device = await devices.CreateNewDevice(site.Id, _cp, "Feeder", CommunicationTypes.Tcp);
+        var id = (await Devices().CreateNewDevice(site.Id, _cp, "Feeder", CommunicationTypes.Tcp)).Id;
 
-        var log = await _provider.GetDataLogAsync(_cp, CommunicationTypes.Tcp, "1", DateTime.MinValue, DateTime.MaxValue);
-        device.Data!.DataLogs!.Add(log);
+        // As the device page keeps it: the device loaded by id, the log added to its data, saved.
+        var devices = Devices();
+        var device = await devices.GetByIdAsync(id);
+        device.Data!.DataLogs!.Add(await _provider.GetDataLogAsync(_cp, CommunicationTypes.Tcp, "1", DateTime.MinValue, DateTime.MaxValue));
         await devices.SaveAsync();
 
-        var reopened = Devices();
-        var stored = (await reopened.GetDeviceDeepAsync(device.Id)).Data!.DataLogs!.Single();
-        var records = await reopened.GetSectionRecordsAsync(stored.Sections.Single()).ToListAsync();
+        var stored = (await Devices().GetByIdAsync(id)).Data!.DataLogs!.Single();
+        var records = stored.Sections.SelectMany(s => s.Records).ToList();
         Assert.Equal("Data log #1", stored.Name);
         Assert.Equal([1, 2, 3], records.Select(r => (int)r.RecordSequenceNumber));
         Assert.Equal(new DateTime(2024, 5, 1, 10, 15, 0, 250, DateTimeKind.Utc), records[1].RecordDateTime);
