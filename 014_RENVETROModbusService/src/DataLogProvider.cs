@@ -13,10 +13,12 @@ namespace RENVETRO.ModbusService;
 /// <summary>
 /// Reads a meter's data logs and moves, resets and deletes its log files. The registers of the file operations are the
 /// model's LogOperationIndexes in the catalogue; a log's name is its DataLogNames entry, and its record fields are the
-/// parameters of the chapters of the "DataLogs" view named after it, read from the record window at the file position.
+/// parameters of the chapters of the "FileTransfer" view "DataLogs" named after it, read from the record window at the
+/// file position.
 /// </summary>
 public class DataLogProvider
 {
+    public const string FileTransferName = "FileTransfer";
     public const string DataLogsViewName = "DataLogs";
     public const string FileNumberOperation = "File number";
     public const string FilePositionOperation = "File position";
@@ -50,7 +52,7 @@ public class DataLogProvider
     {
         var name = _configService.GetDataLogName(cp.ModelName, dataLogNumber)
                    ?? throw new ArgumentException($"{cp.ModelName} has no data log {dataLogNumber}.");
-        var fields = (_configService.GetAllDataLogSubChapters(cp.ModelName, DataLogsViewName, name) ?? [])
+        var fields = (_configService.GetAllDataLogSubChapters(FileTransferName, DataLogsViewName, name) ?? [])
             .SelectMany(parameters => parameters).ToArray();
         var windowStart = (ushort)fields.Min(p => p.StartRegister!.Value);
         var windowEnd = (ushort)fields.Max(p => p.EndRegister!.Value);

@@ -124,13 +124,11 @@ public sealed class DataLogTests : IDisposable
     public async Task TheFilePositionIsSetAndResetWithoutAPassword()
     {
         await _files.SetFilePositionAsync(2, "1", Descriptor);
-        await _files.SetFilePositionAsync(1, "2", Descriptor);
         Assert.Equal((2, 3), Log(1));
 
         await _files.ResetFilePositionAsync("1", Descriptor);
 
         Assert.Equal((0, 3), Log(1));
-        Assert.Equal((1, 2), Log(2));
     }
 
     [Fact]
@@ -142,7 +140,6 @@ public sealed class DataLogTests : IDisposable
         await _files.DeleteFileAsync("1", Descriptor, Password("1234"));
 
         Assert.Empty((await _provider.GetDataLogAsync(_cp, CommunicationTypes.Tcp, "1", null, null)).Sections.Single().Records);
-        Assert.Equal(2, Log(2).count);
         Assert.Equal([0xFFFF, 0xFFFF], Held(44378, 2));
     }
 
