@@ -106,11 +106,6 @@ namespace RENVETRO.Modules.Demo.ViewModels
                           {
                               await (DeviceWrapper?.FetchDatalogFromDeviceAsync(Id,DateTime.MinValue,DateTime.MaxValue) ?? Task.CompletedTask);
                           }
-                          catch (Exception e)
-                          {
-                              LoggerService.LogWarning(e, "Reading the data logs of device {Id} failed", Id);
-                              StatusMessage = $"The data logs could not be read: {e.Message}";
-                          }
                           finally
                           {
                               IsModbusOperationInProgress = false;
