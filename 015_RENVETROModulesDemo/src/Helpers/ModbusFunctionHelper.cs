@@ -7,8 +7,8 @@ namespace RENVETRO.Modules.Demo.Helpers
     public static class ModbusFunctionHelper
     {
         /// <summary>
-        /// Looks up the function text for an enum value under the "PM130P" section, indexed by the
-        /// enum's integer value.
+        /// Looks up the function text for an enum value under the "PM130P" section, by the option
+        /// whose item index is the enum's integer value.
         /// </summary>
         public static bool TryConvertEnumToFunctionValue(Enum value, out string result)
         {
@@ -20,16 +20,15 @@ namespace RENVETRO.Modules.Demo.Helpers
             // members.
             int enumValue = Convert.ToInt32(value);
 
-            // Result is null when the section or entry is missing, yet the method still returns
-            // true, so callers must check result.
+            // Result is null, and false returned, when the section or entry is missing.
             result = configProvider.GetFunction(enumType.Name, "PM130P")?[enumValue]?.Value;
 
-            return true;
+            return result != null;
         }
 
         /// <summary>
-        /// Matches function text case-insensitively and returns the option's item index boxed as
-        /// int, not as the target enum type.
+        /// Matches function text case-insensitively and returns the option's item index as a value
+        /// of the target enum type.
         /// </summary>
         public static bool TryConvertFunctionValueToEnum(string value, Type targetType, out object result)
         {
@@ -39,9 +38,8 @@ namespace RENVETRO.Modules.Demo.Helpers
                 return false;
             }
 
-            // Looks up the "ModbusFunctions" section, unlike the forward conversion, so the two
-            // directions read different config sections.
-            var function = GetConfigProvider().GetFunction(targetType.Name, "ModbusFunctions");
+            // Looks up the same "PM130P" section as the forward conversion.
+            var function = GetConfigProvider().GetFunction(targetType.Name, "PM130P");
             if (function == null)
             {
                 return false;
@@ -55,7 +53,7 @@ namespace RENVETRO.Modules.Demo.Helpers
                 return false;
             }
 
-            result = (int)option.FunctionItemIndex;
+            result = Enum.ToObject(targetType, option.FunctionItemIndex);
 
             return true;
         }

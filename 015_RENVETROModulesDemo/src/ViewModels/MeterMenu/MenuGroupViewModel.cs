@@ -1,14 +1,20 @@
-using System.Collections.ObjectModel;
-using Prism.Mvvm;
+using System.Windows.Input;
+using RENVETRO.Services.Interfaces.MenuService;
 
 namespace RENVETRO.Modules.Demo.ViewModels.MeterMenu;
 
 /// <summary>
-/// A group of the meter menu with its items.
+/// A group of the meter menu: its own entry and the items of its sub-menu, each shown through the menu's command.
 /// </summary>
-public class MenuGroupViewModel : BindableBase
+public class MenuGroupViewModel(MenuGroupDefinition definition, ICommand navigateCommand)
 {
-    public ObservableCollection<object> Children { get; } = [];
+    public MenuItemDefinition Item => definition.Item;
 
-    public bool HasChildren => Children.Count > 0;
+    public string Label => definition.Item.Label;
+
+    public IReadOnlyList<MenuItemDefinition> Children => definition.Children;
+
+    public bool HasChildren => definition.HasChildren;
+
+    public ICommand NavigateCommand { get; } = navigateCommand;
 }

@@ -20,8 +20,8 @@ public class BaudRateConverter : IValueConverter
         if (value is not string str || string.IsNullOrWhiteSpace(str)) return Binding.DoNothing;
 
         // All non-digits are removed first, so "9600 bps" parses as 9600; on a failed parse
-        // baudNumber is 0 and is still passed to the mapping.
-        uint.TryParse(Regex.Replace(str, @"\D", ""), out var baudNumber);
+        // baudNumber is 0 and is still passed to the mapping, which takes a boxed int.
+        int.TryParse(Regex.Replace(str, @"\D", ""), out var baudNumber);
         var convertBaud = SerialPortMapping.ConvertNumberToBaudRate(baudNumber);
         return convertBaud ?? Binding.DoNothing;
     }

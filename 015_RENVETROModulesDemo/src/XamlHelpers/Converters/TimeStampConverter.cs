@@ -18,8 +18,8 @@ public class TimeStampConverter : IValueConverter
             return TimeSpan.Zero;
 
         var dateTime = nullableDateTime;
-        // Only the time of day is kept, so the date part is dropped; for example, the epoch plus 1
-        // day and 2 hours converts back to 2 hours.
-        return dateTime.TimeOfDay;
+        // The span since the Unix epoch, the inverse of Convert; the epoch plus 1 day and 2 hours
+        // converts back to 1 day and 2 hours.
+        return dateTime - DateTime.UnixEpoch;
     }
 }

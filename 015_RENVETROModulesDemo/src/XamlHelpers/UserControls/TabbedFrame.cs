@@ -22,8 +22,7 @@ namespace RENVETRO.Modules.Demo.XamlHelpers.UserControls;
 public class TabbedFrame : GenericFrame
 {
     /// <summary>
-    /// Views in definition Order; indexes here match TabControl item indexes and SelectedTabIndex
-    /// only while every resolved view was kept.
+    /// Views in definition Order; indexes here match TabControl item indexes and SelectedTabIndex.
     /// </summary>
     private readonly List<FrameworkElement> _tabViews = new();
     private CancellationTokenSource? _cancellationTokenSource;
@@ -37,6 +36,11 @@ public class TabbedFrame : GenericFrame
     /// has finished ActivateAsync.
     /// </summary>
     private bool _tabsActivated;
+    /// <summary>
+    /// Set when ActivateTabViewModelsAsync starts, so a second Loaded during activation does not
+    /// start it again.
+    /// </summary>
+    private bool _activationStarted;
     /// <summary>
     /// Index of the tab whose view model last got OnTabSelected; -1 means none, so the first
     /// selection raises no deselect.
@@ -163,8 +167,15 @@ public class TabbedFrame : GenericFrame
     public static readonly DependencyProperty ViewModeProperty =
         DependencyProperty.Register(nameof(ViewMode), typeof(string), typeof(TabbedFrame));
 
+    static TabbedFrame()
+    {
+        DefaultStyleKeyProperty.OverrideMetadata(typeof(TabbedFrame), new FrameworkPropertyMetadata(typeof(TabbedFrame)));
+    }
+
     public TabbedFrame()
     {
+        // GenericFrame sets its own template; clearing it lets the default style of Themes/Generic.xaml apply.
+        ClearValue(TemplateProperty);
         Loaded += OnLoaded;
         Unloaded += OnUnloaded;
     }
@@ -193,7 +204,7 @@ public class TabbedFrame : GenericFrame
 
         // Activation runs once per build; a later Loaded after an Unloaded does not reactivate
         // tabs already active.
-        if (!_tabsActivated && _tabViews.Count > 0)
+        if (!_activationStarted && _tabViews.Count > 0)
         {
             await ActivateTabViewModelsAsync();
         }
@@ -211,11 +222,16 @@ public class TabbedFrame : GenericFrame
             return;
         }
 
-        // Building before Loaded would skip activation, since only OnLoaded starts
-        // ActivateTabViewModelsAsync.
+        // Building before Loaded is deferred to OnLoaded, which activates the built tabs; after
+        // Loaded the new tabs are activated here.
         if (frame._isLoaded)
         {
             frame.BuildTabs();
+
+            if (frame._tabViews.Count > 0)
+            {
+                _ = frame.ActivateTabViewModelsAsync();
+            }
         }
         else
         {
@@ -250,6 +266,7 @@ public class TabbedFrame : GenericFrame
 
         _tabsBuilt = false;
         _tabsActivated = false;
+        _activationStarted = false;
         _shownTabIndex = -1;
 
         IReadOnlyList<TabDefinition>? definitions = TabDefinitions;
@@ -268,19 +285,20 @@ public class TabbedFrame : GenericFrame
 
         var orderedDefinitionsList = orderedDefinitions.ToList();
         
-        foreach (TabDefinition tabDefinition in orderedDefinitionsList)
+        foreach (TabDefinition tabDefinition in orderedDefinitions)
         {
-            // A type that does not resolve to a FrameworkElement is skipped, but its header is
-            // still added below, so later tab indexes shift against _tabViews.
+            // A type that does not resolve to a FrameworkElement is skipped with its header, so tab
+            // indexes stay in step with _tabViews.
             var view = containerProvider.Resolve(tabDefinition.ViewType) as FrameworkElement;
 
             if (view is null)
             {
+                orderedDefinitionsList.Remove(tabDefinition);
                 continue;
             }
 
-            // Prism wires a view model into DataContext; GetTabsViewModels casts it to
-            // ITabbedContent, so every tab view model must implement it.
+            // Prism wires a view model into DataContext; only view models implementing
+            // ITabbedContent are activated and deactivated.
             ViewModelLocator.SetAutoWireViewModel(view, true);
 
             _tabViews.Add(view);
@@ -413,12 +431,11 @@ public class TabbedFrame : GenericFrame
     }
 
     /// <summary>
-    /// The flag is set before awaiting so a second Loaded during activation does not start it
-    /// again.
+    /// _tabsActivated is set only once every view model has finished ActivateAsync.
     /// </summary>
     private async Task ActivateTabViewModelsAsync()
     {
-        _tabsActivated = true;
+        _activationStarted = true;
 
         // The token is captured now; a rebuild cancels this source, stopping the loop between tabs
         // even though each ActivateAsync call gets no token.
@@ -444,6 +461,8 @@ public class TabbedFrame : GenericFrame
             return;
         }
 
+        _tabsActivated = true;
+
         // Raises the first OnTabSelected for whichever tab is selected once all tabs are active.
         UpdateSelectedTab(SelectedTabIndex);
     }
@@ -459,14 +478,13 @@ public class TabbedFrame : GenericFrame
     }
 
     /// <summary>
-    /// Throws InvalidCastException if a view's DataContext is a non-null object that is not
-    /// ITabbedContent.
+    /// Views without a view model, or with one that is not ITabbedContent, are passed over.
     /// </summary>
     private IEnumerable<ITabbedContent> GetTabsViewModels()
     {
         return _tabViews
             .Select(view => view.DataContext)
-            .Cast<ITabbedContent>();
+            .OfType<ITabbedContent>();
     }
 
     // true -> BannerType.Success ; anything else -> BannerType.Error
