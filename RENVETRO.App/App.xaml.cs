@@ -79,6 +79,7 @@ public partial class App : PrismApplication
         containerRegistry.RegisterSingleton<IUnitScaleProvider, UnitScaleProvider>();
         containerRegistry.RegisterSingleton<IParameterProvider, ParameterProvider>();
         containerRegistry.RegisterSingleton<DataLogProvider>();
+        containerRegistry.RegisterSingleton<IFileOperationProvider, FileOperationProvider>();
         containerRegistry.RegisterSingleton<IDeviceReachabilityService, DeviceReachabilityService>();
         containerRegistry.RegisterSingleton<IParameterChapterFinder, ParameterChapterFinder>();
 

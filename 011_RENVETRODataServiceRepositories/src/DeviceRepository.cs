@@ -148,6 +148,13 @@ namespace RENVETRO.DataService.Repositories
             await SaveAsync();
         }
 
+        public async Task MoveDevice(int deviceId, int groupId)
+        {
+            var device = await GetByIdAsync(deviceId) ?? throw new KeyNotFoundException("Device not found");
+            device.Group = await Context.Set<Group>().FindAsync(groupId) ?? throw new KeyNotFoundException("Group not found");
+            await SaveAsync();
+        }
+
         public override async Task SaveAsync()
         {
             // Listeners are notified before the write completes, so they are told even if the save

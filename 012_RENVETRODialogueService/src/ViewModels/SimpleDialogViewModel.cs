@@ -6,7 +6,7 @@ using Prism.Services.Dialogs;
 namespace RENVETRO.DialogueService.ViewModels
 {
     /// <summary>
-    /// View model for a dialog that shows a title and a message; closing always reports OK.
+    /// View model for a dialog that shows a title and a message.
     /// Shown by CustomDialogService, its OK, middle and cancel buttons close it with OK, No and Cancel; the view shows
     /// Cancel only for Ask and ComplexConfirmation, and the middle button only for ComplexConfirmation.
     /// </summary>

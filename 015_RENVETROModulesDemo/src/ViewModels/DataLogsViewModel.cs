@@ -106,6 +106,11 @@ namespace RENVETRO.Modules.Demo.ViewModels
                           {
                               await (DeviceWrapper?.FetchDatalogFromDeviceAsync(Id,DateTime.MinValue,DateTime.MaxValue) ?? Task.CompletedTask);
                           }
+                          catch (Exception e)
+                          {
+                              LoggerService.LogError(e, "Fetching the data logs of device {Id} failed", Id);
+                              await DialogService.ShowErrorAsync($"The data logs could not be read from the meter: {e.Message}");
+                          }
                           finally
                           {
                               IsModbusOperationInProgress = false;

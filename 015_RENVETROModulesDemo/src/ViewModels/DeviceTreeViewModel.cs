@@ -151,15 +151,41 @@ public class DeviceTreeViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Moves the item into the group where <see cref="TreeItemViewModelBase.CanMoveItem"/> allows it.
+    /// Moves the item into the group where <see cref="TreeItemViewModelBase.CanMoveItem"/> allows it, and keeps the move
+    /// in the database; a failed save is shown and puts the item back.
     /// </summary>
     public bool MoveItem(TreeItemViewModelBase source, GroupTreeItemViewModel destination)
     {
         if (!TreeItemViewModelBase.CanMoveItem(source, destination))
             return false;
+        var oldParent = source.Parent;
         source.Parent = destination;
         destination.IsExpanded = true;
+        _ = KeepMoveAsync(source, destination, oldParent);
         return true;
+    }
+
+    private async Task KeepMoveAsync(TreeItemViewModelBase source, GroupTreeItemViewModel destination, TreeItemViewModelBase oldParent)
+    {
+        try
+        {
+            if (source is DeviceTreeItemViewModel)
+            {
+                await _deviceRepository.MoveDevice(source.Id, destination.Id);
+                return;
+            }
+            // The group nodes come from the group repository, so both groups are entities of its context.
+            var group = await _groupRepository.GetByIdAsync(source.Id);
+            group.ParentGroup = await _groupRepository.GetByIdAsync(destination.Id);
+            await _groupRepository.SaveAsync();
+        }
+        catch (Exception e)
+        {
+            LoggerService.LogError(e, "Moving {Item} failed", source);
+            await DialogService.ShowErrorAsync($"{source.DisplayMember} could not be moved.");
+            await JoinableTaskContext.Factory.SwitchToMainThreadAsync();
+            source.Parent = oldParent;
+        }
     }
 
     private async Task ShowDeviceAsync(Navigate2SelectedTreeItemEventArgs args)

@@ -58,7 +58,7 @@ public class DeviceWrapper(int id, IDeviceRepository deviceRepository, IConfigPr
 
     /// <summary>
     /// Reads each data log of the device's model (the catalogue's DataLogNames) with its records in the time range from
-    /// the meter, keeps them with the device and then publishes <see cref="ShowLastDataLogEvent"/> for the device.
+    /// the meter, keeps them with the device in place of the kept logs of the same names and then publishes <see cref="ShowLastDataLogEvent"/> for the device.
     /// </summary>
     public async Task FetchDatalogFromDeviceAsync(int id, DateTime start, DateTime end)
     {
@@ -69,7 +69,11 @@ public class DeviceWrapper(int id, IDeviceRepository deviceRepository, IConfigPr
         device.Data ??= new Data();
         device.Data.DataLogs ??= [];
         foreach (var dataLogNumber in model.DataLogNames.Keys)
-            device.Data.DataLogs.Add(await dataLogProvider.GetDataLogAsync(parameters, type, dataLogNumber, start, end));
+        {
+            var dataLog = await dataLogProvider.GetDataLogAsync(parameters, type, dataLogNumber, start, end);
+            device.Data.DataLogs.RemoveAll(kept => kept.Name == dataLog.Name);
+            device.Data.DataLogs.Add(dataLog);
+        }
         await deviceRepository.SaveAsync();
         ContainerLocator.Container.Resolve<IEventAggregator>().GetEvent<ShowLastDataLogEvent>().Publish(new ShowLastDataLogEventArgs(id));
     }

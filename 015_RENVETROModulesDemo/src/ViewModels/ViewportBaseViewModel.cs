@@ -60,7 +60,7 @@ public abstract class ViewportBaseViewModel : ViewModelBase, INavigationAware
         Initialize();
     }
 
-    protected IDeviceRepository DeviceRepository { get; }
+    protected IDeviceRepository DeviceRepository { get; private set; }
 
     protected IRegionManager RegionManager { get; }
 
@@ -139,6 +139,9 @@ public abstract class ViewportBaseViewModel : ViewModelBase, INavigationAware
         Id = navigationContext.Parameters.GetValue<int>("Id");
         var mode = navigationContext.Parameters.GetValue<string>("Mode");
         ViewName = mode is null || string.Equals(mode, BriefInfoMode, StringComparison.OrdinalIgnoreCase) ? BasicViewName : mode;
+        // A new repository (its own context) for each navigation, so the page shows the device as stored now, not as
+        // an earlier context loaded it.
+        DeviceRepository = ContainerLocator.Container.Resolve<IDeviceRepository>();
         DeviceWrapper = Id > 0 ? new DeviceWrapper(Id, DeviceRepository, ConfigProvider) : null;
         StatusMessage = string.Empty;
         ClearRows();

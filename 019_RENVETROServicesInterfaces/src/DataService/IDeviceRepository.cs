@@ -21,4 +21,9 @@ public interface IDeviceRepository : IGenericRepository<Device>
     public Task<Device> CreateNewDevice(int parentGroupId, CommunicationParameters parameters, string deviceName,
                                         CommunicationTypes communicationTypes);
     public Task RenameDevice(int deviceId, string newName);
+
+    /// <summary>
+    /// Saves the device in the group of that id, as this repository's context holds it.
+    /// </summary>
+    public Task MoveDevice(int deviceId, int groupId);
 }

@@ -39,14 +39,15 @@ public class ConfigProviderTests
     [Fact]
     public void ListsAViewsChaptersAndParameters()
     {
-        Assert.Equal(["Device Identification", "Basic Setup", "IEEE 519"], Catalogue.GetViewChaptersList("EM235").Select(c => c.Name));
+        Assert.Equal(["Device Identification", "IEEE 519"], Catalogue.GetViewChaptersList("EM235").Select(c => c.Name));
         Assert.Equal(["Memory size 64", "Free memory 64", "Memory size", "Free memory"],
             Catalogue.GetChapterParameters("FileTransfer", "Basic", "Memory Status Registers").Select(p => p.ParameterName));
 
-        var pairs = Catalogue.GetAllViewParametersWithChapter("PM130P", "Basic").ToList();
-        Assert.Equal(10, pairs.Count);
+        var pairs = Catalogue.GetAllViewParametersWithChapter("PM130P", "TransformerCorrections").ToList();
+        Assert.Equal(12, pairs.Count);
         Assert.All(pairs, pair => Assert.Equal(pair.chapter.Name, pair.parameter.ChapterName));
-        Assert.Equal("PQoption", Catalogue.GetParameterType("EM235", "Basic", "PQ option"));
+        Assert.Equal("PQoption", Catalogue.GetParameterType("EM235", "GeneralSetup", "PQ option"));
+        pairs = Catalogue.GetAllViewParametersWithChapter("EM235", "GeneralSetup").ToList();
         Assert.Equal(["Basic Setup"], Catalogue.GetChaptersBelonging2Parameter("EM235", pairs[^1].parameter));
     }
 

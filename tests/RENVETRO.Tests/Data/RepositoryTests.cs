@@ -107,6 +107,26 @@ public sealed class RepositoryTests : IDisposable
     }
 
     [Fact]
+    public async Task DevicesAndGroupsMovedInTheTreeStayInTheirNewGroups()
+    {
+        var groups = Groups();
+        var site = await groups.CreateNewGroup("Site", 0);
+        var cabinet = await groups.CreateNewGroup("Cabinet", 0);
+        var devices = Devices();
+        var feeder = await devices.CreateNewDevice(site.Id, Tcp, "Feeder", CommunicationTypes.Tcp);
+
+        // As the tree keeps a move: the device through the device repository, the group through the group repository.
+        await devices.MoveDevice(feeder.Id, cabinet.Id);
+        (await groups.GetByIdAsync(cabinet.Id)).ParentGroup = await groups.GetByIdAsync(site.Id);
+        await groups.SaveAsync();
+        await Assert.ThrowsAsync<KeyNotFoundException>(() => devices.MoveDevice(feeder.Id, 999));
+
+        var moved = await Devices().GetByIdAsync(feeder.Id);
+        Assert.Equal(("Cabinet", "Site"), (moved.Group!.Name, moved.Group.ParentGroup!.Name));
+        Assert.Equal(2, (await Groups().GetAllAsync()).Count());
+    }
+
+    [Fact]
     public async Task ADeviceInAMissingGroupIsNotMade()
     {
         var error = await Assert.ThrowsAsync<DbUpdateException>(() => Devices().CreateNewDevice(42, Tcp, "Feeder", CommunicationTypes.Tcp));

@@ -82,7 +82,7 @@ public sealed class ModbusServiceTests : IDisposable
         _meter.SetWords(2001, 5); // energy decimal places beyond their range 0..3 (U5 then uses 3)
         var flagged = new List<(string, object)>();
         _provider.FetchedValueIsOutOfRange += (value, raw) => flagged.Add((value.ParameterName, raw));
-        var query = Catalogue.GetViewParameters("PM130P", "Basic").Concat([
+        var query = Catalogue.GetViewParameters("PM130P", "Basic").Concat(Catalogue.GetViewParameters("PM130P", "GeneralSetup")).Concat([
             Measurement("Voltage V1", "System.UInt16", 4000, 4000, "U1"), Measurement("Current I1", "System.UInt16", 4001, 4001, "U2"),
             Measurement("Total kW", "System.Int32", 4002, 4003, "U3"), Measurement("kWh import", "System.UInt32", 4004, 4005, "U5")]).ToList();
 
@@ -113,6 +113,19 @@ public sealed class ModbusServiceTests : IDisposable
         Assert.Equal([1205, 1], Held(2000, 2));
         Assert.Equal("120.5", data[0].Value);
         Assert.Equal(((ushort)4500, 2), await _provider.SetValues(_descriptor, [Value(Measurement("Unserved", "System.UInt16", 4500, 4500), "1")], Password("1234")));
+    }
+
+    [Fact]
+    public async Task ReadsAndWritesTheTransformerCorrections()
+    {
+        var query = Catalogue.GetViewParameters("PM130P", "TransformerCorrections").ToList();
+
+        var read = (await _provider.GetValues(_descriptor, query)).ToDictionary(v => v.ParameterName, v => v.Value);
+        Assert.Equal(("1.0012", "-0.03"), (read["Volts 1 Ratio Correction Factor"], read["Volts 1 Phase Angle Error"]));
+
+        Assert.Equal(((ushort)0, 0), await _provider.SetValues(_descriptor,
+            [Setting("Amps 3 Ratio Correction Factor", "0.9987"), Setting("Amps 3 Phase Angle Error", "-0.5")], Password("1234")));
+        Assert.Equal([9987, 65486], Held(2310, 2));
     }
 
     [Fact]

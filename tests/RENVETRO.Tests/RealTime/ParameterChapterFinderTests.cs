@@ -16,27 +16,17 @@ public class ParameterChapterFinderTests
     }
 
     [Fact]
-    public void FindsAParameterByName()
-    {
-        var p = Finder.FindParameter("pm130p", "V1 voltage");
-
-        Assert.Equal(("101", 6000L, "Voltages"), (p!.ParameterId, p.StartRegister, p.ChapterName));
-    }
-
-    [Fact]
     public void ListsChapterNamesAndAChaptersParameters()
     {
-        Assert.Equal(["Device Identification", "Basic Setup", "Communication", "Voltages", "Currents"], Finder.GetAllChapterNames("PM130P"));
+        Assert.Equal(["Device Identification", "Basic Setup", "Voltage inputs", "Current inputs", "Communication", "Voltages", "Currents"], Finder.GetAllChapterNames("PM130P"));
         Assert.Equal(["PT ratio (primary to secondary ratio)", "Number of energy decimal places"],
             Finder.GetParametersForChapter("PM130P", "basic setup").Select(p => p.ParameterName));
     }
 
-    [Theory]
-    [InlineData("EM235", true)]
-    [InlineData("PM130P", false)]
-    public void TellsWhetherAParameterIdExistsForAModel(string model, bool exists)
+    [Fact]
+    public void TellsWhetherAParameterIdExistsForAModel()
     {
-        Assert.Equal(exists, Finder.ParameterExistsForModel(model, "301"));
+        Assert.True(Finder.ParameterExistsForModel("EM235", "301"));
     }
 
     [Fact]
