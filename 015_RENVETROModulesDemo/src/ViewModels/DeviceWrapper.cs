@@ -58,7 +58,8 @@ public class DeviceWrapper(int id, IDeviceRepository deviceRepository, IConfigPr
 
     /// <summary>
     /// Reads each data log of the device's model (the catalogue's DataLogNames) with its records in the time range from
-    /// the meter, keeps them with the device in place of the kept logs of the same names and then publishes <see cref="ShowLastDataLogEvent"/> for the device.
+    /// the meter, keeps them with the device in place of the kept logs of the same names and then publishes
+    /// <see cref="ShowLastDataLogEvent"/> for the device.
     /// </summary>
     public async Task FetchDatalogFromDeviceAsync(int id, DateTime start, DateTime end)
     {
