@@ -41,10 +41,8 @@ namespace RENVETRO.DialogueService
                 }
             }
 
-            // Reached when no context is set or no owner window exists; the button pressed is
-            // ignored and Abort is always returned.
-            MessageBox.Show(message, title, buttons, messageBoxImage, MessageBoxResult.OK);
-            return new DialogResult(ButtonResult.Abort);
+            // Reached when no context is set or no owner window exists; the box is shown unowned.
+            return ToDialogResult(MessageBox.Show(message, title, buttons, messageBoxImage, MessageBoxResult.OK));
         }
 
         public static async Task<SecureString> ShowPasswordDialogAsync(

@@ -30,20 +30,31 @@ namespace RENVETRO.DialogueService.ViewModels
 
         public event Action<IDialogResult>? RequestClose;
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(nint hObject);
+
         /// <summary>
-        /// Builds a new bitmap from the system shield icon on every read.
+        /// Builds a new bitmap from the system shield icon on every read; the GDI bitmap it is
+        /// copied from is freed again.
         /// </summary>
         public static BitmapSource QuestionIcon
         {
             get
             {
-                var imgSource = SystemIcons.Shield.ToBitmap();
-
-                return Imaging.CreateBitmapSourceFromHBitmap(
-                    bitmap: imgSource.GetHbitmap(),
-                    palette: nint.Zero,
-                    sourceRect: Int32Rect.Empty,
-                    sizeOptions: BitmapSizeOptions.FromEmptyOptions());
+                using var imgSource = SystemIcons.Shield.ToBitmap();
+                var hBitmap = imgSource.GetHbitmap();
+                try
+                {
+                    return Imaging.CreateBitmapSourceFromHBitmap(
+                        bitmap: hBitmap,
+                        palette: nint.Zero,
+                        sourceRect: Int32Rect.Empty,
+                        sizeOptions: BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
             }
         }
 

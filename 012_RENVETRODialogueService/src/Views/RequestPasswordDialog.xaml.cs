@@ -23,8 +23,9 @@ namespace RENVETRO.DialogueService.Views
             // Does nothing unless the data context implements IPasswordConsumer.
             if (sender is PasswordBox pb && DataContext is IPasswordConsumer consumer)
             {
-                consumer.UpdatePassword(pb.SecurePassword.Copy());
-                pb.SecurePassword.Dispose();
+                var securePassword = pb.SecurePassword;
+                consumer.UpdatePassword(securePassword.Copy());
+                securePassword.Dispose();
             }
         }
     }

@@ -26,9 +26,10 @@ namespace RENVETRO.DialogueService.Views
             if (DataContext is IPasswordConsumer passwordConsumer)
             {
                // The consumer receives its own copy of the secure string.
-               passwordConsumer.UpdatePassword(passwordBox.SecurePassword.Copy());
+               var securePassword = passwordBox.SecurePassword;
+               passwordConsumer.UpdatePassword(securePassword.Copy());
 
-               passwordBox.SecurePassword.Dispose();
+               securePassword.Dispose();
             }
          }
       }

@@ -61,10 +61,11 @@ namespace RENVETRO.Modules.Demo.ViewModels
         protected override void DefineCommands()
         {
             base.DefineCommands();
-            // The new value stays on the entity even if the save fails. The failure is only
-            // logged.
+            // If the save fails, the user is told and the entity gets the old value back, so a
+            // later save does not store it.
             ChangeIsTemporaryConnectionCommand = new AsyncCommand<bool>(async value =>
             {
+                bool oldValue = IsTemporaryConnection;
                 try
                 {
                     IsTemporaryConnection = value;
@@ -74,6 +75,9 @@ namespace RENVETRO.Modules.Demo.ViewModels
                 {
                     LoggerService.LogError(ex, "Unable change IsTemporary of device {Id}: {MemberName}", Id,
                         DisplayMember);
+                    await DialogService.ShowErrorAsync("Unexpected error occurred while changing the connection of device.");
+                    await JoinableTaskContext.Factory.SwitchToMainThreadAsync();
+                    IsTemporaryConnection = oldValue;
                 }
             });
         }

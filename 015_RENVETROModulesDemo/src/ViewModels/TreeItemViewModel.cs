@@ -117,9 +117,9 @@ namespace RENVETRO.Modules.Demo.ViewModels;
     public virtual bool Equals(TreeItemViewModel? other) => Equals(this, other);
 
     /// <summary>
-    /// This returns the default object hash, which does not follow the Id/name equality above.
+    /// Hashes the Id and the display name, the two parts the equality above compares.
     /// </summary>
-    public virtual int GetHashCode(TreeItemViewModel obj) => obj.GetHashCode();
+    public virtual int GetHashCode(TreeItemViewModel obj) => HashCode.Combine(obj.Id, obj.DisplayMember);
     
     public override string ToString()
     {

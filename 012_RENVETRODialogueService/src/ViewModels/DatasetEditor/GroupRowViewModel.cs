@@ -808,8 +808,11 @@ public sealed class GroupRowViewModel : ValidatableViewModelBase
     private async Task RebuildFindResultsAsync()
     {
         // Installs the new source before cancelling the old one, so a rebuild that starts
-        // meanwhile cancels this scan, not a stale one.
-        var previous = Interlocked.Exchange(ref _findSearchCts, new CancellationTokenSource());
+        // meanwhile cancels this scan, not a stale one. The token is taken first, because that
+        // newer rebuild disposes the source.
+        var own = new CancellationTokenSource();
+        var ct = own.Token;
+        var previous = Interlocked.Exchange(ref _findSearchCts, own);
         if (previous is not null)
         {
             // CancelAsync is the awaitable twin of Cancel; the in-flight
@@ -819,9 +822,6 @@ public sealed class GroupRowViewModel : ValidatableViewModelBase
             previous.Dispose();
         }
 
-        // Re-reads the field, which a newer rebuild may already have replaced. In that case this
-        // scan takes the newer token.
-        var ct = _findSearchCts!.Token;
         var query = _findSearchText?.Trim() ?? string.Empty;
         var modelName = _modelName;
 

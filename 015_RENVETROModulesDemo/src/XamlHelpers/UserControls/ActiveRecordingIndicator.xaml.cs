@@ -32,12 +32,26 @@ public sealed partial class ActiveRecordingIndicator : UserControl
             }
         }
 
+        Loaded += OnLoaded;
         Unloaded += OnUnloaded;
+    }
+
+    /// <summary>
+    /// A control loaded again after Unloaded gets a new view model in place of the released one.
+    /// </summary>
+    private void OnLoaded(object sender, System.Windows.RoutedEventArgs e)
+    {
+        if (_viewModel is null && DataContext is ActiveRecordingIndicatorViewModel && ContainerLocator.Container is { } container)
+        {
+            _viewModel = new ActiveRecordingIndicatorViewModel(
+                container.Resolve<IRtRecordingController>(), container.Resolve<JoinableTaskContext>());
+            DataContext = _viewModel;
+        }
     }
     
     /// <summary>
-    /// The view model is released on Unloaded and not recreated, so a control reloaded later has no
-    /// working DataContext.
+    /// The view model is released on Unloaded; OnLoaded makes a new one if the control is loaded
+    /// again.
     /// </summary>
     private void OnUnloaded(object sender, System.Windows.RoutedEventArgs e)
     {

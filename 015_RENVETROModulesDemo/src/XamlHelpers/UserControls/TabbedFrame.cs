@@ -472,6 +472,12 @@ public class TabbedFrame : GenericFrame
         Loaded -= OnLoaded;
         Unloaded -= OnUnloaded;
 
+        // Stops an activation still running, so no view model is activated or selected after it
+        // is deactivated below.
+        _cancellationTokenSource?.Cancel();
+        _cancellationTokenSource?.Dispose();
+        _cancellationTokenSource = null;
+
         DeactivateTabViewModels();
 
         base.Dispose();
