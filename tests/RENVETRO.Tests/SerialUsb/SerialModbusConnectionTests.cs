@@ -145,6 +145,20 @@ public sealed class SerialModbusConnectionTests : IDisposable
             found.CommunicationParameters.PortName, found.CommunicationParameters.DeviceConnectionId));
     }
 
+    /// <summary>The scan's endpoints for a device id range up to 255, as DiscoverDevicesAsync passes the range.</summary>
+    [Fact]
+    public void ScanOfARangeEndingAt255Ends()
+    {
+        var endpoints = (IEnumerable<object>)typeof(SerialScannerProvider)
+            .GetMethod("GenerateEndpoints", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .Invoke(new SerialScannerProvider(), [new Utils.CommunicationParameters
+            {
+                PortName = PortName, BaudRate = BaudRates.B19200, DataFormat = DataFormats.EightN, Subnet = "254-255"
+            }])!;
+
+        Assert.Equal(2, endpoints.Take(3).Count());
+    }
+
     /// <summary>Port names from several sources, one of which fails, as GetExistingSerialPorts merges them.</summary>
     [Fact]
     public void PortNamesAreMergedTrimmedAndSortedByNumber()
