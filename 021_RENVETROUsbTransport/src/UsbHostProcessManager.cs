@@ -80,6 +80,8 @@ namespace RENVETRO.UsbTransport
                         $"{exeName} exited immediately with code {_hostProcess.ExitCode}. stderr: {stderr}");
                 }
 
+                // stderr is drained (and dropped) while the host runs, so a full pipe never blocks it.
+                _hostProcess.BeginErrorReadLine();
                 return _pipeName;
             }
         }
