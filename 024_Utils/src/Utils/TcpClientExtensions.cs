@@ -8,8 +8,8 @@ namespace Utils
     public static class TcpClientExtensions
     {
         /// <summary>
-        /// Timeout is in seconds; on timeout the client is disposed before TimeoutException is
-        /// thrown.
+        /// Timeout is in seconds; on timeout or cancellation the client is disposed before
+        /// TimeoutException or OperationCanceledException is thrown.
         /// </summary>
         public static async Task ConnectAsync(this TcpClient client,
             string host,
@@ -37,6 +37,7 @@ namespace Utils
             if (completedTask != connectTask)
             {
                 client.Dispose();
+                cancellationToken.ThrowIfCancellationRequested();
                 throw new TimeoutException($"Connection to {host}:{port} timed out after {timeout} seconds.");
             }
             // Awaiting again rethrows any connect failure.
