@@ -27,6 +27,7 @@ namespace RENVETRO.UsbTransport
         private readonly UsbPipeClient _client;
         private bool _lastKnownState;
         private bool _isDisposed;
+        private readonly object _pollLock = new object();
 
         /// <summary>
         /// Fired when the device connection state changes (connected → disconnected
@@ -80,29 +81,33 @@ namespace RENVETRO.UsbTransport
             if (_isDisposed)
                 return;
 
-            try
+            // Overlapping timer callbacks take turns, so each change of state is seen and reported once.
+            lock (_pollLock)
             {
-                bool currentState = _client.IsDeviceConnected();
+                try
+                {
+                    bool currentState = _client.IsDeviceConnected();
 
-                if (currentState != _lastKnownState)
-                {
-                    _lastKnownState = currentState;
-                    DeviceChanged?.Invoke(this, new UsbDeviceChangedEventArgs
+                    if (currentState != _lastKnownState)
                     {
-                        IsConnected = currentState,
-                    });
+                        _lastKnownState = currentState;
+                        DeviceChanged?.Invoke(this, new UsbDeviceChangedEventArgs
+                        {
+                            IsConnected = currentState,
+                        });
+                    }
                 }
-            }
-            catch
-            {
-                // Probe failed — transition to disconnected state
-                if (_lastKnownState)
+                catch
                 {
-                    _lastKnownState = false;
-                    DeviceChanged?.Invoke(this, new UsbDeviceChangedEventArgs
+                    // Probe failed — transition to disconnected state
+                    if (_lastKnownState)
                     {
-                        IsConnected = false,
-                    });
+                        _lastKnownState = false;
+                        DeviceChanged?.Invoke(this, new UsbDeviceChangedEventArgs
+                        {
+                            IsConnected = false,
+                        });
+                    }
                 }
             }
         }
