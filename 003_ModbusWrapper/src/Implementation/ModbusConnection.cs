@@ -33,10 +33,16 @@ namespace ModbusWrapper.Implementation {
 			var baudNum = Renvetro.Utils.SerialPortMapping.ConvertBaudRateToNumber(baudRate) ??
 			              throw new ModbusWrapperException($"BaudRate [{baudRate}] incorrect");
 			// The constructor only stores the settings. The port is opened by UpConnection, and if
-			// opening fails the exception propagates and no connection is returned.
+			// opening fails the half-built connection and its port are disposed, the exception
+			// propagates and no connection is returned.
 			var connection = new ModbusConnection(serialPortName, bits, parity, deviceId, rts, (BaudRates)baudRate!, loggingLevel);
 
-			connection.UpConnection(serialPortName, bits, parity, deviceId, rts, baudNum, timeout, loggingLevel);
+			try {
+				connection.UpConnection(serialPortName, bits, parity, deviceId, rts, baudNum, timeout, loggingLevel);
+			} catch {
+				connection.Dispose();
+				throw;
+			}
 			return connection;
 		}
 
@@ -71,8 +77,13 @@ namespace ModbusWrapper.Implementation {
 			}
 
 			var modbusConnection = new ModbusConnection(ip, strPort);
-			await modbusConnection.UpConnection(ip, strPort, deviceAddress, loggingLevel, timeout, token)
-				.ConfigureAwait(false);
+			try {
+				await modbusConnection.UpConnection(ip, strPort, deviceAddress, loggingLevel, timeout, token)
+					.ConfigureAwait(false);
+			} catch {
+				modbusConnection.Dispose();
+				throw;
+			}
 
 			return modbusConnection;
 		}
