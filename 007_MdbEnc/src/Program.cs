@@ -156,7 +156,7 @@ internal static class Program
         }
         OleDbConnection connection = new(connectionString);
 
-        OleDbCommand command = new(cmdText, connection);
+        using OleDbCommand command = new(cmdText, connection);
         try
         {
             connection.Open();

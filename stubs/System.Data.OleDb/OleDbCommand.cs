@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 namespace System.Data.OleDb;
 
 /// <summary>One statement run on an open <see cref="OleDbConnection"/>.</summary>
-public sealed partial class OleDbCommand(string cmdText, OleDbConnection connection)
+public sealed partial class OleDbCommand(string cmdText, OleDbConnection connection) : IDisposable
 {
     [GeneratedRegex(@"^\s*ALTER\s+DATABASE\s+PASSWORD\s+(\[[^\]]*\]|\S+)\s+(\[[^\]]*\]|\S+)\s*;?\s*$", RegexOptions.IgnoreCase)]
     private static partial Regex AlterPassword();
@@ -21,6 +21,9 @@ public sealed partial class OleDbCommand(string cmdText, OleDbConnection connect
         connection.ChangePassword(Password(match.Groups[1].Value), Password(match.Groups[2].Value));
         return 0;
     }
+
+    /// <summary>Holds nothing of its own to release; there as on the engine's command.</summary>
+    public void Dispose() { }
 
     private static string Password(string token) =>
         token.StartsWith('[') ? token[1..^1] : token.Equals("NULL", StringComparison.OrdinalIgnoreCase) ? "" : token;
