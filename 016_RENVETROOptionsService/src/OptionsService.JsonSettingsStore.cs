@@ -13,9 +13,9 @@ namespace RENVETRO.OptionsService;
 /// never per write.
 ///
 /// <para><b>No silent loss on corruption:</b> the defaults fallback is a last resort. FIRST restore <c>settings.json</c>
-/// from the latest GOOD backup via the shared <see cref="IBackupService"/> restore path. If no good backup exists — or the
-/// restore fails — preserve the corrupt file aside (rename <c>settings.json</c> →
-/// <c>settings.json.corrupt-&lt;timestamp&gt;</c>) and THEN fall back to in-memory defaults.</para>
+/// from the latest GOOD backup via the shared <see cref="IBackupService"/> restore path, with the corrupt file preserved
+/// aside (rename <c>settings.json</c> → <c>settings.json.corrupt-&lt;timestamp&gt;</c>) before the restore overwrites it. If
+/// no good backup exists — or the restore fails — preserve the file aside and THEN fall back to in-memory defaults.</para>
 ///
 /// <para><b>Downgrade guard:</b> <c>schemaVersion &gt; SettingsSchema.CurrentVersion</c> is refused loudly via
 /// <see cref="SettingsSchemaDowngradeException"/>, and this rule holds across the backup-recovery path too (no downgrade via
@@ -67,12 +67,12 @@ internal sealed class JsonSettingsStore : ISettingsStore
         {
             var doc = Load();
             // Per-device menu keys are served from the menuStates section as serialised JSON, so
-            // callers using plain option keys see the same data as GetMenuState.
-            if (TryGetMenuDeviceId(key, out var deviceId))
+            // callers using plain option keys see the same data as GetMenuState; a value that was not
+            // menu-state JSON is read back from the plain settings, where SetValue put it.
+            if (TryGetMenuDeviceId(key, out var deviceId) &&
+                doc.MenuStates.TryGetValue(deviceId.ToString(CultureInfo.InvariantCulture), out var state))
             {
-                return doc.MenuStates.TryGetValue(deviceId.ToString(CultureInfo.InvariantCulture), out var state)
-                    ? JsonSerializer.Serialize(state)
-                    : null;
+                return JsonSerializer.Serialize(state);
             }
             return doc.Settings.TryGetValue(key, out var v) ? v : null;
         }
@@ -86,6 +86,8 @@ internal sealed class JsonSettingsStore : ISettingsStore
             if (TryGetMenuDeviceId(key, out var deviceId))
             {
                 var id = deviceId.ToString(CultureInfo.InvariantCulture);
+                // Each write replaces what the key held before, in either section.
+                doc.Settings.Remove(key);
                 // An empty or null value deletes the device's menu state rather than storing an
                 // empty string.
                 if (string.IsNullOrEmpty(value))
@@ -101,7 +103,7 @@ internal sealed class JsonSettingsStore : ISettingsStore
                     try { state = JsonSerializer.Deserialize<DeviceMenuState>(value); }
                     catch (JsonException) { }
                     if (state is not null) doc.MenuStates[id] = state;
-                    else doc.Settings[key] = value;
+                    else { doc.MenuStates.Remove(id); doc.Settings[key] = value; }
                 }
             }
             else
@@ -231,9 +233,9 @@ internal sealed class JsonSettingsStore : ISettingsStore
     }
 
     /// <summary>
-    /// No-silent-loss recovery for a corrupt <c>settings.json</c>: FIRST try to restore from the latest GOOD backup; if that
-    /// yields no valid document, preserve the file aside (rename → .corrupt-&lt;timestamp&gt;) so the damage is investigable,
-    /// THEN fall back to in-memory defaults.
+    /// No-silent-loss recovery for a corrupt <c>settings.json</c>: FIRST try to restore from the latest GOOD backup, with the
+    /// corrupt file preserved aside (rename → .corrupt-&lt;timestamp&gt;) before the restore, so the damage is investigable; if
+    /// that yields no valid document, preserve the file aside, THEN fall back to in-memory defaults.
     /// </summary>
     private SettingsDocument RecoverFromCorruption(Exception cause)
     {
@@ -250,8 +252,9 @@ internal sealed class JsonSettingsStore : ISettingsStore
                 var latestGood = backupService.GetLatestGood(target);
                 if (latestGood is not null)
                 {
-                    // Restore overwrites the live settings path, so the recovered content is
-                    // re-read from disk below.
+                    // Restore overwrites the live settings path, so the corrupt file is set aside first
+                    // and the recovered content is re-read from disk below.
+                    PreserveCorruptFileAside();
                     var restored = backupService.Restore(latestGood, _settingsFilePath);
                     if (restored.Succeeded)
                     {
@@ -268,10 +271,15 @@ internal sealed class JsonSettingsStore : ISettingsStore
                                 latestGood.SnapshotFolderPath, recovered.SchemaVersion, SettingsSchema.CurrentVersion);
                             throw new SettingsSchemaDowngradeException(_settingsFilePath, recovered.SchemaVersion, SettingsSchema.CurrentVersion);
                         }
-                        // Given the check above, only a restored document at exactly
-                        // CurrentVersion is accepted; anything lower falls through to defaults.
-                        if (recovered is not null && recovered.SchemaVersion >= SettingsSchema.CurrentVersion)
+                        // A restored document from version 1 to CurrentVersion is accepted, an older one
+                        // after the same upgrade dispatch as the live file; anything lower falls through to defaults.
+                        if (recovered is not null && recovered.SchemaVersion >= 1)
                         {
+                            if (recovered.SchemaVersion < SettingsSchema.CurrentVersion)
+                            {
+                                using var restoredDoc = JsonDocument.Parse(json);
+                                recovered = SettingsSchema.UpgradeToCurrent(restoredDoc.RootElement, recovered.SchemaVersion, SerializerOptions);
+                            }
                             _logger.LogWarning("settings.json recovered from the latest GOOD P2 backup '{Folder}'.", latestGood.SnapshotFolderPath);
                             return recovered;
                         }
@@ -292,7 +300,7 @@ internal sealed class JsonSettingsStore : ISettingsStore
             _logger.LogError(restoreEx, "P2 settings recovery threw; falling back to defaults.");
         }
 
-        // Runs only once restore has failed, so a good restore never leaves an aside copy behind.
+        // Runs once restore has failed or was not tried; a file a failed restore wrote is set aside too.
         PreserveCorruptFileAside();
 
         _logger.LogWarning("settings.json could not be recovered; continuing with default settings. A fresh store will be written on the next SetOption.");
