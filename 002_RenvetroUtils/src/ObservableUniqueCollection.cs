@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 
 namespace Renvetro.Utils;
 
@@ -14,16 +15,16 @@ namespace Renvetro.Utils;
 public class ObservableUniqueCollection<T>: ObservableCollection<T>
 {
     /// <summary>
-    /// Adds the first instance of the item to the collection, ignoring subsequent adds.
+    /// Adds the first instance of the item to the collection, ignoring subsequent adds, through
+    /// Add and Insert alike.
     /// </summary>
-    /// <param name="item"></param>
-    public new void Add(T item)
+    protected override void InsertItem(int index, T item)
     {
         // The linear Contains check makes Add O(n). A duplicate is dropped without raising any
         // event.
         if(!Contains(item))
         {
-            base.Add(item);
+            base.InsertItem(index, item);
         }
         return;
     }
@@ -49,33 +50,39 @@ public class ObservableUniqueCollection<T>: ObservableCollection<T>
             }
 
             var newItems = new List<T>();
-            var startIndex = Count;
-            using(BlockReentrancy())
+            try
             {
-                foreach(var item in items)
+                using(BlockReentrancy())
                 {
-                    // Items added before a failure stay in the list, but no event is raised for
-                    // them.
-                    if(item == null)
+                    foreach(var item in items)
                     {
-                        throw new NullReferenceException();
-                    }
-                    else if(Contains(item))
-                    {
-                        throw new IndexOutOfRangeException("Collection already contains one or more provided items");
-                    }
+                        // Items added before a failure stay in the list; the events below are
+                        // raised for them too.
+                        if(item == null)
+                        {
+                            throw new NullReferenceException();
+                        }
+                        else if(Contains(item))
+                        {
+                            throw new IndexOutOfRangeException("Collection already contains one or more provided items");
+                        }
 
-                    // Adding through Items avoids one event per item. A single Add event with the
-                    // start index covers the whole batch.
-                    Items.Add(item);
-                    newItems.Add(item);
+                        // Adding through Items avoids one event per item. A single Reset covers
+                        // the whole batch, as list views accept no multi-item Add.
+                        Items.Add(item);
+                        newItems.Add(item);
+                    }
                 }
             }
-
-            // An empty input raises no event.
-            if(newItems.Count > 0)
+            finally
             {
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, newItems, startIndex));
+                // An empty input raises no event.
+                if(newItems.Count > 0)
+                {
+                    OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
+                    OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+                }
             }
         }
     }

@@ -174,13 +174,13 @@ public static class Tools
     /// </summary>
     /// <param name="value"></param>
     /// <returns></returns>
-    public static (ushort servicePackVersion, ushort majorVersion) Int2Version(string value)
+    public static (ushort majorVersion, ushort servicePackVersion) Int2Version(string value)
     {
         ushort low = 0;
         ushort high = 0;
 
         // Text outside 0-65535 is left as (0, 0). For example, "1203" gives major 12 and service
-        // pack 3. The tuple is returned as (major, service pack) despite its element names.
+        // pack 3.
         if(value is not null && ushort.TryParse(value, out var number))
         {
             low = (ushort)(number % 100);

@@ -1,3 +1,5 @@
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Net;
 using RENVETRO.DataModels.Config;
 using Renvetro.Utils;
@@ -66,6 +68,22 @@ public class UtilsTests
         Assert.Equal((ushort)1203, CommonTools.Version2Int(12, 3));
         Assert.Equal(((ushort)12, (ushort)3), CommonTools.Int2Version("1203"));
         Assert.Equal(((ushort)0, (ushort)0), CommonTools.Int2Version("70000"));
+        Assert.Equal(12, Renvetro.Utils.Tools.Int2Version("1203").majorVersion);
+    }
+
+    [Fact]
+    public void AUniqueCollectionStaysUniqueThroughItsBaseAndReportsARangeAsAReset()
+    {
+        var items = new Renvetro.Utils.ObservableUniqueCollection<string>();
+        var notices = new List<string>();
+        ((System.ComponentModel.INotifyPropertyChanged)items).PropertyChanged += (_, e) => notices.Add(e.PropertyName!);
+        items.CollectionChanged += (_, e) => notices.Add(e.Action.ToString());
+
+        items.AddRange(["a", "b"]);
+        ((Collection<string>)items).Add("a");
+
+        Assert.Equal(["a", "b"], items);
+        Assert.Equal(["Count", "Item[]", nameof(NotifyCollectionChangedAction.Reset)], notices);
     }
 
     [Fact]
