@@ -19,10 +19,9 @@ namespace RENVETRO.DataAccess;
 /// </summary>
 public class LogValueReuseInterceptor : SaveChangesInterceptor {
     /// <summary>
-    /// The callback is static, so constructing a second interceptor replaces the callback for every
-    /// existing instance.
+    /// Each interceptor reports to the callback it was constructed with.
     /// </summary>
-    private static Action<int> _onNewEntitiesAdded;
+    private readonly Action<int> _onNewEntitiesAdded;
     
     public LogValueReuseInterceptor(Action<int> onNewEntitiesAdded) {
         _onNewEntitiesAdded = onNewEntitiesAdded;
@@ -38,7 +37,7 @@ public class LogValueReuseInterceptor : SaveChangesInterceptor {
         return await base.SavingChangesAsync(eventData, result, cancellationToken);
     }
 
-    private static void HandleLogDuplicates(DbContext context) {
+    private void HandleLogDuplicates(DbContext context) {
         // The added LogValue entries are gathered here but not used afterwards.
         ImmutableArray<EntityEntry<LogValue>> added = context.ChangeTracker.Entries<LogValue>().Where(kv => kv.State == EntityState.Added).ToImmutableArray();
         // This count covers added entities of every type, not only LogValue.

@@ -33,7 +33,7 @@ public class ParameterReuseInterceptor : SaveChangesInterceptor
 		await Task.Run(() =>
 		{
 			var parameterEntries = context.ChangeTracker.Entries<Parameter>()
-				.Where(e => e.State == EntityState.Added).ToImmutableHashSet();
+				.Where(e => e.State == EntityState.Added).ToList();
 
 			if (parameterEntries == null)
 			{

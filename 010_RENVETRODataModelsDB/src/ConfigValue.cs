@@ -91,7 +91,7 @@ public class ConfigValue : DbBaseModel, IEquatable<ConfigValue>, IComparable<Con
     /// </summary>
     public void ParseScaledNumberBack(double ptRatio = 1)
     {
-        if (double.TryParse(Value, out var doubleValue) && TryParseScale(Parameter, out var scale, ptRatio))
+        if (double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var doubleValue) && TryParseScale(Parameter, out var scale, ptRatio))
         {
             var typeStr = Parameter?.ParameterValType
                           ?? throw new InvalidOperationException($"Parameter should have a type: {Parameter}");
@@ -108,12 +108,11 @@ public class ConfigValue : DbBaseModel, IEquatable<ConfigValue>, IComparable<Con
     public void ParseNumberAndScale(double ptRatio = 1d)
     {
         if (!string.IsNullOrEmpty(ParameterName)
-            && double.TryParse(Value, out var doubleValue)
+            && double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var doubleValue)
             && TryParseScale(Parameter, out var scale, ptRatio))
         {
-            // Written with the current culture while other methods parse with the invariant
-            // culture, so results can differ on machines with a comma decimal separator.
-            Value = (doubleValue * scale).ToString(CultureInfo.CurrentCulture);
+            // Written with the invariant culture, as the other methods parse it.
+            Value = (doubleValue * scale).ToString(CultureInfo.InvariantCulture);
         }
     }
 
@@ -124,7 +123,7 @@ public class ConfigValue : DbBaseModel, IEquatable<ConfigValue>, IComparable<Con
     public static bool TryParseScale(Parameter? parameter, out double scale, double ptRatio = 1d)
     {
         scale = 1;
-        if (double.TryParse(parameter?.Unit, out double intScale))
+        if (double.TryParse(parameter?.Unit, NumberStyles.Float, CultureInfo.InvariantCulture, out double intScale))
         {
             // Example: unit "1000" gives log 3, so scale is 1000; "1" gives log 0 and is rejected,
             // and "50" gives a fractional log and is rejected.

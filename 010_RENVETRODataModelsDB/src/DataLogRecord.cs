@@ -49,14 +49,14 @@ public class DataLogRecord : DbBaseModel, IEquatable<DataLogRecord>, IComparable
     [NotMapped]
     public HashSet<LogValue> StableFields
     {
-        // Reading either field set first unpacks the blob if that has not happened yet, so a
-        // record loaded from storage exposes its fields lazily.
+        // Reading or assigning either field set first unpacks the blob if that has not happened
+        // yet, so a record loaded from storage exposes its fields lazily and keeps an assigned set.
         get
         {
             LoadFromBlobIfNeeded();
             return _stableFields ?? (_stableFields = new HashSet<LogValue>());
         }
-        set { _stableFields = value; }
+        set { LoadFromBlobIfNeeded(); _stableFields = value; }
     }
 
     [NotMapped]
@@ -67,7 +67,7 @@ public class DataLogRecord : DbBaseModel, IEquatable<DataLogRecord>, IComparable
             LoadFromBlobIfNeeded();
             return _dynamicFields ?? (_dynamicFields = new HashSet<LogValue>());
         }
-        set { _dynamicFields = value; }
+        set { LoadFromBlobIfNeeded(); _dynamicFields = value; }
     }
 
     private HashSet<LogValue>? _stableFields;
@@ -104,8 +104,10 @@ public class DataLogRecord : DbBaseModel, IEquatable<DataLogRecord>, IComparable
             try
             {
                 // The blob is loaded first so that untouched fields already stored are written
-                // back rather than lost.
+                // back rather than lost; a blob that cannot be unpacked is kept, not overwritten.
                 LoadFromBlobIfNeeded();
+                if (!_blobLoaded && DataBlob is { Length: > 0 })
+                    throw new InvalidOperationException("The record's stored fields cannot be read");
                 var container = new DataBlobContainer
                 {
                     StableFields = [.. _stableFields ?? []],
@@ -115,7 +117,7 @@ public class DataLogRecord : DbBaseModel, IEquatable<DataLogRecord>, IComparable
             }
             catch (Exception)
             {
-                // ignored
+                throw;
             }
         }
     }
@@ -230,7 +232,7 @@ public class DataLogRecord : DbBaseModel, IEquatable<DataLogRecord>, IComparable
     private readonly object _lock = new();
 
     /// <summary>
-    /// A null on either side compares unequal, even when both are null.
+    /// Two nulls compare equal; a null and a record compare unequal.
     /// </summary>
     public static bool operator ==(DataLogRecord left, DataLogRecord right)
     {
@@ -282,7 +284,7 @@ public class DataLogRecord : DbBaseModel, IEquatable<DataLogRecord>, IComparable
     private static bool Equals(DataLogRecord? x, DataLogRecord? y)
     {
         if (x is null || y is null)
-            return false;
+            return x is null && y is null;
         if (ReferenceEquals(x, y))
             return true;
         return x.UnsafeEquals(y);

@@ -14,7 +14,7 @@ public class DbBaseModel : IEquatable<DbBaseModel>
 
     public virtual bool Equals(DbBaseModel? other)
     {
-        // Throws when other is null; only the identifier is compared.
-        return other!.Id == Id;
+        // A null is unequal; only the identifier is compared.
+        return other is not null && other.Id == Id;
     }
 }

@@ -48,7 +48,7 @@ namespace RENVETRO.DataModels.DB
             return $"[{Id}]\t{Name}\t" +
                    $"|\tGroup:\t{Group}\t" +
                    $"|\tModel:\t{Model}\t|\n\tConfig:" +
-                   $"{ConfigValue?.ToString()}"+ $"\t|\tData:\t{Data}";
+                   $"{string.Join(", ", ConfigValue ?? [])}"+ $"\t|\tData:\t{Data}";
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json.Serialization;
 using MessagePack;
@@ -156,7 +157,7 @@ namespace RENVETRO.DataModels.DB
         public virtual string? TypeName
         {
             get => DbType?.FullName;
-            set => DbType = Type.GetType(value!);
+            set => DbType = value is null ? null : Type.GetType(value);
         }
 
         /// <summary>
@@ -221,8 +222,8 @@ namespace RENVETRO.DataModels.DB
 
                 if (jsonElement.TryGetProperty("min", out var minElement)
                     && jsonElement.TryGetProperty("max", out var maxElement)
-                    && double.TryParse(minElement.ToString(), out var min)
-                    && double.TryParse(maxElement.ToString(), out var max))
+                    && double.TryParse(minElement.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var min)
+                    && double.TryParse(maxElement.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var max))
                 {
                     RangeMin = min;
                     RangeMax = max;

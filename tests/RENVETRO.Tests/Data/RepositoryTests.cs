@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Text.Json;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using RENVETRO.ConfigService;
@@ -200,6 +202,43 @@ public sealed class RepositoryTests : IDisposable
         port.Value = "503";
         Assert.Contains(port, device.ConfigValue!);
         Assert.True(device.ConfigValue!.Remove(port));
+    }
+
+    [Fact]
+    public void AParameterWithoutATypeIsReadFromJsonAndValuesScaleBothWaysUnderACommaCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        try
+        {
+            var parameter = JsonSerializer.Deserialize<Parameter>(
+                JsonSerializer.Serialize(new Parameter("Voltage", "System.UInt32", "Basic", null, "numeric", null, ReadWrite.ReadOnly, true, "U1", null, 1, 2, 0.5, 400)))!;
+            Assert.Equal((0.5, 400d), parameter.Range);
+
+            var value = new ConfigValue { Parameter = parameter, Value = "2305" };
+            value.ParseNumberAndScale();
+            Assert.Equal("230.5", value.Value);
+            Assert.True(value.ValidateNumericValueInRange());
+            value.ParseScaledNumberBack();
+            Assert.Equal("2305", value.Value);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
+    public void EachLogValueInterceptorReportsToItsOwnCallback()
+    {
+        var reports = new List<string>();
+        var first = new LogValueReuseInterceptor(_ => reports.Add("first"));
+        _ = new LogValueReuseInterceptor(_ => reports.Add("second"));
+        using var context = new DbContext(new DbContextOptionsBuilder().UseSqlite("Data Source=:memory:").AddInterceptors(first).Options);
+
+        context.SaveChanges();
+
+        Assert.Equal(["first"], reports);
     }
 
     [Fact]

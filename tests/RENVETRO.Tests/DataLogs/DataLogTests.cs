@@ -143,6 +143,30 @@ public sealed class DataLogTests : IDisposable
         Assert.Equal([0xFFFF, 0xFFFF], Held(44378, 2));
     }
 
+    [Fact]
+    public void AFieldSetAssignedToARecordReadFromItsBlobIsKept()
+    {
+        var stored = new DataLogRecord(new[] { "Record sequence number", "Record time", "Record time2", "Voltage" }.Select(name => new LogValue
+        {
+            Parameter = new Parameter(name, "System.UInt32", "Log", typeof(uint), "numeric", null, ReadWrite.ReadOnly, true, null, null, 1, 2, 0, 9),
+            Value = "1"
+        }));
+        stored.UpdateDataBlob();
+        var read = new DataLogRecord { DataBlob = stored.DataBlob };
+
+        read.StableFields = [];
+
+        Assert.Empty(read.StableFields);
+    }
+
+    [Fact]
+    public void TwoNullRecordsCompareEqual()
+    {
+        DataLogRecord? none = null;
+        Assert.True(none == null!);
+        Assert.False(none != null!);
+    }
+
     /// <summary>The program's options in a configuration file of their own.</summary>
     private sealed class FileOptions(string file) : OptionsProvider
     {
