@@ -44,8 +44,7 @@ namespace RENVETRO.ModbusService
 
         public async Task<IEnumerable<ConfigValue>> GetValues(CommunicationParameters cp, CommunicationTypes communicationType, IEnumerable<Parameter> queryList, CancellationToken token, bool finalize = true)
         {
-            if (token.IsCancellationRequested)
-                return null;
+            token.ThrowIfCancellationRequested();
 
             var descriptor = cp.ToDescriptor(communicationType);
             IModbusConnection? conn = null;
@@ -366,7 +365,7 @@ namespace RENVETRO.ModbusService
 
         public async Task<(ushort exceptionRegister, int exceptionCode)> SetValues(CommunicationParameters cp, CommunicationTypes communicationType, IEnumerable<ConfigValue> data, SecureString password, bool withAuthorization, bool finalize = true, CancellationToken token = default, int readTimeoutMs = 1000)
         {
-            if (token.IsCancellationRequested) return default;
+            token.ThrowIfCancellationRequested();
 
             // Resolve the connection descriptor once for all scaled writes.
             var descriptor = cp.ToDescriptor(communicationType);
@@ -477,10 +476,22 @@ namespace RENVETRO.ModbusService
                     if (finalize)
                     {
                         _loggingService.LogTrace("Authorization clearing from:\n" + Environment.StackTrace);
-                        await conn.CleanAuthorization().ConfigureAwait(false);
-                        ResetAndDispose(conn);
+                        try
+                        {
+                            await conn.CleanAuthorization().ConfigureAwait(false);
+                        }
+                        finally
+                        {
+                            ResetAndDispose(conn);
+                        }
                     }
                     // else: The final ResetAndDispose will be called in an upper level
+                }
+                else if (finalize)
+                {
+                    // A connection that closed during the write has no authorization left to clear
+                    // but is still disposed.
+                    ResetAndDispose(conn);
                 }
             }
 

@@ -160,6 +160,30 @@ public sealed class ModbusServiceTests : IDisposable
     }
 
     [Fact]
+    public async Task ACancelledTokenCancelsReadsAndWrites()
+    {
+        var cancelled = new CancellationToken(true);
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => _provider.GetNameAndSerialNumberAsync(_descriptor, cancelled));
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => _provider.SetValues(_descriptor, [Setting("Number of energy decimal places", "2")], Password("1234"), token: cancelled));
+    }
+
+    [Fact]
+    public async Task AWriteOnADroppedConnectionDisposesIt()
+    {
+        var dropping = new TcpListener(IPAddress.Loopback, 0); // takes one request, then hangs up
+        dropping.Start();
+        _ = Task.Run(async () => { using var client = await dropping.AcceptTcpClientAsync(); await client.GetStream().ReadAsync(new byte[260]); });
+        var descriptor = Descriptor(((IPEndPoint)dropping.LocalEndpoint).Port);
+        var conn = await _pool.CreateConnection(descriptor, default);
+
+        await Assert.ThrowsAnyAsync<Exception>(() => _provider.SetValues(descriptor, [Value(Measurement("Any", "System.UInt16", 4500, 4500), "1")], Password("1234"), withAuthorization: false));
+
+        Assert.Throws<InvalidOperationException>(() => conn!.GetReadTimeoutMs()); // its Modbus master is gone
+        dropping.Stop();
+    }
+
+    [Fact]
     public async Task ChecksThatAMeterIsReachableAndDropsItsConnection()
     {
         var reachability = new DeviceReachabilityService(_pool);
