@@ -39,7 +39,7 @@ public sealed class DeviceReachabilityService : IDeviceReachabilityService
             {
                 // Released with dispose false so the probe leaves the pooled connection open for
                 // other callers; only the reference it added is dropped.
-                _connectionPool.ReleaseConnection(descriptor, dispose: false);
+                _connectionPool.ReleaseConnection(conn, dispose: false);
             }
         }
     }

@@ -42,9 +42,9 @@ public interface IModbusConnectionPool : IDisposable
     /// Returns a connection to the pool. The connection may be disposed if the pool is full
     /// or if <paramref name="dispose"/> is true.
     /// </summary>
-    /// <param name="descriptor">Descriptor of the connection being released.</param>
+    /// <param name="connection">The connection AcquireConnection returned.</param>
     /// <param name="dispose">Force disposal rather than pooling.</param>
-    void ReleaseConnection(ConnectionDescriptor descriptor, bool dispose = false);
+    void ReleaseConnection(IModbusConnection connection, bool dispose = false);
 
     /// <summary>
     /// Checks whether a healthy pooled connection exists for the given descriptor

@@ -49,7 +49,8 @@ public sealed class ModbusConnectionPool : IModbusConnectionPool, IDisposable, I
     // the device descriptor, so two pooled connections that share a descriptor never share a count.
     private readonly Dictionary<IModbusConnection, int> _refCounts = new(ReferenceEqualityComparer.Instance);
     /// <summary>
-    /// Guards _refCounts only; _connections is a concurrent set and is changed outside this lock.
+    /// Guards _refCounts and every add to or removal from _connections; _connections is a concurrent
+    /// set, so lookups read it outside this lock.
     /// </summary>
     private readonly object _refLock = new();
 
@@ -83,7 +84,7 @@ public sealed class ModbusConnectionPool : IModbusConnectionPool, IDisposable, I
 
                 if (modbusConnection != null)
                 {
-                    _connections.Add(modbusConnection);
+                    modbusConnection = AddOrGetPooled(modbusConnection);
                 }
             }
             catch (System.Net.Sockets.SocketException e)
@@ -140,7 +141,7 @@ public sealed class ModbusConnectionPool : IModbusConnectionPool, IDisposable, I
 
             if (modbusConnection != null)
             {
-                _connections.Add(modbusConnection);
+                modbusConnection = AddOrGetPooled(modbusConnection);
             }
         }
         catch (System.Net.Sockets.SocketException e)
@@ -167,13 +168,15 @@ public sealed class ModbusConnectionPool : IModbusConnectionPool, IDisposable, I
     /// </summary>
     public async Task<IModbusConnection?> AcquireConnection(ConnectionDescriptor descriptor, CancellationToken token)
     {
-        // Ref counting happens after creation, so a connection evicted between these two steps can
-        // still be handed out with a count of one.
+        // Ref counting happens after creation; a connection evicted or disposed between these two
+        // steps is no longer pooled, so it is neither counted nor handed out.
         var modbusConnection = await CreateConnection(descriptor, token).ConfigureAwait(false);
         if (modbusConnection != null)
         {
             lock (_refLock)
             {
+                if (!IsPooled(modbusConnection))
+                    return null;
                 if (_refCounts.TryGetValue(modbusConnection, out int refs))
                 {
                     // checked makes an overflowing count throw instead of wrapping to a negative
@@ -196,11 +199,10 @@ public sealed class ModbusConnectionPool : IModbusConnectionPool, IDisposable, I
     /// If dispose=true and no more references, the connection is closed and removed.
     /// If dispose=false, the connection stays alive for future reuse.
     /// </summary>
-    public void ReleaseConnection(ConnectionDescriptor descriptor, bool dispose = false)
+    public void ReleaseConnection(IModbusConnection modbusConnection, bool dispose = false)
     {
-        // Looks the connection up by descriptor, so releasing after an eviction and recreation
-        // decrements the new connection's count.
-        var modbusConnection = _connections.FirstOrDefault(c => c.Equals(descriptor));
+        // Released by the instance acquired, so releasing a connection evicted meanwhile finds no
+        // count and leaves a recreated connection for the same device alone.
         if (modbusConnection == null)
             return;
 
@@ -248,6 +250,9 @@ public sealed class ModbusConnectionPool : IModbusConnectionPool, IDisposable, I
             // immediately.
             if (_refCounts.TryGetValue(conn, out int refs) && refs > 0)
                 return; // Has active references, don't force dispose
+            // Unpooled under the same lock as the check, so no acquire can count it before it is
+            // disposed.
+            Unpool(conn);
         }
 
         ForceDisposeConnection(conn);
@@ -339,6 +344,24 @@ public sealed class ModbusConnectionPool : IModbusConnectionPool, IDisposable, I
     }
 
     /// <summary>
+    /// Pools a newly created connection. When another caller pooled one for the same device meanwhile,
+    /// the new one is disposed and the pooled one returned, so a device never has two connections.
+    /// </summary>
+    private IModbusConnection AddOrGetPooled(IModbusConnection created)
+    {
+        IModbusConnection pooled;
+        lock (_refLock)
+        {
+            if (_connections.Add(created))
+                return created;
+            pooled = _connections.First(c => c.Equals(created));
+        }
+
+        created.Dispose();
+        return pooled;
+    }
+
+    /// <summary>
     /// Forcefully removes and disposes a connection from the pool.
     /// </summary>
     private void ForceDisposeConnection(IModbusConnection? conn)
@@ -348,13 +371,28 @@ public sealed class ModbusConnectionPool : IModbusConnectionPool, IDisposable, I
 
         lock (_refLock)
         {
-            // The count is dropped before disposal so no later acquire or release can act on a
-            // connection that is being closed.
+            // The count is dropped and the connection unpooled before disposal so no later acquire
+            // or release can act on a connection that is being closed.
             _refCounts.Remove(conn);
+            Unpool(conn);
         }
 
-        _connections.Remove(conn);
         conn.Dispose();
+    }
+
+    /// <summary>
+    /// True while this very instance is pooled; the set itself matches connections by device.
+    /// </summary>
+    private bool IsPooled(IModbusConnection conn) => _connections.Any(c => ReferenceEquals(c, conn));
+
+    /// <summary>
+    /// Removes this very instance from the pool, never another pooled connection to the same device.
+    /// Called under _refLock.
+    /// </summary>
+    private void Unpool(IModbusConnection conn)
+    {
+        if (IsPooled(conn))
+            _connections.Remove(conn);
     }
 
     /// <summary>

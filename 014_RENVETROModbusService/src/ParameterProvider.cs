@@ -147,7 +147,7 @@ namespace RENVETRO.ModbusService
                 }
                 else if (acquired)
                 {
-                    _connectionPool.ReleaseConnection(descriptor, false);
+                    _connectionPool.ReleaseConnection(conn!, false);
                 }
             }
         }

@@ -211,14 +211,29 @@ public sealed class ModbusServiceTests : IDisposable
         Assert.NotSame(first, otherDevice);
         Assert.Same(first, await _pool.CreateConnection(_descriptor.ToCommunicationParameters(), CommunicationTypes.Tcp, default));
         Assert.Equal(2, _pool.GetReferenceCount(_descriptor));
-        _pool.ReleaseConnection(_descriptor);
+        _pool.ReleaseConnection(first!);
         _pool.DisposeConnection(first!);
         Assert.False(first!.IsClosed);
-        _pool.ReleaseConnection(_descriptor, dispose: true);
+        _pool.ReleaseConnection(first, dispose: true);
 
         Assert.True(first.IsClosed);
         Assert.Equal(0, _pool.GetReferenceCount(_descriptor));
         Assert.NotSame(first, await _pool.CreateConnection(_descriptor, default));
         Assert.False(otherDevice!.IsClosed);
+    }
+
+    [Fact]
+    public async Task PoolGivesConcurrentCallersOneConnectionAndAReleaseAfterEvictionLeavesTheNewOne()
+    {
+        var both = await Task.WhenAll(_pool.AcquireConnection(_descriptor, default), _pool.AcquireConnection(_descriptor, default));
+        Assert.Same(both[0], both[1]);
+        Assert.Equal(2, _pool.GetReferenceCount(_descriptor));
+
+        _pool.EvictConnection(_descriptor);
+        var renewed = await _pool.AcquireConnection(_descriptor, default);
+        _pool.ReleaseConnection(both[0]!, dispose: true); // the evicted connection's holder
+
+        Assert.False(renewed!.IsClosed);
+        Assert.Equal(1, _pool.GetReferenceCount(_descriptor));
     }
 }
