@@ -101,24 +101,17 @@ public class DataLogRecord : DbBaseModel, IEquatable<DataLogRecord>, IComparable
     {
         lock (_lock)
         {
-            try
+            // The blob is loaded first so that untouched fields already stored are written
+            // back rather than lost; a blob that cannot be unpacked is kept, not overwritten.
+            LoadFromBlobIfNeeded();
+            if (!_blobLoaded && DataBlob is { Length: > 0 })
+                throw new InvalidOperationException("The record's stored fields cannot be read");
+            var container = new DataBlobContainer
             {
-                // The blob is loaded first so that untouched fields already stored are written
-                // back rather than lost; a blob that cannot be unpacked is kept, not overwritten.
-                LoadFromBlobIfNeeded();
-                if (!_blobLoaded && DataBlob is { Length: > 0 })
-                    throw new InvalidOperationException("The record's stored fields cannot be read");
-                var container = new DataBlobContainer
-                {
-                    StableFields = [.. _stableFields ?? []],
-                    DynamicFields = [.. _dynamicFields ?? []]
-                };
-                DataBlob = MessagePackSerializer.Serialize(container);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+                StableFields = [.. _stableFields ?? []],
+                DynamicFields = [.. _dynamicFields ?? []]
+            };
+            DataBlob = MessagePackSerializer.Serialize(container);
         }
     }
 
