@@ -120,6 +120,8 @@ namespace RENVETRO.Modules.Demo.ViewModels;
     /// Hashes the Id and the display name, the two parts the equality above compares.
     /// </summary>
     public virtual int GetHashCode(TreeItemViewModel obj) => HashCode.Combine(obj.Id, obj.DisplayMember);
+
+    public override int GetHashCode() => GetHashCode(this);
     
     public override string ToString()
     {

@@ -151,6 +151,8 @@ namespace RENVETRO.Modules.Demo.ViewModels
 
         public virtual int GetHashCode(TreeItemViewModelBase obj) => HashCode.Combine(obj.GetType(), obj.Id, obj.DisplayMember);
 
+        public override int GetHashCode() => GetHashCode(this);
+
         public override string ToString() => Id + " " + DisplayMember;
 
         public virtual Task RemoveSelfAsync()
