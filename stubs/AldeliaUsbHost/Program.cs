@@ -1,4 +1,4 @@
-// USB host stand-in: plays AldeliaUsbHost.exe, the program RENVETRO's USB transport (021) starts to reach an
+// USB host stand-in: plays AldeliaUsbHost.exe, the program RENVETRO's USB transport (RENVETRO.UsbTransport) starts to reach an
 // ALDELIA meter over USB, with the meter stand-in's registers behind it as the one attached meter.
 //
 // Start (RENVETRO does this itself, from the folder it runs in): AldeliaUsbHost.exe \\.\pipe\<name>
@@ -9,7 +9,7 @@
 //   PM130P.registers beside the program (format: stubs/MeterStandIn/Program.cs). The meter is attached as USB
 //   product 0x0010 of vendor 0x1204 and answers Modbus RTU as unit 1.
 //
-// Pipe protocol (as the client in 021 speaks it), each message [u32 LE length][tag][seq][payload], length = 2 +
+// Pipe protocol (as the client in RENVETRO.UsbTransport speaks it), each message [u32 LE length][tag][seq][payload], length = 2 +
 // payload, answered once with the request's seq: 0x81 OK [u32 LE status][data] or 0x82 ERROR [u32 LE status].
 //   0x01 INIT [u16 vid][u16 pid]: status 0 when the meter matches (pid 0 = any product), else non-zero
 //   0x02 WRITE [u32 pipe][Modbus RTU request]: the meter handles it; data [u32 bytes written]

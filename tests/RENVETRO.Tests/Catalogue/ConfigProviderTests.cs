@@ -5,7 +5,7 @@ namespace RENVETRO.Tests.Catalogue;
 
 public class ConfigProviderTests
 {
-    // The catalogue file shipped with 008, copied beside the test assembly.
+    // The catalogue file shipped with RENVETRO.ConfigService, copied beside the test assembly.
     private static readonly ConfigProvider Catalogue = new();
 
     [Fact]

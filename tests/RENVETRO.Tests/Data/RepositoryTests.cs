@@ -14,7 +14,7 @@ namespace RENVETRO.Tests.Data;
 
 /// <summary>
 /// The repositories as the desktop program makes them (App.RegisterTypes): each on a context of its own on the DataSource
-/// file, the device repository finding groups on its context, the catalogue of 008; the schema made as at start. DbAccess
+/// file, the device repository finding groups on its context, the catalogue of RENVETRO.ConfigService; the schema made as at start. DbAccess
 /// keeps the path in a static field, so these tests stay in one class (run one after another).
 /// </summary>
 public sealed class RepositoryTests : IDisposable

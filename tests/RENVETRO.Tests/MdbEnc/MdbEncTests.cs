@@ -22,7 +22,7 @@ public sealed class MdbEncTests : IDisposable
     private static string Header(string path) => File.ReadLines(path).First();
 
     private static readonly string ToolFolder =
-        Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../007_MdbEnc/bin/Release/net10.0"));
+        Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../MdbEnc/bin/Release/net10.0"));
 
     private static (int Code, string Output) Run(params string[] args)
     {

@@ -5,7 +5,7 @@ namespace RENVETRO.Tests.RealTime;
 
 public class ParameterChapterFinderTests
 {
-    // The finder as the desktop program joins it: over the catalogue file shipped with 008.
+    // The finder as the desktop program joins it: over the catalogue file shipped with RENVETRO.ConfigService.
     private static readonly ParameterChapterFinder Finder = new(new ConfigProvider());
 
     [Fact]
