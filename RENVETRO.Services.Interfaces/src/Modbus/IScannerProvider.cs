@@ -22,7 +22,7 @@ public interface IScannerProvider
     event Action<(uint endpointsElaborated, uint endpointCount)> ProgressTimerTick;
     void StopScan();
 
-    Task<string> GetModelNameFromDevice(CommunicationParameters tcpAddress);
+    Task<string> GetModelNameFromDevice(CommunicationParameters commParams);
 
     Task DiscoverDevices(CommunicationParameters commParams, byte startId, byte endId, byte? attempts,bool extendedSearch);
 }

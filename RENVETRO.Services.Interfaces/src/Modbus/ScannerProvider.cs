@@ -30,7 +30,7 @@ public abstract class ScannerProvider : IScannerProvider
     public event Action ScanCalledToStop;
     public event Action<(uint endpointsElaborated, uint endpointCount)> ProgressTimerTick;
 
-    protected ScannerProvider(IModbusProvider modbusProvider, IConfigProvider configService, IOptionsProvider b)
+    protected ScannerProvider(IModbusProvider modbusProvider, IConfigProvider configService, IOptionsProvider optionsProvider)
     {
         _modbusProvider = modbusProvider;
         _configService = configService;
@@ -64,7 +64,7 @@ public abstract class ScannerProvider : IScannerProvider
         ScanCalledToStop?.Invoke();
     }
 
-    public abstract Task<string> GetModelNameFromDevice(CommunicationParameters tcpAddress);
+    public abstract Task<string> GetModelNameFromDevice(CommunicationParameters commParams);
 
     public abstract Task DiscoverDevices(CommunicationParameters commParams, byte startId, byte endId, byte? attempts, bool extendedSearch);
 
