@@ -31,7 +31,7 @@ public sealed class UploadFirmwareContext : IDisposable
 
     public string? ErrorMessage { get; set; }
 
-    // Stamped by LTHandler in its first half; read by UploadFirmwareCommandHandler to
+    // Stamped by the handler in its first half; read by UploadFirmwareCommandHandler to
     // route to the matching alert.
     public string? Reason { get; set; }
 

@@ -65,16 +65,16 @@ public static class CommunicationParametersBridge
     /// The timeout is divided back to seconds with integer division, so 2500 ms comes back as 2 and
     /// the round trip loses the remainder.
     /// </summary>
-    public static CommunicationParameters ToCommunicationParameters(this ConnectionDescriptor d) =>
-        d.Transport switch
+    public static CommunicationParameters ToCommunicationParameters(this ConnectionDescriptor descriptor) =>
+        descriptor.Transport switch
         {
             TcpTransportConfig tcp => new CommunicationParameters
             {
                 TcpAddress = tcp.Address,
                 Port = tcp.Port.ToString(),
-                DeviceConnectionId = d.DeviceId,
-                ReceiveTimeout = d.TimeoutMs / 1000,
-                ModelName = d.ModelName
+                DeviceConnectionId = descriptor.DeviceId,
+                ReceiveTimeout = descriptor.TimeoutMs / 1000,
+                ModelName = descriptor.ModelName
             },
             SerialTransportConfig serial => new CommunicationParameters
             {
@@ -83,16 +83,16 @@ public static class CommunicationParametersBridge
                 DataFormat = serial.DataFormat,
                 CtsMode = serial.CtsMode,
                 RtsMode = serial.RtsMode,
-                DeviceConnectionId = d.DeviceId,
-                ReceiveTimeout = d.TimeoutMs / 1000,
-                ModelName = d.ModelName
+                DeviceConnectionId = descriptor.DeviceId,
+                ReceiveTimeout = descriptor.TimeoutMs / 1000,
+                ModelName = descriptor.ModelName
             },
             UsbTransportConfig usb => new CommunicationParameters
             {
                 UsbProductId = usb.ProductId,
-                DeviceConnectionId = d.DeviceId,
-                ReceiveTimeout = d.TimeoutMs / 1000,
-                ModelName = d.ModelName
+                DeviceConnectionId = descriptor.DeviceId,
+                ReceiveTimeout = descriptor.TimeoutMs / 1000,
+                ModelName = descriptor.ModelName
             },
             _ => throw new InvalidOperationException()
         };

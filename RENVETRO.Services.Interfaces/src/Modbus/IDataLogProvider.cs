@@ -36,7 +36,7 @@ public interface IDataLogProvider
     /// </summary>
     Task<DateTime?> GetRecordTimestampAsync(ConnectionDescriptor descriptor, string dataLogNumber, ushort sequenceNumber, ushort sectionNumber);
 
-    (string dataLogOFfset, string dataLogLength, string dataLogChangePosition, string dataLogInstructions, string dataLogReset, string active, string arFileNumber) GetFileOperationIndexes(ConnectionDescriptor descriptor);
+    (string dataLogOffset, string dataLogLength, string dataLogChangePosition, string dataLogInstructions, string dataLogReset, string active, string arFileNumber) GetFileOperationIndexes(ConnectionDescriptor descriptor);
 
     /// <summary>
     /// Writes the log setup to the device, so it needs the authorization password.
