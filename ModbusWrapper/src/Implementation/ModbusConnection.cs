@@ -261,25 +261,25 @@ namespace ModbusWrapper.Implementation {
 			var finishRegister = (ushort)(Tools.GetRegisterFromPointId<T>(finishPointId) - 1 +
 			                              Tools.GetNumberOfWordsInValue<T>());
 
-			var registers = await this.ReadValuesAsync<T>(startRegister, finishRegister).ConfigureAwait(false);
+			var values = await this.ReadValuesAsync<T>(startRegister, finishRegister).ConfigureAwait(false);
 
 			// Every value is rendered with ToString(), which uses the current culture.
-			return registers.Select(r => r.ToString()).ToArray();
+			return values.Select(r => r.ToString()).ToArray();
 		}
 
 		async Task<string[]> IModbusConnectionStr.ReadValuesAsync<T>(ushort startRegister, ushort finishRegister) {
-			var registers = await this.ReadValuesAsync<T>(startRegister, finishRegister).ConfigureAwait(false);
-			return registers.Select(r => r.ToString()).ToArray();
+			var values = await this.ReadValuesAsync<T>(startRegister, finishRegister).ConfigureAwait(false);
+			return values.Select(r => r.ToString()).ToArray();
 		}
 
 		async Task<string> IModbusConnectionStr.ReadValueAsync<T>(int pointId) {
-			var register = await this.ReadValueAsync<T>(pointId).ConfigureAwait(false);
-			return register.ToString();
+			var value = await this.ReadValueAsync<T>(pointId).ConfigureAwait(false);
+			return value.ToString();
 		}
 
 		async Task<string> IModbusConnectionStr.ReadValueAsync<T>(ushort givenRegister) {
-			var register = await this.ReadValueAsync<T>(givenRegister).ConfigureAwait(false);
-			return register.ToString();
+			var value = await this.ReadValueAsync<T>(givenRegister).ConfigureAwait(false);
+			return value.ToString();
 		}
 
 		async Task<string> IModbusConnectionStr.ReadPackedDateAsync(int pointId, string format) {
@@ -300,8 +300,8 @@ namespace ModbusWrapper.Implementation {
 		}
 
 		async Task<string> IModbusConnectionStr.ReadFloatAsync<T>(int pointId, double factor) {
-			var float32 = await this.ReadFloatAsync<T>(pointId, factor).ConfigureAwait(false);
-			return float32.ToString(CultureInfo.InvariantCulture);
+			var value = await this.ReadFloatAsync<T>(pointId, factor).ConfigureAwait(false);
+			return value.ToString(CultureInfo.InvariantCulture);
 		}
 	}
 }

@@ -43,14 +43,14 @@ namespace ModbusWrapper.Implementation {
 					// called again. Every exception is swallowed, so a failed lock is not
 					// reported.
 					SetAuthorization(_authRegister, -1);
-					await this.WriteValueAsync((ushort)_authRegister, _authorization).ConfigureAwait(false);
+					await this.WriteValueAsync(_authRegister, _password).ConfigureAwait(false);
 				}
 			}
 			catch {
 			}
 		}
 
-		private int _authorization = -1;
+		private int _password = -1;
 
 		protected NModbusHelper _modbusHelper;
 		private ushort _authRegister;
@@ -86,14 +86,14 @@ namespace ModbusWrapper.Implementation {
 			var rawValues = await this.ReadHoldingRegistersAsync(startRegister, finishRegister).ConfigureAwait(false);
 			var skip = Tools.GetNumberOfWordsInValue<T>();
 			var list = new List<T>();
-			var cp = 0;
+			var offset = 0;
 			// The raw words are cut into chunks of the value's word count. If the range is not a
 			// whole multiple, the last chunk is short, and StackWords then has fewer bytes than
 			// the type needs.
-			while (cp < rawValues.Length) {
-				var item = this.StackWords<T>(rawValues.Skip(cp).Take(skip).ToArray());
+			while (offset < rawValues.Length) {
+				var item = this.StackWords<T>(rawValues.Skip(offset).Take(skip).ToArray());
 				list.Add(item);
-				cp += skip;
+				offset += skip;
 			}
 
 			return list.ToArray();
@@ -248,31 +248,31 @@ namespace ModbusWrapper.Implementation {
 				await TryAuthorize().ConfigureAwait(false);
 			}
 
-			ushort[] val;
+			ushort[] registers;
 			switch (Type.GetTypeCode(typeof(T))) {
 				case TypeCode.UInt16:
-					val = GetRegistersArray(BitConverter.GetBytes((ushort)(object)value));
+					registers = GetRegistersArray(BitConverter.GetBytes((ushort)(object)value));
 					break;
 				case TypeCode.UInt32:
-					val = GetRegistersArray(BitConverter.GetBytes((uint)(object)value));
+					registers = GetRegistersArray(BitConverter.GetBytes((uint)(object)value));
 					break;
 				case TypeCode.UInt64:
-					val = GetRegistersArray(BitConverter.GetBytes((ulong)(object)value));
+					registers = GetRegistersArray(BitConverter.GetBytes((ulong)(object)value));
 					break;
 				case TypeCode.Int16:
-					val = GetRegistersArray(BitConverter.GetBytes((short)(object)value));
+					registers = GetRegistersArray(BitConverter.GetBytes((short)(object)value));
 					break;
 				case TypeCode.Int32:
-					val = GetRegistersArray(BitConverter.GetBytes((int)(object)value));
+					registers = GetRegistersArray(BitConverter.GetBytes((int)(object)value));
 					break;
 				case TypeCode.Int64:
-					val = GetRegistersArray(BitConverter.GetBytes((long)(object)value));
+					registers = GetRegistersArray(BitConverter.GetBytes((long)(object)value));
 					break;
 				default:
 					throw new TypeLoadException("Incorrect integral numeric type.");
 			}
 
-			await ModbusHelper.WriteMultipleRegistersAsync(_deviceAddress, startRegister, val.ToArray()).ConfigureAwait(false);
+			await ModbusHelper.WriteMultipleRegistersAsync(_deviceAddress, startRegister, registers).ConfigureAwait(false);
 		}
 
 		/// <summary>
@@ -317,21 +317,21 @@ namespace ModbusWrapper.Implementation {
 		/// </summary>
 		/// <typeparam name="T"></typeparam>
 		/// <param name="startRegister">The start register.</param>
-		/// <param name="val">The value.</param>
-		public async Task WriteValuesAsync<T>(ushort startRegister, IEnumerable<T> val)
+		/// <param name="values">The values.</param>
+		public async Task WriteValuesAsync<T>(ushort startRegister, IEnumerable<T> values)
 			where T : struct, IComparable, IFormattable, IConvertible, IComparable<T>, IEquatable<T> {
-			var value = val.ToArray();
+			var valueArray = values.ToArray();
 
 			// Buffer.ByteLength and BlockCopy accept only arrays of primitive types. The values
 			// are copied in memory order, so each multi-word value is sent low word first,
 			// matching StackWords on read.
-			var localSize = Buffer.ByteLength(value);
-			var data = new byte[localSize];
-			Buffer.BlockCopy(value, 0, data, 0, localSize);
+			var byteCount = Buffer.ByteLength(valueArray);
+			var data = new byte[byteCount];
+			Buffer.BlockCopy(valueArray, 0, data, 0, byteCount);
 
-			var val2 = GetRegistersArray(data);
+			var registers = GetRegistersArray(data);
 
-			await ModbusHelper.WriteMultipleRegistersAsync(_deviceAddress, startRegister, val2).ConfigureAwait(false);
+			await ModbusHelper.WriteMultipleRegistersAsync(_deviceAddress, startRegister, registers).ConfigureAwait(false);
 		}
 
 		/// <summary>
@@ -404,17 +404,17 @@ namespace ModbusWrapper.Implementation {
 		}
 
 		public void SetAuthorization(ushort reg, int password) {
-			_authorization = password;
+			_password = password;
 			_authRegister = reg;
 		}
 
 		public async Task TryAuthorize() {
-			// The device is read only when a password is stored. With _authorization at -1 the &&
+			// The device is read only when a password is stored. With _password at -1 the &&
 			// short-circuits and no Modbus request is sent at all.
-			var isWriteAuthorization = _authorization != -1 && await this.ReadValueAsync<int>(_authRegister).ConfigureAwait(false) == -1;
+			var isWriteAuthorization = _password != -1 && await this.ReadValueAsync<int>(_authRegister).ConfigureAwait(false) == -1;
 
 			if (isWriteAuthorization) {
-				await this.WriteValueAsync(_authRegister, _authorization).ConfigureAwait(false);
+				await this.WriteValueAsync(_authRegister, _password).ConfigureAwait(false);
 			}
 		}
 
