@@ -31,7 +31,7 @@ public class DataLogProvider
     /// </summary>
     private const ushort DeleteFileInstruction = 1;
 
-    private const ushort AuthorizationRegister = 44378;
+    internal const ushort AuthorizationRegister = 44378;
 
     private readonly IConfigProvider _configService;
     private readonly ILogger _loggingService;

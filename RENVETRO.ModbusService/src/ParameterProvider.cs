@@ -77,7 +77,7 @@ namespace RENVETRO.ModbusService
                     if (item.registerId == 0)
                     {
                         long? startReg = queryList.FirstOrDefault()?.StartRegister;
-                        throw new ModbusWrapperException((Exception?)null, checked((ushort)startReg!.Value), 1);
+                        throw new ModbusWrapperException(null, checked((ushort)startReg!.Value), 1);
                     }
                     polledValuesList.Add(item);
                 }
@@ -293,7 +293,7 @@ namespace RENVETRO.ModbusService
                     // within requestSize registers and no forbidden register lies between
                     // rangeStart and it. Example with requestSize 120: rangeStart 100 keeps
                     // registers up to 219; register 220 opens a new group.
-                    if (((int)reg) - rangeStart + 1 <= requestSize &&
+                    if (reg - rangeStart + 1 <= requestSize &&
                         forbiddenSet?.Any(forbiddenReg => rangeStart <= forbiddenReg && forbiddenReg <= reg) != true)
                     {
                         return groupKey;
@@ -426,12 +426,10 @@ namespace RENVETRO.ModbusService
                 // Authorize if needed
                 if (withAuthorization)
                 {
-                    int password_i;
-                    if (SecureToInt(password) is int pswd)
+                    if (SecureToInt(password) is int passwordValue)
                     {
-                        password_i = pswd;
                         _loggingService.LogTrace("Trying to authorize from:\n" + Environment.StackTrace);
-                        conn.SetAuthorization(44378, password_i);
+                        conn.SetAuthorization(DataLogProvider.AuthorizationRegister, passwordValue);
                         if (await conn.TryAuthorizeAndVerifyAsync().ConfigureAwait(false) == false)
                         {
                             throw new SecurityException("Incorrect password.");
@@ -509,7 +507,7 @@ namespace RENVETRO.ModbusService
             // 10, 10, 10, 17, so 10 to 12 form one run and 20 another.
             return filteredData.OrderBy(p => p.Parameter?.StartRegister)
                 // Register each parameter's full StartRegister..EndRegister span
-                .SelectMany(ConfigValue => Enumerable.Range((int)ConfigValue.Parameter.StartRegister!.Value, (int)(ConfigValue.Parameter.EndRegister!.Value - ConfigValue.Parameter.StartRegister!.Value + 1L)))
+                .SelectMany(configValue => Enumerable.Range((int)configValue.Parameter.StartRegister!.Value, (int)(configValue.Parameter.EndRegister!.Value - configValue.Parameter.StartRegister!.Value + 1L)))
                 .Select(reg => checked((ushort)reg))
                 .Select((register, index) => new { register, index })
                 .GroupBy(x => x.register - x.index, x => x.register)

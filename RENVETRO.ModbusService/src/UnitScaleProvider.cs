@@ -263,7 +263,7 @@ public sealed class UnitScaleProvider : IUnitScaleProvider
             }
 
             // Fallback: no valid scale — return raw value (unscaled)
-            return (double)ptRaw;
+            return ptRaw;
         }
         catch (ModbusWrapperException)
         {
@@ -310,7 +310,7 @@ public sealed class UnitScaleProvider : IUnitScaleProvider
                 token).ConfigureAwait(false);
 
             // Clamps to 0..3; Max with 0 has no effect on an unsigned value.
-            return Math.Max((ushort)0, (ushort)Math.Min((ushort)3, raw));
+            return Math.Max((ushort)0, Math.Min((ushort)3, raw));
         }
         catch (ModbusWrapperException)
         {

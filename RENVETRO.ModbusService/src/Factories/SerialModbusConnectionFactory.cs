@@ -26,7 +26,7 @@ internal sealed class SerialModbusConnectionFactory : IModbusConnectionFactory
                 ModbusMapParser.ParseParityFromDataFormat(cfg.DataFormat),
                 descriptor.DeviceId,
                 cfg.RtsMode,
-                (int)(descriptor.TimeoutMs / 1000),
+                (int)(descriptor.TimeoutMs / SerialConstants.TimeoutMultiplierMs),
                 NModbusLoggingLevel.None
             ));
     }
