@@ -331,7 +331,7 @@ public sealed partial class SerialScannerProvider : NewScannerProvider, ISerialS
 
         // Enum values are listed once each, with the preferred format moved to the front so it is
         // tried first.
-        return [popularFormat, .. Enum.GetValues<DataFormats>().Cast<DataFormats>().Where(x => x != popularFormat)];
+        return [popularFormat, .. Enum.GetValues<DataFormats>().Where(x => x != popularFormat)];
     }
     // ── (start, end) inclusive ─────────────────────────────────────────────────
 
