@@ -8,13 +8,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Utils;
 using ModbusWrapper.Utils;
-using System.Diagnostics.CodeAnalysis;
 using ModbusWrapper.Implementation;
 using ModbusWrapper.Abstractions;
 
 namespace RENVETRO.TcpTransport
 {
-    [SuppressMessage("ReSharper", " ")]
     public sealed class TcpModbusConnection : ModbusConnectionBase, IModbusConnectionStr, System.IDisposable
     {
         public override bool Equals(object obj)
@@ -184,7 +182,7 @@ namespace RENVETRO.TcpTransport
             // rawLo only shortens the divisor and is not subtracted from rawData, so results match
             // a full linear map only when rawLo is 0. rawHi equal to rawLo divides by zero, giving
             // infinity or NaN rather than throwing.
-            return (double)rawData * ((engHi * (double)pt) - engLo) / (rawHi - rawLo) + (double)engLo;
+            return rawData * ((engHi * pt) - engLo) / (rawHi - rawLo) + engLo;
         }
 
         /// <summary>
@@ -192,7 +190,7 @@ namespace RENVETRO.TcpTransport
         /// </summary>
         public static double Scale16(short rawData, double engHi = 828f, int pt = 1, int engLo = 0, double rawHi = 9999f, int rawLo = 0)
         {
-            return (double)rawData * ((engHi * (double)pt) - engLo) / (rawHi - rawLo) + (double)engLo;
+            return rawData * ((engHi * pt) - engLo) / (rawHi - rawLo) + engLo;
         }
         #endregion
 
@@ -254,8 +252,8 @@ namespace RENVETRO.TcpTransport
 
         async Task<string[]> IModbusConnectionStr.ReadValuesAsync<T>(ushort startRegister, ushort finishRegister)
         {
-            var resultAsInt16Array = await ((IModbusConnection) this).ReadValuesAsync<T>(startRegister, finishRegister).ConfigureAwait(false);
-            return resultAsInt16Array.Select(r => r.ToString()).ToArray();
+            var values = await this.ReadValuesAsync<T>(startRegister, finishRegister).ConfigureAwait(false);
+            return values.Select(r => r.ToString()).ToArray();
         }
 
         async Task<string> IModbusConnectionStr.ReadValueAsync<T>(int pointId)
@@ -265,21 +263,21 @@ namespace RENVETRO.TcpTransport
 
         async Task<string> IModbusConnectionStr.ReadValueAsync<T>(ushort givenRegister)
         {
-            var result = await ((IModbusConnection)this).ReadValueAsync<T>(givenRegister).ConfigureAwait(false);
+            var result = await this.ReadValueAsync<T>(givenRegister).ConfigureAwait(false);
             return result.ToString();
         }
 
         async Task<string> IModbusConnectionStr.ReadPackedDateAsync(int pointId, string format)
         {
             var dateTime =
-                await ((IModbusConnection)this).ReadPackedDateAsync(pointId).ConfigureAwait(false);
+                await this.ReadPackedDateAsync(pointId).ConfigureAwait(false);
             return dateTime.ToString(format, DateTimeFormatInfo.InvariantInfo);
         }
 
         async Task<string> IModbusConnectionStr.ReadPackedTimeAsync(int pointId, string format)
         {
             var time =
-                await ((IModbusConnection)this).ReadPackedTimeAsync(pointId).ConfigureAwait(false);
+                await this.ReadPackedTimeAsync(pointId).ConfigureAwait(false);
             // The time span is added to DateTime.MinValue so the date and time format strings can
             // be applied to it; date parts in the format come out as the minimum date.
             return DateTime.MinValue.Add(time).ToString(format, DateTimeFormatInfo.InvariantInfo);
@@ -288,7 +286,7 @@ namespace RENVETRO.TcpTransport
         async Task<string> IModbusConnectionStr.ReadPackedDateTimeAsync(int pointId, string format)
         {
             var dateTime =
-               await ((IModbusConnection)this).ReadPackedDateTimeAsync(pointId).ConfigureAwait(false);
+               await this.ReadPackedDateTimeAsync(pointId).ConfigureAwait(false);
             return dateTime.ToString(format, DateTimeFormatInfo.InvariantInfo);
         }
 
@@ -296,7 +294,7 @@ namespace RENVETRO.TcpTransport
         {
             // Invariant culture keeps the decimal separator as '.' whatever the current culture
             // is.
-            return (await((IModbusConnection)this).ReadFloatAsync<T>(pointId, factor).ConfigureAwait(false)).ToString(CultureInfo.InvariantCulture);
+            return (await this.ReadFloatAsync<T>(pointId, factor).ConfigureAwait(false)).ToString(CultureInfo.InvariantCulture);
         }
 
         #endregion
