@@ -54,7 +54,7 @@ namespace RENVETRO.UsbTransport
                 CleanupProcess();
 
                 _pipeName = $"AldeliaUsb_{Guid.NewGuid():N}";
-                const string exeName = "AldeliaUsbHost.exe";
+                const string exeName = AldeliaUsbConstants.HostExeName;
 
                 var exePath = Path.Combine(AppContext.BaseDirectory, exeName);
                 if (!File.Exists(exePath))
@@ -113,7 +113,7 @@ namespace RENVETRO.UsbTransport
             tempClient.Connect(pipeName, timeoutMs: 5000);
 
             // Init with VID only, PID=0 → accepts all devices of the vendor.
-            uint initStatus = tempClient.Init(vid: 0x1204, pid: 0);
+            uint initStatus = tempClient.Init(vid: AldeliaUsbConstants.VendorId, pid: 0);
             if (initStatus != 0)
             {
                 // Device may not be present — that's OK for scanning
@@ -183,7 +183,7 @@ namespace RENVETRO.UsbTransport
                 {
                     // A failed init leaves the host with no device open, whichever product was open before.
                     _isWinDriverInitialized = false;
-                    uint initStatus = _sharedClient.Init(vid: 0x1204, (ushort)productId);
+                    uint initStatus = _sharedClient.Init(vid: AldeliaUsbConstants.VendorId, (ushort)productId);
                     if (initStatus != 0)
                         throw new IOException($"USB Init failed with status: 0x{initStatus:X8}");
                     _isWinDriverInitialized = true;
@@ -203,7 +203,7 @@ namespace RENVETRO.UsbTransport
             // Holding _lock in a busy-wait loop would block concurrent callers of GetOrCreateClient/Dispose.
             bool deviceConnected = false;
             var sw = System.Diagnostics.Stopwatch.StartNew();
-            while (sw.Elapsed.TotalSeconds < 5)
+            while (sw.Elapsed.TotalSeconds < AldeliaUsbConstants.DeviceWaitTimeoutSec)
             {
                 if (client.IsDeviceConnected())
                 {

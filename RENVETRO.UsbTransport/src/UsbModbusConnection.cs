@@ -32,7 +32,7 @@ namespace RENVETRO.UsbTransport
         public static IModbusConnection? CreateUsbModbusConnection(
             byte deviceAddress,
             ushort timeout,
-            int productId = 16,
+            int productId = AldeliaUsbConstants.DefaultProductId,
             NModbusLoggingLevel loggingLevel = NModbusLoggingLevel.Warning)
         {
             int timeoutMs = timeout * 1000;
@@ -71,7 +71,7 @@ namespace RENVETRO.UsbTransport
         public override bool Equals(Utils.CommunicationParameters? cp) =>
             cp is not null &&
             cp.DeviceConnectionId == _deviceAddress &&
-            (cp.UsbProductId ?? 16) == _productId;
+            (cp.UsbProductId ?? AldeliaUsbConstants.DefaultProductId) == _productId;
 
         public override void Dispose()
         {

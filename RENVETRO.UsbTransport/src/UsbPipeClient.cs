@@ -71,7 +71,7 @@ namespace RENVETRO.UsbTransport
                         $"Sequence number mismatch: expected 0x{seq:X2}, got 0x{respSeq:X2}.");
 
                 // 0x82 = error response
-                if (respTag == 0x82)
+                if (respTag == UsbCommandTags.RSP_ERROR)
                 {
                     uint wdStatus = respPayload.Length >= 4
                         ? UsbPipeProtocol.ReadUInt32LE(respPayload, 0)
@@ -85,7 +85,7 @@ namespace RENVETRO.UsbTransport
                 }
 
                 // 0x81 = OK response
-                if (respTag != 0x81)
+                if (respTag != UsbCommandTags.RSP_OK)
                     throw new InvalidDataException(
                         $"Unexpected response tag: 0x{respTag:X2}");
 
@@ -115,7 +115,7 @@ namespace RENVETRO.UsbTransport
         public uint Init(ushort vid, ushort pid)
         {
             byte[] payload = UsbPipeProtocol.BuildInitPayload(vid, pid);
-            var (status, _) = SendCommand(1, payload);
+            var (status, _) = SendCommand(UsbCommandTags.CMD_INIT, payload);
             return status;
         }
 
@@ -123,7 +123,7 @@ namespace RENVETRO.UsbTransport
             uint pipeNum, ReadOnlySpan<byte> data)
         {
             byte[] payload = UsbPipeProtocol.BuildWritePayload(pipeNum, data);
-            var (status, respData) = SendCommand(2, payload);
+            var (status, respData) = SendCommand(UsbCommandTags.CMD_WRITE, payload);
             uint written = respData.Length >= 4
                 ? UsbPipeProtocol.ReadUInt32LE(respData, 0)
                 : 0;
@@ -133,7 +133,7 @@ namespace RENVETRO.UsbTransport
         public (uint status, byte[] data) Read(uint pipeNum, uint maxBytes)
         {
             byte[] payload = UsbPipeProtocol.BuildReadPayload(pipeNum, maxBytes);
-            var (status, respData) = SendCommand(3, payload);
+            var (status, respData) = SendCommand(UsbCommandTags.CMD_READ, payload);
             
             if (respData.Length < 4)
                 return (status, Array.Empty<byte>());
@@ -150,20 +150,20 @@ namespace RENVETRO.UsbTransport
         public uint ResetPipe(uint pipeNum)
         {
             byte[] payload = UsbPipeProtocol.BuildResetPipePayload(pipeNum);
-            var (status, _) = SendCommand(4, payload);
+            var (status, _) = SendCommand(UsbCommandTags.CMD_RESET_PIPE, payload);
             return status;
         }
         
         public uint SetTimeout(uint timeoutMs)
         {
             byte[] payload = UsbPipeProtocol.BuildSetTimeoutPayload(timeoutMs);
-            var (status, _) = SendCommand(5, payload);
+            var (status, _) = SendCommand(UsbCommandTags.CMD_SET_TIMEOUT, payload);
             return status;
         }
 
         public bool IsDeviceConnected()
         {
-            var (status, data) = SendCommand(6, ReadOnlySpan<byte>.Empty);
+            var (status, data) = SendCommand(UsbCommandTags.CMD_IS_CONNECTED, ReadOnlySpan<byte>.Empty);
             if (status != 0)
                 return false;
             return data.Length >= 1 && data[0] != 0;
@@ -171,7 +171,7 @@ namespace RENVETRO.UsbTransport
 
         public uint Uninit()
         {
-            var (status, _) = SendCommand(7, ReadOnlySpan<byte>.Empty);
+            var (status, _) = SendCommand(UsbCommandTags.CMD_UNINIT, ReadOnlySpan<byte>.Empty);
             return status;
         }
 
@@ -181,7 +181,7 @@ namespace RENVETRO.UsbTransport
         /// </summary>
         public UsbDeviceInfo[] ListDevices()
         {
-            var (status, data) = SendCommand(9, ReadOnlySpan<byte>.Empty);
+            var (status, data) = SendCommand(UsbCommandTags.CMD_LIST_DEVICES, ReadOnlySpan<byte>.Empty);
             if (status != 0)
                 return Array.Empty<UsbDeviceInfo>();
             return UsbPipeProtocol.ParseListDevicesResponse(data);
@@ -189,7 +189,7 @@ namespace RENVETRO.UsbTransport
 
         public void Heartbeat()
         {
-            SendCommand(8, ReadOnlySpan<byte>.Empty);
+            SendCommand(UsbCommandTags.CMD_HEARTBEAT, ReadOnlySpan<byte>.Empty);
         }
 
         public void Dispose()

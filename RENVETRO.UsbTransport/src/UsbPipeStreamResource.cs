@@ -41,7 +41,7 @@ namespace RENVETRO.UsbTransport
                 return availableFromBuffer;
             }
 
-            var (status, data) = _client.Read(0x81, UsbReadBufferSize);
+            var (status, data) = _client.Read(AldeliaUsbConstants.PipeIn, UsbReadBufferSize);
             
             if (status != 0)
                 throw new IOException($"USB read failed: 0x{status:X8}");
@@ -66,7 +66,7 @@ namespace RENVETRO.UsbTransport
 
         public void Write(byte[] buffer, int offset, int count)
         {
-            var (status, _) = _client.Write(0x02, buffer.AsSpan(offset, count));
+            var (status, _) = _client.Write(AldeliaUsbConstants.PipeOut, buffer.AsSpan(offset, count));
             
             if (status != 0)
                 throw new IOException($"USB write failed: 0x{status:X8}");
@@ -77,7 +77,7 @@ namespace RENVETRO.UsbTransport
             // Clear any leftover data from a prior large read before the pipe reset.
             _readBufferOffset = 0;
             _readBufferCount = 0;
-            _client.ResetPipe(0x81);
+            _client.ResetPipe(AldeliaUsbConstants.PipeIn);
         }
 
         public void Dispose()

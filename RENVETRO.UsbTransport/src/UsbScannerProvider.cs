@@ -145,8 +145,8 @@ public sealed class UsbScannerProvider : NewScannerProvider, IUsbScannerProvider
 
     private static string ResolveModelName(ushort productId) => productId switch
     {
-        0x0010 => "ALDELIA PM",
-        0x0300 => "ALDELIA SA300",
+        AldeliaUsbConstants.DefaultProductId => "ALDELIA PM",
+        AldeliaUsbConstants.Sa300ProductId => "ALDELIA SA300",
         _ => $"ALDELIA USB (0x{productId:X4})",
     };
 }
