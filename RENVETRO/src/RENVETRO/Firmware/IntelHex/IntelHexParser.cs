@@ -233,7 +233,7 @@ public static class IntelHexParser
         var payload = new ReadOnlyMemory<byte>(dataBuffer, 0, lengthByte);
 
         return new HexRecord(
-            Length: (byte)lengthByte,
+            Length: lengthByte,
             Address: address,
             Type: type,
             Data: payload,
