@@ -26,14 +26,14 @@ public static class LimitCellText
         if (string.IsNullOrWhiteSpace(text))
             return false;
 
-        string t = text.Trim();
+        string trimmed = text.Trim();
         // Only one trailing asterisk is stripped; "8**" leaves "8*", which fails to parse.
-        if (t.EndsWith('*'))
-            t = t[..^1].TrimEnd();
+        if (trimmed.EndsWith('*'))
+            trimmed = trimmed[..^1].TrimEnd();
 
         // Invariant culture fixes "." as the decimal separator regardless of machine locale, so
         // "8.5" parses the same everywhere; a comma decimal like "8,5" fails.
-        return double.TryParse(t, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
+        return double.TryParse(trimmed, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
     }
 }
 
