@@ -6,7 +6,7 @@ using RENVETRO.Services.Interfaces.OptionsService;
 namespace RENVETRO.OptionsService;
 
 /// <summary>
-/// Provides menu state persistence via the options provider using {@code MenuState_{deviceId}} option keys.
+/// Provides menu state persistence via the options provider using <c>MenuState_{deviceId}</c> option keys.
 /// </summary>
 public class MenuStateService : IMenuStateService
 {
@@ -41,8 +41,7 @@ public class MenuStateService : IMenuStateService
                 try
                 {
                     // A JSON literal null yields the default state rather than a null entry.
-                    var deserialized = JsonSerializer.Deserialize<DeviceMenuState>(json) ?? CreateDefault(id);
-                    return deserialized;
+                    return JsonSerializer.Deserialize<DeviceMenuState>(json) ?? CreateDefault(id);
                 }
                 catch (JsonException)
                 {
