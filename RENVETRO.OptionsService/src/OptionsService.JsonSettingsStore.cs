@@ -239,7 +239,7 @@ internal sealed class JsonSettingsStore : ISettingsStore
     /// </summary>
     private SettingsDocument RecoverFromCorruption(Exception cause)
     {
-        _logger.LogError(cause, "settings.json at '{Path}' is corrupt/unreadable. Attempting P2 backup recovery.", _settingsFilePath);
+        _logger.LogError(cause, "settings.json at '{Path}' is corrupt/unreadable. Attempting backup recovery.", _settingsFilePath);
 
         try
         {
@@ -280,24 +280,24 @@ internal sealed class JsonSettingsStore : ISettingsStore
                                 using var restoredDoc = JsonDocument.Parse(json);
                                 recovered = SettingsSchema.UpgradeToCurrent(restoredDoc.RootElement, recovered.SchemaVersion, SerializerOptions);
                             }
-                            _logger.LogWarning("settings.json recovered from the latest GOOD P2 backup '{Folder}'.", latestGood.SnapshotFolderPath);
+                            _logger.LogWarning("settings.json recovered from the latest GOOD backup '{Folder}'.", latestGood.SnapshotFolderPath);
                             return recovered;
                         }
                     }
 
                     // Reached both when the restore failed and when it produced an unusable
                     // document.
-                    _logger.LogError(restored.Error, "P2 restore of settings.json did not yield a valid document: {Message}", restored.Message);
+                    _logger.LogError(restored.Error, "Restore of settings.json did not yield a valid document: {Message}", restored.Message);
                 }
                 else
                 {
-                    _logger.LogWarning("No GOOD P2 backup available for settings recovery; falling back to defaults.");
+                    _logger.LogWarning("No GOOD backup available for settings recovery; falling back to defaults.");
                 }
             }
         }
         catch (Exception restoreEx) when (restoreEx is not SettingsSchemaDowngradeException)
         {
-            _logger.LogError(restoreEx, "P2 settings recovery threw; falling back to defaults.");
+            _logger.LogError(restoreEx, "Settings recovery threw; falling back to defaults.");
         }
 
         // Runs once restore has failed or was not tried; a file a failed restore wrote is set aside too.
@@ -361,11 +361,11 @@ internal sealed class JsonSettingsStore : ISettingsStore
             // The backup API reports outcomes in the result object; a non-success is logged and the write proceeds.
             var result = backupService.Snapshot(target, BackupTrigger.Session);
             if (!result.Succeeded)
-                _logger.LogError(result.Error, "P2 settings snapshot did not succeed: {Message}. The settings write proceeds.", result.Message);
+                _logger.LogError(result.Error, "Settings snapshot did not succeed: {Message}. The settings write proceeds.", result.Message);
         }
         catch (Exception ex)
         {
-            _logger.LogError(ex, "P2 settings snapshot threw; the settings write proceeds.");
+            _logger.LogError(ex, "Settings snapshot threw; the settings write proceeds.");
         }
     }
 
