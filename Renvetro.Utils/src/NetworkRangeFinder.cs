@@ -39,9 +39,9 @@ public static class NetworkRangeFinder
                         // Link-local 169.254.x.x addresses are skipped.
                         if(!ipAddress.ToString().StartsWith("169.254"))
                         {
-                            IPAddress broadcastAddress = GetNetworkAddress(ipAddress, subnetMask);
-                            IPAddress endAddress = GetBroadcastAddress(ipAddress, subnetMask);
-                            networkRanges.Add($"{broadcastAddress}-{endAddress}");
+                            IPAddress networkAddress = GetNetworkAddress(ipAddress, subnetMask);
+                            IPAddress broadcastAddress = GetBroadcastAddress(ipAddress, subnetMask);
+                            networkRanges.Add($"{networkAddress}-{broadcastAddress}");
                         }
                     }
                 }
@@ -59,14 +59,14 @@ public static class NetworkRangeFinder
         var ipAddressBytes = address.GetAddressBytes();
         var subnetMaskBytes = subnetMask.GetAddressBytes();
 
-        var broadcastAddress = new byte[ipAddressBytes.Length];
+        var networkAddress = new byte[ipAddressBytes.Length];
 
-        for(var i = 0; i < broadcastAddress.Length; i++)
+        for(var i = 0; i < networkAddress.Length; i++)
         {
-            broadcastAddress[i] = (byte)(ipAddressBytes[i] & subnetMaskBytes[i]);
+            networkAddress[i] = (byte)(ipAddressBytes[i] & subnetMaskBytes[i]);
         }
 
-        return new IPAddress(broadcastAddress);
+        return new IPAddress(networkAddress);
     }
 
     private static IPAddress GetBroadcastAddress(IPAddress address,IPAddress subnetMask)
