@@ -29,8 +29,7 @@ public static class Tools
         // "PhaseAVoltage".
         var textInfo = CultureInfo.InvariantCulture.TextInfo;
 
-        var ret = Regex.Replace(textInfo.ToTitleCase(literal), @"[\W]", "");
-        return ret;
+        return Regex.Replace(textInfo.ToTitleCase(literal), @"[\W]", "");
     }
     /// <summary>
     /// StringNumber2Ip
@@ -41,7 +40,7 @@ public static class Tools
     {
         // The IPAddress(long) constructor takes the number in network byte order as laid out in
         // memory. On little-endian hosts, "16777343" becomes 127.0.0.1.
-        return number is string number1 && uint.TryParse(number1, out var value)
+        return number is string numberText && uint.TryParse(numberText, out var value)
             ? new IPAddress(value).ToString()
             : null;
     }
@@ -54,11 +53,11 @@ public static class Tools
     {
         try
         {
-            if(ipAddressStr is string ipAddressStr1)
+            if(ipAddressStr is string ipAddressText)
             {
                 // This reads the bytes in host order, mirroring StringNumber2Ip. An invalid
                 // address gives null instead of throwing.
-                var ipInt = BitConverter.ToUInt32(IPAddress.Parse(ipAddressStr1).GetAddressBytes(), 0);
+                var ipInt = BitConverter.ToUInt32(IPAddress.Parse(ipAddressText).GetAddressBytes(), 0);
                 return ipInt.ToString();
             }                
         }
@@ -132,39 +131,39 @@ public static class Tools
     /// <returns></returns>
     public static string PrintException(Exception e, int level = 6, bool stack = true, bool reversed = true)
     {
-        var _list = new List<Exception>();
+        var list = new List<Exception>();
 
         // The list runs from outermost to innermost. Only the innermost exception's stack trace is
         // kept.
         while(e.InnerException is Exception inner)
         {
-            _list.Add(e);
+            list.Add(e);
             e = inner;
         }
 
-        _list.Add(e);
+        list.Add(e);
         
-        var _stackTrace = e.StackTrace;
+        var stackTrace = e.StackTrace;
         if(reversed)
         {
-            _list.Reverse();
+            list.Reverse();
         }
         
         var sb = new StringBuilder();
-        for(var i = 0; i < _list.Count; i++)
+        for(var i = 0; i < list.Count; i++)
         {
             // The indent grows by level spaces per depth. The message gets a doubled indent.
             var space = new string(' ', (level * i));
-            sb.Append(space).AppendLine(_list[i].GetType().Name)
+            sb.Append(space).AppendLine(list[i].GetType().Name)
             .Append(space).AppendLine("Message:")
-            .Append(space).Append(space).AppendLine(_list[i].Message);
+            .Append(space).Append(space).AppendLine(list[i].Message);
 
             sb.AppendLine("\n");
         }
 
-        if(stack && _stackTrace != null)
+        if(stack && stackTrace != null)
         {
-            sb.AppendLine("Stack:").AppendLine(_stackTrace);
+            sb.AppendLine("Stack:").AppendLine(stackTrace);
         }            
 
         return sb.ToString();
