@@ -26,7 +26,6 @@ public class ObservableUniqueCollection<T>: ObservableCollection<T>
         {
             base.InsertItem(index, item);
         }
-        return;
     }
 
     /// <summary>

@@ -27,7 +27,7 @@ public class SerialPortMapping
         // null.
         return value switch
         {
-            DataFormats sPdataFormats => sPdataFormats switch
+            DataFormats format => format switch
             {
                 DataFormats.SevenP => SevenP,
                 DataFormats.EightN => EightN,
