@@ -13,9 +13,9 @@ namespace Utils
         /// </summary>
         public static int CompareTo(this IPAddress first, IPAddress second)
         {
-            var f1 = CommonTools.IpV4AddressToUInt(first);
-            var f2 = CommonTools.IpV4AddressToUInt(second);
-            return f1.CompareTo(f2);
+            var firstNumber = CommonTools.IpV4AddressToUInt(first);
+            var secondNumber = CommonTools.IpV4AddressToUInt(second);
+            return firstNumber.CompareTo(secondNumber);
         }
 
         /// <summary>
@@ -29,24 +29,24 @@ namespace Utils
                 var separated = ipRange.Split('-');
 
                 var len = separated.Length;
-                var IPs = separated.Select(str => str.Trim().TryParseIpV4(out var address) ? address : null)
+                var addresses = separated.Select(str => str.Trim().TryParseIpV4(out var address) ? address : null)
                     .Where(i => i is not null).ToArray();
                 // Any part that fails to parse is dropped, so the count mismatch rejects the whole
                 // range.
-                if (IPs.Length == len)
+                if (addresses.Length == len)
                 {
-                    switch (IPs.Length)
+                    switch (addresses.Length)
                     {
                         case 1:
                             {
-                                ip = (IPs[0], IPs[0]);
+                                ip = (addresses[0], addresses[0]);
                                 return true;
                             }
                         case 2:
                             {
-                                if (CompareTo(IPs[0]!, IPs[1]!) <= 0)
+                                if (CompareTo(addresses[0]!, addresses[1]!) <= 0)
                                 {
-                                    ip = (IPs[0], IPs[1]);
+                                    ip = (addresses[0], addresses[1]);
                                     return true;
                                 }
 
@@ -62,9 +62,9 @@ namespace Utils
         public static bool TryParseIpV4(this string value, out IPAddress? ip)
         {
             // Demands four octets each parsable as a byte, blocking short or numeric forms.
-            var litterals = value.Split('.');
+            var octets = value.Split('.');
             var result = IPAddress.TryParse(value, out ip);
-            return litterals.Length == 4 && litterals.All(o => byte.TryParse(o, out _)) && result;
+            return octets.Length == 4 && octets.All(o => byte.TryParse(o, out _)) && result;
         }
 
         private static readonly IPAddress SubnetMask = IPAddress.Parse(@"255.255.0.0");
