@@ -22,14 +22,14 @@ namespace Utils
                 {
 
 
-                    var ipv4Properties = networkInterface.GetIPProperties().UnicastAddresses;
+                    var unicastAddresses = networkInterface.GetIPProperties().UnicastAddresses;
 
-                    foreach (var ipProperty in ipv4Properties)
+                    foreach (var unicastAddress in unicastAddresses)
                     {
-                        if (ipProperty.Address.AddressFamily == AddressFamily.InterNetwork)
+                        if (unicastAddress.Address.AddressFamily == AddressFamily.InterNetwork)
                         {
-                            var subnetMask = ipProperty.IPv4Mask;
-                            var ipAddress = ipProperty.Address;
+                            var subnetMask = unicastAddress.IPv4Mask;
+                            var ipAddress = unicastAddress.Address;
                             var addressBytes = ipAddress.GetAddressBytes();
 
                             // Skips link-local 169.254.x.x addresses.
@@ -50,7 +50,7 @@ namespace Utils
             return networkRanges;
         }
 
-        private static System.Net.IPAddress GetNetworkAddress(System.Net.IPAddress address, System.Net.IPAddress subnetMask)
+        private static IPAddress GetNetworkAddress(IPAddress address, IPAddress subnetMask)
         {
             var ip = address.GetAddressBytes();
             var subnet = subnetMask.GetAddressBytes();
@@ -64,7 +64,7 @@ namespace Utils
             return new IPAddress(networkAddressBytes);
         }
 
-        private static System.Net.IPAddress GetBroadcastAddress(System.Net.IPAddress address, System.Net.IPAddress subnetMask)
+        private static IPAddress GetBroadcastAddress(IPAddress address, IPAddress subnetMask)
         {
             var ip = address.GetAddressBytes();
             var subnet = subnetMask.GetAddressBytes();
@@ -75,7 +75,7 @@ namespace Utils
                 broadcastAddressBytes[i] = (byte)(ip[i] | (subnet[i] ^ 255));
             }
 
-            return new System.Net.IPAddress(broadcastAddressBytes);
+            return new IPAddress(broadcastAddressBytes);
         }
     }
 }
