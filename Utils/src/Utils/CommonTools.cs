@@ -38,9 +38,9 @@ namespace Utils
         {
             try
             {
-                if (ipAddressStr is string iPStr)
+                if (ipAddressStr is string ipAddressText)
                 {
-                    var ipNumber = BitConverter.ToUInt32(IPAddress.Parse(iPStr).GetAddressBytes(),0);
+                    var ipNumber = BitConverter.ToUInt32(IPAddress.Parse(ipAddressText).GetAddressBytes(),0);
 
                     return ipNumber.ToString();
                 }

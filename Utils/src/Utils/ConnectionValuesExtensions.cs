@@ -39,7 +39,7 @@ namespace Utils
                 var separated = portRange.Split('-');
 
                 var len = separated.Length;
-                var ports = separated.Select(str => ushort.TryParse(str.Trim(), out var port) ? port : (ushort)0)
+                var ports = separated.Select(str => ushort.TryParse(str.Trim(), out var number) ? number : (ushort)0)
                     .Where(i => i != 0).ToArray();
                 if (ports.Length == len)
                 {
