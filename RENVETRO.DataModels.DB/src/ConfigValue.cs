@@ -123,14 +123,14 @@ public class ConfigValue : DbBaseModel, IEquatable<ConfigValue>, IComparable<Con
     public static bool TryParseScale(Parameter? parameter, out double scale, double ptRatio = 1d)
     {
         scale = 1;
-        if (double.TryParse(parameter?.Unit, NumberStyles.Float, CultureInfo.InvariantCulture, out double intScale))
+        if (double.TryParse(parameter?.Unit, NumberStyles.Float, CultureInfo.InvariantCulture, out double unitScale))
         {
             // Example: unit "1000" gives log 3, so scale is 1000; "1" gives log 0 and is rejected,
             // and "50" gives a fractional log and is rejected.
-            double log = Math.Log10(intScale);
+            double log = Math.Log10(unitScale);
             if (log % 1 == 0 && log != 0)
             {
-                scale = intScale;
+                scale = unitScale;
                 return true;
             }
         }

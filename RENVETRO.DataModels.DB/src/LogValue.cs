@@ -177,12 +177,12 @@ namespace RENVETRO.DataModels.DB
         public static bool TryParseScale(Parameter parameter, out double scale, double ptRatio = 1)
         {
             scale = double.NegativeInfinity;
-            if (double.TryParse(parameter.Unit, out var scaleFixed))
+            if (double.TryParse(parameter.Unit, out var unitScale))
             {
-                var modScale = Math.Log10(scaleFixed);
-                if (modScale % 1 == 0 && modScale != 0)
+                var log = Math.Log10(unitScale);
+                if (log % 1 == 0 && log != 0)
                 {
-                    scale = scaleFixed;
+                    scale = unitScale;
                     return true;
                 }
             }

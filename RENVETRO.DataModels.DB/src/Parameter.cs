@@ -238,8 +238,7 @@ namespace RENVETRO.DataModels.DB
             string pointInfo = PointId.HasValue ? $"0x{PointId.GetValueOrDefault():X}" : "---";
             string regInfo =
                 $"{StartRegister}{(StartRegister != EndRegister ? $"-{EndRegister}" : string.Empty)}";
-            string properties = ParameterName + " | " + regInfo + " | " + pointInfo + " | " + ParameterValType + " | " + ChapterName;
-            return properties;
+            return ParameterName + " | " + regInfo + " | " + pointInfo + " | " + ParameterValType + " | " + ChapterName;
         }
 
         #region IEquatable<Parameter>
