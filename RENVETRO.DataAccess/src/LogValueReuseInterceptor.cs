@@ -39,7 +39,7 @@ public class LogValueReuseInterceptor : SaveChangesInterceptor {
 
     private void HandleLogDuplicates(DbContext context) {
         // The added LogValue entries are gathered here but not used afterwards.
-        ImmutableArray<EntityEntry<LogValue>> added = context.ChangeTracker.Entries<LogValue>().Where(kv => kv.State == EntityState.Added).ToImmutableArray();
+        ImmutableArray<EntityEntry<LogValue>> added = context.ChangeTracker.Entries<LogValue>().Where(e => e.State == EntityState.Added).ToImmutableArray();
         // This count covers added entities of every type, not only LogValue.
         int changes = context.ChangeTracker.Entries().Count(e => e.State == EntityState.Added);
         _onNewEntitiesAdded?.Invoke(changes);

@@ -57,7 +57,7 @@ public class ParameterReuseInterceptor : SaveChangesInterceptor
 				.ToLookup(cv => cv.Entity.ParameterIdentifier);
 
 			var lvCollection = context.ChangeTracker.Entries<LogValue>()
-				.ToLookup(cv => cv.Entity.ParameterIdentifier);
+				.ToLookup(lv => lv.Entity.ParameterIdentifier);
 
 			foreach (var entry in parameterEntries)
 			{
