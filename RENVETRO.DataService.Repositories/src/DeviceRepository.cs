@@ -123,14 +123,12 @@ namespace RENVETRO.DataService.Repositories
             // a null check.
             newDevice.Data = new Data { DataLogs = [] };
 
-            var  device = newDevice;
-
             // Adding the device also inserts its configuration values and data, and saving raises
             // the change signal.
-            Add(device);
+            Add(newDevice);
             await SaveAsync();
 
-            return device;
+            return newDevice;
         }
 
         public async Task RenameDevice(int deviceId, string newName)
@@ -228,7 +226,7 @@ namespace RENVETRO.DataService.Repositories
             RecordsCounted?.Invoke(totalRecords);
             // Both include chains repeat the path down to Records; the records' stable and dynamic
             // fields come from their blobs. An unknown id throws instead of returning null.
-            var device = await Context.Set<Device>()
+            return await Context.Set<Device>()
                                   .Where(d => deviceId == d.Id)
                                   .AsNoTracking()
                                   .Include(d => d.ConfigValue)
@@ -242,8 +240,6 @@ namespace RENVETRO.DataService.Repositories
                                   .ThenInclude(dl => dl.Sections)      // Load Sections within each DataLog
                                   .ThenInclude(section => section.Records)  // Load Records within each Section
                                   .FirstOrDefaultAsync(cancellationToken) ?? throw new ArgumentNullException(nameof(deviceId));
-
-            return device;
         }
     }
 }

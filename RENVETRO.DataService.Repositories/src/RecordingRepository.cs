@@ -67,7 +67,7 @@ public class RecordingRepository : IRecordingRepository
         int deviceId, int take, int skip, CancellationToken cancellationToken = default)
     {
         await using var ctx = _factory.Create();
-        var rows = await ctx.Set<RecordingSession>()
+        return await ctx.Set<RecordingSession>()
             .AsNoTracking()
             .Where(s => s.DataSourceId == deviceId)
             .OrderByDescending(s => s.Id)
@@ -84,8 +84,6 @@ public class RecordingRepository : IRecordingRepository
                 PollCount = ctx.Set<RecordingPoll>().Count(p => p.SessionId == s.Id),
             })
             .ToListAsync(cancellationToken);
-
-        return rows;
     }
 
     public async Task<RecordingSession?> GetSessionDetailAsync(long sessionId, CancellationToken cancellationToken = default)
