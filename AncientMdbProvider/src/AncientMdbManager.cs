@@ -88,10 +88,10 @@ namespace AncientMdbProvider
 
                 // Check the row count in the table
                 var countQuery = $"SELECT COUNT(*) FROM [{TableName}]";
-                using var countQueryReader = new OleDbCommand(countQuery, connection);
+                using var countCommand = new OleDbCommand(countQuery, connection);
                 // COUNT(*) comes back as a 32-bit integer here; a null result throws instead of
                 // being read as zero.
-                var countResult = (int)(countQueryReader.ExecuteScalar() ?? throw new InvalidOperationException());
+                var countResult = (int)(countCommand.ExecuteScalar() ?? throw new InvalidOperationException());
 
                 // The table holds a single setup document, so two or more rows are treated as
                 // corrupt data and not as a stored setup.
