@@ -9,31 +9,31 @@ internal static class CliTools
     [SupportedOSPlatform("windows")]
     internal static FluentCommandLineParser<ApplicationArguments> CreateCliParser()
     {
-        var p = new FluentCommandLineParser<ApplicationArguments>();
-        p.Setup(arg => arg.Password)
+        var parser = new FluentCommandLineParser<ApplicationArguments>();
+        parser.Setup(arg => arg.Password)
         .As('p', "password")
         .WithDescription(Opt.password_help);
-        p.Setup(arg => arg.FilePath)
+        parser.Setup(arg => arg.FilePath)
         .As('f', "filePath")
         .WithDescription(Opt.file_path_help)
         .Required();
-        p.Setup(arg => arg.OutFilePath)
+        parser.Setup(arg => arg.OutFilePath)
         .As('o', "output");
-        p.Setup(arg => arg.Encrypt)
+        parser.Setup(arg => arg.Encrypt)
         .As('e', "encrypt")
-        .Callback(_ => { p.Object.Encrypt = true; })
+        .Callback(_ => { parser.Object.Encrypt = true; })
         .WithDescription(Opt.encryption_help);
-        p.Setup(arg => arg.Decrypt)
+        parser.Setup(arg => arg.Decrypt)
         .As('d', "decrypt")
-        .Callback(_ => { p.Object.Decrypt = true; })
+        .Callback(_ => { parser.Object.Decrypt = true; })
         .WithDescription(Opt.Decrypt_help);
-        p.Setup(arg => arg.Salt)
+        parser.Setup(arg => arg.Salt)
         .As('s', "salt")
         .Required();
-        p.SetupHelp("?", "help")
+        parser.SetupHelp("?", "help")
         .Callback(text => Console.WriteLine(text));
 
-        return p;
+        return parser;
     }
 
     [SupportedOSPlatform("windows")]
@@ -41,17 +41,17 @@ internal static class CliTools
     {
 
         options = null;
-        var p = CreateCliParser();
+        var parser = CreateCliParser();
         //Parse the arguments
-        var r = p.Parse(args);
-        if (r.HasErrors)
+        var result = parser.Parse(args);
+        if (result.HasErrors)
         {
             Console.WriteLine(Opt.Command_keys_are_incorrect);
-            p.HelpOption.ShowHelp(p.Options);
+            parser.HelpOption.ShowHelp(parser.Options);
             errorCode = (int)ExitCode.CommandKeysAreIncorrect;
             return false;
         }
-        options = p.Object;
+        options = parser.Object;
         errorCode = (int)ExitCode.Ok;
         return true;
     }

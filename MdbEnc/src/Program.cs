@@ -19,10 +19,10 @@ internal static class Program
     [SupportedOSPlatform("windows")]
     public static int Main(string[] args)
     {
-        if (!CliTools.Init(args, out var options, out int r))
+        if (!CliTools.Init(args, out var options, out int initErrorCode))
         {
             Pause("Cli init failed");
-            return r;
+            return initErrorCode;
         }
         if (!File.Exists(options!.FilePath))
         {
@@ -108,7 +108,7 @@ internal static class Program
         return errorCode;
     }
 
-    private static void Pause(string mess = "")
+    private static void Pause(string message = "")
     {
 #if DEBUG
         _ = Console.ReadKey();
