@@ -6,9 +6,9 @@ internal class SeveralDevicesSelected : PubSubEvent<SeveralDevicesSelectedArgs>
 {
 }
 /// <summary>
-/// The parameter is named id but holds the selected tree items, stored without copying.
+/// Holds the selected tree items, stored without copying.
 /// </summary>
-public class SeveralDevicesSelectedArgs(List<TreeItemViewModel> id)
+public class SeveralDevicesSelectedArgs(List<TreeItemViewModel> selectedItems)
 {
-    public readonly List<TreeItemViewModel> SelectedItems = id;
+    public readonly List<TreeItemViewModel> SelectedItems = selectedItems;
 }

@@ -41,7 +41,7 @@ public class BriefInfoViewModel : ViewportBaseViewModel
             // Cleared after the database load so the values just loaded do not count as user
             // edits; the device read that follows starts from that state.
             HasChanges = false;
-            await RetryReadFromDeviceAsync(Ts.Token);
+            await RetryReadFromDeviceAsync(TokenSource.Token);
         }
     }
 }

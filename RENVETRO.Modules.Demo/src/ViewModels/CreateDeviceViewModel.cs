@@ -224,7 +224,7 @@ public class CreateDeviceViewModel : AddDevicesViewModelBase
 
             // Only a port found by the scan at construction is accepted; ports attached later are
             // not listed.
-            if (columnName == nameof(SelectedSerialPort) && ExistingSerialPorts.All(df => df != SelectedSerialPort))
+            if (columnName == nameof(SelectedSerialPort) && ExistingSerialPorts.All(port => port != SelectedSerialPort))
             {
                 return "No COM port selected.";
             }
@@ -249,15 +249,15 @@ public class CreateDeviceViewModel : AddDevicesViewModelBase
     {
         get
         {
-            string[] names;
+            string[] errors;
             switch (SelectedCommunication)
             {
                 case CommunicationTypes.Tcp:
-                    names = new[] { this[nameof(DeviceConnectionId)], this[nameof(SelectedModelName)], this[nameof(TcpAddress)],
+                    errors = new[] { this[nameof(DeviceConnectionId)], this[nameof(SelectedModelName)], this[nameof(TcpAddress)],
                         this[nameof(Port)], this[nameof(DeviceName)] };
                     break;
                 case CommunicationTypes.Serial:
-                    names = new[]
+                    errors = new[]
                     {
                         this[nameof(DeviceConnectionId)], this[nameof(SelectedModelName)],
                         this[nameof(SelectedSerialPort)], this[nameof(BaudRate)], this[nameof(SelectedDataFormat)],
@@ -267,10 +267,10 @@ public class CreateDeviceViewModel : AddDevicesViewModelBase
                 case CommunicationTypes.Usb:
                     // Usb and null produce a fixed message so that Error is never empty and adding
                     // stays disabled.
-                    names = new[] { "USB yet not supported" };
+                    errors = new[] { "USB yet not supported" };
                     break;
                 case null:
-                    names = new[] { "Scan type not selected" };
+                    errors = new[] { "Scan type not selected" };
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -278,7 +278,7 @@ public class CreateDeviceViewModel : AddDevicesViewModelBase
 
             // Each failure on its own line; an empty result means the form is valid for the
             // selected type.
-            return string.Join("\n", names.Where(e => !string.IsNullOrWhiteSpace(e)));
+            return string.Join("\n", errors.Where(e => !string.IsNullOrWhiteSpace(e)));
         }
     }
 }

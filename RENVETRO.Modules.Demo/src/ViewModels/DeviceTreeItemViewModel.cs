@@ -13,7 +13,7 @@ namespace RENVETRO.Modules.Demo.ViewModels
     {
         private readonly IDeviceRepository _deviceRepository;
 
-        private CommunicationTypes _communicationTypes;
+        private CommunicationTypes _communicationType;
 
         private bool _isOnline;
 
@@ -21,8 +21,8 @@ namespace RENVETRO.Modules.Demo.ViewModels
 
         public CommunicationTypes CommunicationType
         {
-            get => _communicationTypes;
-            private set => SetProperty(ref _communicationTypes, value);
+            get => _communicationType;
+            private set => SetProperty(ref _communicationType, value);
         }
 
         public DeviceTreeItemViewModel(Device device, IConfigProvider configProvider, IDeviceRepository deviceRepository,
@@ -102,10 +102,10 @@ namespace RENVETRO.Modules.Demo.ViewModels
                 return;
             }
 
-            var p = ConfigProvider.GetParameterByName(Device.Model, "Communication type");
+            var parameter = ConfigProvider.GetParameterByName(Device.Model, "Communication type");
             // When the parameter or its value is missing, or the text is not a valid enum name,
             // TryParse fails and the previous CommunicationType is kept.
-            if (Enum.TryParse(Device.GetConfigValueByParameterData(p)?.Value, out CommunicationTypes type))
+            if (Enum.TryParse(Device.GetConfigValueByParameterData(parameter)?.Value, out CommunicationTypes type))
             {
                 CommunicationType = type;
             }

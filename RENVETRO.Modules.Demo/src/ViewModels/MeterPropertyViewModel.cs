@@ -10,7 +10,7 @@ using OptionsProvider = RENVETRO.Services.Interfaces.OptionsService.IOptionsProv
 using ConfigProvider = RENVETRO.Services.Interfaces.ConfigService.IConfigProvider;
 using IEventAggregator = Prism.Events.IEventAggregator;
 using IDialogService = Prism.Services.Dialogs.IDialogService;
-using IParameter = RENVETRO.DataModels.DB.Parameter;
+using Parameter = RENVETRO.DataModels.DB.Parameter;
 using ILogger = Microsoft.Extensions.Logging.ILogger;
 
 namespace RENVETRO.Modules.Demo.ViewModels;
@@ -27,7 +27,7 @@ public class MeterPropertyViewModel : MeterPropertyViewModelBase, IFilterable, I
     private object _value;
 
 
-    public MeterPropertyViewModel(IParameter parameter,
+    public MeterPropertyViewModel(Parameter parameter,
             string chapter,
             string value,
             string modelName,
@@ -56,9 +56,9 @@ public class MeterPropertyViewModel : MeterPropertyViewModelBase, IFilterable, I
 
         // A unit that parses as a number is not shown; only a non-blank, non-numeric unit gets the
         // ", unit" suffix.
-        var result = double.TryParse(parameter.Unit, out _);
+        var isNumericUnit = double.TryParse(parameter.Unit, out _);
 
-        if (!string.IsNullOrWhiteSpace(parameter.Unit) && !result)
+        if (!string.IsNullOrWhiteSpace(parameter.Unit) && !isNumericUnit)
         {
             Unit = $", {parameter.Unit}";
         }
@@ -124,9 +124,9 @@ public class MeterPropertyViewModel : MeterPropertyViewModelBase, IFilterable, I
         }
         set
         {
-            var val = value?.ToString();
+            var text = value?.ToString();
             // Null or blank input is stored as an empty string and leaves EnumIndex unchanged.
-            if (string.IsNullOrWhiteSpace(val))
+            if (string.IsNullOrWhiteSpace(text))
             {
                 _ = SetProperty(ref _value, string.Empty);
                 return;
@@ -139,7 +139,7 @@ public class MeterPropertyViewModel : MeterPropertyViewModelBase, IFilterable, I
                     // If the text is not an integer or matches no option, FindIndex gives -1, and
                     // the getter then falls back to the raw value.
                     EnumIndex = Array.FindIndex(_modbusFunctionOptions.ToArray(),
-                        mfo => int.TryParse(val, out var i) && mfo.FunctionItemIndex == i);
+                        option => int.TryParse(text, out var index) && option.FunctionItemIndex == index);
                 }
                 catch (Exception)
                 {

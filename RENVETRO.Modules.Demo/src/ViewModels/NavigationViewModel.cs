@@ -56,20 +56,18 @@ public class NavigationViewModel : RegionViewModelBase
         // Menu items without a tag do nothing.
         if (string.IsNullOrWhiteSpace(tag)) return;
 
-        var p = new NavigationParameters
+        var parameters = new NavigationParameters
         {
             { "Mode", tag },
             { "Id", Id }
         };
-
-        var region = base.RegionManager;
 
         // The three simple configuration pages share one "BriefInfo" view. The "Mode" parameter
         // keeps the original tag, so that view can tell them apart.
         var viewName = simpleConfigViewList.Any(vn => string.Equals(vn, tag, StringComparison.OrdinalIgnoreCase)) ?
             "BriefInfo" : tag;
 
-        region.RequestNavigate("ContentRegion", viewName, p);
+        RegionManager.RequestNavigate("ContentRegion", viewName, parameters);
     }
 
     protected override void DefineCommands()

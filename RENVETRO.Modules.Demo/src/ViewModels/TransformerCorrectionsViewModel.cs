@@ -67,7 +67,7 @@ namespace RENVETRO.Modules.Demo.ViewModels
             foreach (var chapterGroup in grouped)
             {
                 var ratioParams = new System.Collections.Generic.List<MeterPropertyViewModelBase>();
-                var phaseParamsNames = new System.Collections.Generic.List<MeterPropertyViewModelBase>();
+                var phaseParams = new System.Collections.Generic.List<MeterPropertyViewModelBase>();
 
                 foreach (var param in chapterGroup)
                 {
@@ -79,7 +79,7 @@ namespace RENVETRO.Modules.Demo.ViewModels
                     }
                     else if (param.Name.Contains(PhaseAngleErrorSuffix, System.StringComparison.OrdinalIgnoreCase))
                     {
-                        phaseParamsNames.Add(param);
+                        phaseParams.Add(param);
                     }
                 }
 
@@ -92,7 +92,7 @@ namespace RENVETRO.Modules.Demo.ViewModels
                     string channelName = ExtractChannelName(ratio.Name, RatioCorrectionSuffix);
 
                     // Find its matching phase-shift counterpart.
-                    var phase = phaseParamsNames.FirstOrDefault(p =>
+                    var phase = phaseParams.FirstOrDefault(p =>
                         ExtractChannelName(p.Name, PhaseAngleErrorSuffix).Equals(
                             channelName, System.StringComparison.OrdinalIgnoreCase));
 

@@ -81,7 +81,7 @@ public abstract class ViewportBaseViewModel : ViewModelBase, INavigationAware
     /// <summary>
     /// Cancelled when the page is navigated again or left.
     /// </summary>
-    public CancellationTokenSource Ts { get; private set; } = new();
+    public CancellationTokenSource TokenSource { get; private set; } = new();
 
     /// <summary>
     /// Whether the user changed a value since the page was loaded, read or written; clearing it forgets the changes.
@@ -120,7 +120,7 @@ public abstract class ViewportBaseViewModel : ViewModelBase, INavigationAware
 
     protected override void DefineCommands()
     {
-        ReadFromDeviceCommand = new AsyncCommand(() => RetryReadFromDeviceAsync(Ts.Token),
+        ReadFromDeviceCommand = new AsyncCommand(() => RetryReadFromDeviceAsync(TokenSource.Token),
             _ => DeviceWrapper is not null && !IsModbusOperationInProgress);
         CommandsList.Add(ReadFromDeviceCommand);
         WriteToDeviceCommand = new AsyncCommand(WriteToDeviceAsync,
@@ -134,8 +134,8 @@ public abstract class ViewportBaseViewModel : ViewModelBase, INavigationAware
 
     public virtual void OnNavigatedTo(NavigationContext navigationContext)
     {
-        Ts.Cancel();
-        Ts = new CancellationTokenSource();
+        TokenSource.Cancel();
+        TokenSource = new CancellationTokenSource();
         Id = navigationContext.Parameters.GetValue<int>("Id");
         var mode = navigationContext.Parameters.GetValue<string>("Mode");
         ViewName = mode is null || string.Equals(mode, BriefInfoMode, StringComparison.OrdinalIgnoreCase) ? BasicViewName : mode;
@@ -155,7 +155,7 @@ public abstract class ViewportBaseViewModel : ViewModelBase, INavigationAware
 
     public virtual bool IsNavigationTarget(NavigationContext navigationContext) => true;
 
-    public virtual void OnNavigatedFrom(NavigationContext navigationContext) => Ts.Cancel();
+    public virtual void OnNavigatedFrom(NavigationContext navigationContext) => TokenSource.Cancel();
 
     /// <summary>
     /// Loads the device and shows the parameters of the page's view with the values kept in the database.
@@ -203,7 +203,7 @@ public abstract class ViewportBaseViewModel : ViewModelBase, INavigationAware
         IsModbusOperationInProgress = true;
         try
         {
-            var values = (await ModbusProvider.GetValues(parameters, type, query, Ts.Token))?.ToList() ?? [];
+            var values = (await ModbusProvider.GetValues(parameters, type, query, TokenSource.Token))?.ToList() ?? [];
             await JoinableTaskContext.Factory.SwitchToMainThreadAsync();
             _isUpdatingRows = true;
             foreach (var value in values)
@@ -268,7 +268,7 @@ public abstract class ViewportBaseViewModel : ViewModelBase, INavigationAware
             IsModbusOperationInProgress = true;
             try
             {
-                var (register, exceptionCode) = await ModbusProvider.SetValues(parameters, type, toMeter, password, true, token: Ts.Token);
+                var (register, exceptionCode) = await ModbusProvider.SetValues(parameters, type, toMeter, password, true, token: TokenSource.Token);
                 if (exceptionCode != 0)
                 {
                     StatusMessage = $"The meter refused the value of register {register} (exception {exceptionCode}).";
@@ -294,7 +294,7 @@ public abstract class ViewportBaseViewModel : ViewModelBase, INavigationAware
 
     public override void Destroy()
     {
-        Ts.Cancel();
+        TokenSource.Cancel();
         ClearRows();
         base.Destroy();
     }
