@@ -15,7 +15,6 @@ namespace RENVETRO.Modules.Demo.Helpers
             var configProvider = GetConfigProvider();
 
             var enumType = value.GetType();
-            Type underlyingType = Enum.GetUnderlyingType(enumType);
             // Convert.ToInt32 throws for enum values outside int range, such as large ulong-backed
             // members.
             int enumValue = Convert.ToInt32(value);

@@ -42,9 +42,9 @@ public partial class BriefInfo : UserControl
         // The text is captured once, so the predicate keeps the text from this change.
         var filterText = FilterTextBox.Text;
         // If the resource is missing or is not a CollectionViewSource, typing filters nothing.
-        if (Resources["GroupedItems"] is CollectionViewSource cvs)
+        if (Resources["GroupedItems"] is CollectionViewSource groupedItems)
         {
-            var view = cvs.View;
+            var view = groupedItems.View;
             view.Filter = item => 
                 item is IFilterable filterable && filterable.MatchesFilter(filterText);
             view.Refresh();
@@ -69,18 +69,18 @@ public partial class BriefInfo : UserControl
             {
                 // Shifting focus away and back makes the field take the typed text, and the last
                 // move leaves focus on the next element below.
-                Direction(numericUpDown, FocusNavigationDirection.Down);
-                Direction(numericUpDown, FocusNavigationDirection.Up);
-                Direction(numericUpDown, FocusNavigationDirection.Down);
+                ShiftFocus(numericUpDown, FocusNavigationDirection.Down);
+                ShiftFocus(numericUpDown, FocusNavigationDirection.Up);
+                ShiftFocus(numericUpDown, FocusNavigationDirection.Down);
             }
         }
     }
 
-    private static void Direction(IInputElement? focusedElement, FocusNavigationDirection directions)
+    private static void ShiftFocus(IInputElement? focusedElement, FocusNavigationDirection direction)
     {
         if (focusedElement is UIElement uiElement)
         {
-            var traversalRequest = new TraversalRequest(directions);
+            var traversalRequest = new TraversalRequest(direction);
             if (uiElement.MoveFocus(traversalRequest))
             {
                 // Keyboard focus follows the element that just received focus.

@@ -16,9 +16,9 @@ public class BooleanToVisibilityConverter : BooleanConverter<Visibility>
     {
         // This is true only for true with no "Inverted" parameter, or for false with it; null or
         // non-bool input counts as true, so it shows unless inverted.
-        var invert = string.Equals(parameter?.ToString(), "Inverted", StringComparison.OrdinalIgnoreCase) ==
-                     (value is bool b && !b);
-        return base.Convert(invert, targetType, parameter, culture) ?? Binding.DoNothing;
+        var isVisible = string.Equals(parameter?.ToString(), "Inverted", StringComparison.OrdinalIgnoreCase) ==
+                        (value is bool b && !b);
+        return base.Convert(isVisible, targetType, parameter, culture) ?? Binding.DoNothing;
     }
 
     public override object ConvertBack(object? value, Type targetType, object parameter, CultureInfo culture)

@@ -26,7 +26,7 @@ public class NullToColorConverter : IValueConverter
         {
             return new SolidColorBrush((Color)ColorConverter.ConvertFromString(value is null ? nullColor : nonNullColor));
         }
-        catch (Exception ex)
+        catch (Exception)
         {
             return Binding.DoNothing;
         }

@@ -14,10 +14,9 @@ public class TimeStampConverter : IValueConverter
 
     public object ConvertBack(object? value, Type targetType, object parameter, CultureInfo culture)
     {
-        if (value is not DateTime nullableDateTime)
+        if (value is not DateTime dateTime)
             return TimeSpan.Zero;
 
-        var dateTime = nullableDateTime;
         // The span since the Unix epoch, the inverse of Convert; the epoch plus 1 day and 2 hours
         // converts back to 1 day and 2 hours.
         return dateTime - DateTime.UnixEpoch;

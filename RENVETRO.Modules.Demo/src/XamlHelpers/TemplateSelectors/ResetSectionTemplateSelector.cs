@@ -14,7 +14,6 @@ public class ResetSectionTemplateSelector : DataTemplateSelector
     {
         // Every item but the without-children type gets WithChildrenTemplate; that type falls back
         // to it when its own template is unset.
-        return item is ResetSectionWithoutChildrenViewModel ? WithoutChildrenTemplate ?? WithChildrenTemplate :
-            item is ResetSectionWithChildrenViewModel ? WithChildrenTemplate : WithChildrenTemplate;
+        return item is ResetSectionWithoutChildrenViewModel ? WithoutChildrenTemplate ?? WithChildrenTemplate : WithChildrenTemplate;
     }
 }
