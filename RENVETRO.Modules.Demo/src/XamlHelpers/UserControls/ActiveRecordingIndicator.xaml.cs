@@ -24,9 +24,9 @@ public sealed partial class ActiveRecordingIndicator : UserControl
             {
                 var controller = container.Resolve<IRtRecordingController>();
                 
-                var jtc = container.Resolve<JoinableTaskContext>();
+                var joinableTaskContext = container.Resolve<JoinableTaskContext>();
                 
-                _viewModel = new ActiveRecordingIndicatorViewModel(controller, jtc);
+                _viewModel = new ActiveRecordingIndicatorViewModel(controller, joinableTaskContext);
                 
                 DataContext = _viewModel;
             }
