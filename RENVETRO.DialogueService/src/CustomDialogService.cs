@@ -107,7 +107,7 @@ public sealed class CustomDialogService : ICustomDialogService, IDatasetEditorDi
 
         // With a host open, the password prompt is pushed onto it instead of opening a separate
         // HandyControl dialog; the token is used only when no host is on the stack.
-        if (_hostStack.TryPeek(out var systemHost))
+        if (_hostStack.TryPeek(out var innermostHost))
         {
             // The view is built first because its ViewModel only exists once Prism auto-wiring has
             // run in the view's constructor.
@@ -117,7 +117,7 @@ public sealed class CustomDialogService : ICustomDialogService, IDatasetEditorDi
                          "RequestPasswordDialog did not auto-wire a RequestPasswordDialogViewModel. "
                          + "Ensure prism:ViewModelLocator.AutoWireViewModel=\"True\" on the View root.");
             vm.Title = title;
-            return await systemHost.PushAsync(vm, dialog);
+            return await innermostHost.PushAsync(vm, dialog);
         }
 
         // Without a host, the result comes from the dialog's own IDialogResultable value, which
@@ -400,9 +400,9 @@ public sealed class CustomDialogService : ICustomDialogService, IDatasetEditorDi
         init(vm);
 
         // Route through the innermost mounted host.
-        if (_hostStack.TryPeek(out var systemHost))
+        if (_hostStack.TryPeek(out var innermostHost))
         {
-            return await systemHost.PushAsync(vm, view);
+            return await innermostHost.PushAsync(vm, view);
         }
 
         // No host: a dynamic shell acts as the host while it is open.

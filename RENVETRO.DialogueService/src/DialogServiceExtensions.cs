@@ -33,11 +33,10 @@ namespace RENVETRO.DialogueService
             if (_joinableTaskContext is not null)
             {
                 await _joinableTaskContext.Factory.SwitchToMainThreadAsync();
-                var w = GetTopmostWindow();
-                if (w is not null)
+                var owner = GetTopmostWindow();
+                if (owner is not null)
                 {
-                    var res = MessageBox.Show(w, message, title, buttons, messageBoxImage, MessageBoxResult.OK);
-                    return ToDialogResult(res);
+                    return ToDialogResult(MessageBox.Show(owner, message, title, buttons, messageBoxImage, MessageBoxResult.OK));
                 }
             }
 

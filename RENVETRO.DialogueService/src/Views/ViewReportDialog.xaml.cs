@@ -50,13 +50,13 @@ namespace RENVETRO.DialogueService.Views
       private void UpdateDialogWidth(Window window)
       {
          var maxWidthBasedOnWindow = window.ActualWidth * 0.7;
-         var maxWidthBasedOnScreen = window.ActualWidth - 120;
+         var maxWidthWithMargin = window.ActualWidth - 120;
 
          Width = Math.Max(
             MinWidth,
             Math.Min(
                maxWidthBasedOnWindow,
-               maxWidthBasedOnScreen
+               maxWidthWithMargin
             )
          );
       }

@@ -170,9 +170,9 @@ public sealed class GroupRowViewModel : ValidatableViewModelBase
             // An empty pool reports false rather than null so the master checkbox is unchecked,
             // not indeterminate.
             if (AvailableParameters.Count == 0) return false;
-            int n = System.Linq.Enumerable.Count(AvailableParameters, p => p.IsSelected);
-            if (n == 0) return false;
-            if (n == AvailableParameters.Count) return true;
+            int selectedCount = System.Linq.Enumerable.Count(AvailableParameters, p => p.IsSelected);
+            if (selectedCount == 0) return false;
+            if (selectedCount == AvailableParameters.Count) return true;
             // Some chips are selected but not all, so the master checkbox shows its indeterminate
             // state.
             return null;
@@ -319,12 +319,12 @@ public sealed class GroupRowViewModel : ValidatableViewModelBase
                 string.Equals(c.ParameterId, parameterId, StringComparison.OrdinalIgnoreCase)))
             return false;
 
-        var meta = AvailableParameters.FirstOrDefault(c =>
+        var chip = AvailableParameters.FirstOrDefault(c =>
             string.Equals(c.ParameterId, parameterId, StringComparison.OrdinalIgnoreCase));
-        if (meta is null)
+        if (chip is null)
             return false;
 
-        SelectedParameters.Add(meta);
+        SelectedParameters.Add(chip);
         return true;
     }
 
