@@ -29,11 +29,11 @@ namespace IEEE519.Modules.MainModule
             _eventAggregator = eventAggregator;
         }
 
-        private void ApplyCommandLineOptions(Options o)
+        private void ApplyCommandLineOptions(Options options)
         {
             // Параметры подключения
-            var online = bool.TryParse(o.Online, out var result) && result;
-            if (!byte.TryParse(o.Id, out var deviceConnectionId))
+            var online = bool.TryParse(options.Online, out var result) && result;
+            if (!byte.TryParse(options.Id, out var deviceConnectionId))
             {
                 // An Id that does not parse as 0–255 falls back to 255, so a missing Id does not
                 // stop startup.
@@ -42,22 +42,22 @@ namespace IEEE519.Modules.MainModule
 
             // The command line names the links TCP and SerialPort in any case (see CommandLineProvider);
             // SerialPort is the member Serial.
-            if (!Enum.TryParse(string.Equals(o.Protocol, "SerialPort", StringComparison.OrdinalIgnoreCase) ? nameof(CommunicationTypes.Serial) : o.Protocol, true, out CommunicationTypes communicationType))
+            if (!Enum.TryParse(string.Equals(options.Protocol, "SerialPort", StringComparison.OrdinalIgnoreCase) ? nameof(CommunicationTypes.Serial) : options.Protocol, true, out CommunicationTypes communicationType))
             {
                 // Any other protocol text is reported like a command-line error.
-                throw new ArgumentOutOfRangeException(nameof(o.Protocol));
+                throw new ArgumentOutOfRangeException(nameof(options.Protocol));
             }
 
-            if (!double.TryParse(o.VRated, out double vRated) || vRated < 0)
-                throw new ArgumentOutOfRangeException(nameof(o.VRated), o.VRated, "Rated voltage should be positive float.");
+            if (!double.TryParse(options.VRated, out double vRated) || vRated < 0)
+                throw new ArgumentOutOfRangeException(nameof(options.VRated), options.VRated, "Rated voltage should be positive float.");
 
-            if (!float.TryParse(o.MaxDemandLoadCurrent, out float maxDemandLoadCurrent) || maxDemandLoadCurrent < 0)
-                throw new ArgumentOutOfRangeException(nameof(o.MaxDemandLoadCurrent), o.MaxDemandLoadCurrent, "Maximum demand load current should be positive float value.");
+            if (!float.TryParse(options.MaxDemandLoadCurrent, out float maxDemandLoadCurrent) || maxDemandLoadCurrent < 0)
+                throw new ArgumentOutOfRangeException(nameof(options.MaxDemandLoadCurrent), options.MaxDemandLoadCurrent, "Maximum demand load current should be positive float value.");
 
-            if (!float.TryParse(o.CtPrimaryCurrent, out float ctPrimaryCurrent) || ctPrimaryCurrent < 0)
-                throw new ArgumentOutOfRangeException(nameof(o.CtPrimaryCurrent), o.CtPrimaryCurrent, "CT Primary current should be positive float value.");
+            if (!float.TryParse(options.CtPrimaryCurrent, out float ctPrimaryCurrent) || ctPrimaryCurrent < 0)
+                throw new ArgumentOutOfRangeException(nameof(options.CtPrimaryCurrent), options.CtPrimaryCurrent, "CT Primary current should be positive float value.");
             // Определяем соответствующую вьюху для данного запроса
-            if (string.Equals(o.View, "LOAD", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(options.View, "LOAD", StringComparison.OrdinalIgnoreCase))
             {
                 // A LOAD request ends the process with exit code 0 before any view is chosen or
                 // navigated to.
@@ -66,13 +66,13 @@ namespace IEEE519.Modules.MainModule
 
             // The match ignores case. An unrecognised view name is reported like a command-line
             // error.
-            string view = o.View.ToLowerInvariant() switch
+            string view = options.View.ToLowerInvariant() switch
             {
                 "open" => nameof(PreviewDatalog),
                 "upload" => nameof(PollLogs),
                 "setup" => nameof(Setup),
                 "generation" => nameof(Report),
-                _ => throw new ArgumentOutOfRangeException(nameof(o.View), o.View, "View should be open, upload, setup, generation or LOAD.")
+                _ => throw new ArgumentOutOfRangeException(nameof(options.View), options.View, "View should be open, upload, setup, generation or LOAD.")
             };
             
             var modelName = "EM235";
@@ -80,11 +80,11 @@ namespace IEEE519.Modules.MainModule
             {
                 DeviceConnectionId = deviceConnectionId,
                 ModelName = modelName,
-                TcpAddress = o.Ip,
-                Port = o.Port,
-                PortName = o.SerialPort,
-                BaudRate = o.BaudRate == 0 ? null : o.BaudRate,
-                DataFormat = o.DataFormat,
+                TcpAddress = options.Ip,
+                Port = options.Port,
+                PortName = options.SerialPort,
+                BaudRate = options.BaudRate == 0 ? null : options.BaudRate,
+                DataFormat = options.DataFormat,
                 RtsMode = false
             };
 
@@ -96,7 +96,7 @@ namespace IEEE519.Modules.MainModule
                 { "Online", online },
                 { "Params", parameters },
                 { "Protocol", communicationType },
-                { "Path", o.Path },
+                { "Path", options.Path },
                 { "VRated", vRated },
                 { "MaxDemandLoadCurrent", maxDemandLoadCurrent },
                 { "CtPrimaryCurrent", ctPrimaryCurrent }

@@ -58,10 +58,10 @@ namespace IEEE519.Modules.MainModule.Helpers
         Convert.ToUInt32(polled[1].GetValueAsModbusNativeType()),
         Convert.ToUInt32(polled[2].GetValueAsModbusNativeType()),
       ];
-      string strOption = optionsProvider.GetOption("MinimalFirmwareVersion");
+      string minimalVersionText = optionsProvider.GetOption("MinimalFirmwareVersion");
       // A part that is not a number becomes 0, so "2.x.5" gives [2, 0, 5]; only a wrong part count
       // is reported.
-      uint[] minimalValues = strOption.Split('.').Select(n => uint.TryParse(n, out uint r) ? r : 0).ToArray();
+      uint[] minimalValues = minimalVersionText.Split('.').Select(n => uint.TryParse(n, out uint r) ? r : 0).ToArray();
       if (minimalValues.Length != currentValues.Length)
       {
         // The dialog is started on a background task and not awaited, so false is returned without
@@ -70,7 +70,7 @@ namespace IEEE519.Modules.MainModule.Helpers
         {
           dialogService
             .ShowDialogAsync("Configuration error",
-              $"MinimalFirmwareVersion [{strOption}] is wrong or missed.\nDevice with firmware [{string.Join('.', currentValues[..3])}] interactions may be incorrect.",
+              $"MinimalFirmwareVersion [{minimalVersionText}] is wrong or missed.\nDevice with firmware [{string.Join('.', currentValues[..3])}] interactions may be incorrect.",
               MessageBoxImage.Error, MessageBoxButton.OK).SafeFireAndForget();
         });
         return false;
@@ -84,7 +84,6 @@ namespace IEEE519.Modules.MainModule.Helpers
 
     private static void ValidateMeterType(ConfigValue[] polled, IConfigProvider configProvider, IOptionsProvider optionsProvider, string modelName)
     {
-      string strMessage = "";
       ConfigValue? cvDeviceModelId = polled.FirstOrDefault(cv => cv.ParameterName == "Device model ID");
       // A missing model ID value reads as 0 and matches no listed ID, so the meter counts as unsuitable.
       var v81P = new List<uint> { 13250, 13550, 17250, 17550, 72050 }.Contains(Convert.ToUInt32(cvDeviceModelId?.GetValueAsModbusNativeType()));
@@ -95,7 +94,7 @@ namespace IEEE519.Modules.MainModule.Helpers
                        1;
 
       ConfigValue? cvDeviceOption = polled.FirstOrDefault(cv => cv.ParameterName == "Device options (bitmap)");
-      var optionsIEEE519 = (Convert.ToInt64(cvDeviceOption?.GetValueAsModbusNativeType()) & 64 /* 0x40 */) == 64 /* 0x40 */;
+      var optionsIEEE519 = (Convert.ToInt64(cvDeviceOption?.GetValueAsModbusNativeType()) & 0x40) == 0x40;
 
       IEnumerable<ModbusFunctionOption>? pqModes = configProvider.GetFunctionOptionsList("PQoption", modelName);
       ConfigValue? cvModeIndex = polled.FirstOrDefault(cv => cv.ParameterName == "PQ option");
@@ -103,13 +102,13 @@ namespace IEEE519.Modules.MainModule.Helpers
       // All four conditions must hold; any one failing shows the warning.
       if (!v81P || !hw81Pplus || !optionsIEEE519 || !modeSupported)
       {
-        MessageBox.Show("This device does not support IEEE 519 feature." + strMessage, "Warning",
+        MessageBox.Show("This device does not support IEEE 519 feature.", "Warning",
           MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK,
           MessageBoxOptions.DefaultDesktopOnly);
         // Only an option that parses as true keeps the process alive; a missing or unparsable
         // option exits with code 7.
-        var boolValue = bool.TryParse(optionsProvider.GetOption("IgnoreDeviceType"), out bool result) && result;
-        if (!boolValue)
+        var ignoreDeviceType = bool.TryParse(optionsProvider.GetOption("IgnoreDeviceType"), out bool result) && result;
+        if (!ignoreDeviceType)
           Environment.Exit(7);
       }
     }

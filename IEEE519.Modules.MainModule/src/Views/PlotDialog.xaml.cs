@@ -37,7 +37,7 @@ namespace IEEE519.Modules.MainModule.Views {
                     double step = ctrl.Increment == 0 ? 1.0 : ctrl.Increment;
                     double newValue = isIncrease ? ctrl.Value + step : ctrl.Value - step;
                     // Clamps to [Minimum, Maximum], e.g. Value 9.5, step 1, Maximum 10 gives 10.
-                    ctrl.Value = Math.Max(ctrl.Minimum, Math.Min(ctrl.Maximum, newValue)); // ✅ 静态调用
+                    ctrl.Value = Math.Max(ctrl.Minimum, Math.Min(ctrl.Maximum, newValue));
                 }
             }
         }

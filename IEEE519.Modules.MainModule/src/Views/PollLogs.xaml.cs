@@ -26,12 +26,11 @@ namespace IEEE519.Modules.MainModule.Views
             // value. If the data context does not implement INotifyPropertyChanged, the window
             // stays hidden for good.
             window.Visibility = Visibility.Hidden;
-            var owner = DataContext;
-            if (owner is INotifyPropertyChanged notifier)
+            if (DataContext is INotifyPropertyChanged notifier)
             {
-                notifier.PropertyChanged += (_, ex) =>
+                notifier.PropertyChanged += (_, args) =>
                 {
-                    if (ex.PropertyName == WindowVisibilityProperty)
+                    if (args.PropertyName == WindowVisibilityProperty)
                     {
                         // PropertyChanged may be raised off the UI thread, so the window is only
                         // touched through the dispatcher.
