@@ -132,8 +132,8 @@ namespace RENVETRO.ConfigService
             string viewName) =>
             FindView(modelName, viewName)?.Chapters.SelectMany(c => c.Parameters.Select(p => (c, p)));
 
-        public string GetLogOperationIndex(string cpModelName, string operation) =>
-            operation is not null ? FindModel(cpModelName)?.LogOperationIndexes.GetValueOrDefault(operation) : null;
+        public string GetLogOperationIndex(string modelName, string operation) =>
+            operation is not null ? FindModel(modelName)?.LogOperationIndexes.GetValueOrDefault(operation) : null;
 
         public IEnumerable<Parameter> GetViewParameters(string modelName, string viewName) =>
             FindView(modelName, viewName)?.Chapters.SelectMany(c => c.Parameters);
@@ -147,8 +147,8 @@ namespace RENVETRO.ConfigService
         public HashSet<ViewFieldsCollection> GetViewList(string modelName) =>
             FindModel(modelName) is { } model ? [.. model.Views] : null;
 
-        public IEnumerable<string> GetChaptersBelonging2Parameter(string modelName, Parameter parameterName) =>
-            GetChaptersWithParameter(modelName, parameterName)?.Select(c => c.Name);
+        public IEnumerable<string> GetChaptersBelonging2Parameter(string modelName, Parameter parameter) =>
+            GetChaptersWithParameter(modelName, parameter)?.Select(c => c.Name);
 
         /// <summary>
         /// Chapters of every view of the model holding a parameter of the same name.
@@ -167,8 +167,8 @@ namespace RENVETRO.ConfigService
                     .Select(c => c.Parameters)
                 : null;
 
-        public string GetDataLogName(string cpModelName, string dataLogNumber) =>
-            dataLogNumber is not null ? FindModel(cpModelName)?.DataLogNames.GetValueOrDefault(dataLogNumber) : null;
+        public string GetDataLogName(string modelName, string dataLogNumber) =>
+            dataLogNumber is not null ? FindModel(modelName)?.DataLogNames.GetValueOrDefault(dataLogNumber) : null;
 
         public HashSet<ModbusFunction> GetFunctions(string modelName) =>
             FindModel(modelName) is { } model ? [.. model.Functions] : null;

@@ -42,7 +42,7 @@ public interface IConfigProvider : IEnumerable<MeterModel>
     /// </summary>
     IEnumerable<(Chapter chapter, Parameter parameter)> GetAllViewParametersWithChapter(string modelName,
         string viewName);
-    string GetLogOperationIndex(string cpModelName, string operation);
+    string GetLogOperationIndex(string modelName, string operation);
     IEnumerable<Parameter> GetViewParameters(string modelName, string viewName);
     IEnumerable<Parameter> GetChapterParameters(string modelName, string viewName, string chapterName);
     IDictionary<long, string> GetFunctionAsDict(string functionDesignator, string modelName);
@@ -50,10 +50,10 @@ public interface IConfigProvider : IEnumerable<MeterModel>
     /// <summary>
     /// Unlike GetChaptersWithParameter, this returns chapter names rather than chapter objects.
     /// </summary>
-    IEnumerable<string> GetChaptersBelonging2Parameter(string modelName, Parameter parameterName);
+    IEnumerable<string> GetChaptersBelonging2Parameter(string modelName, Parameter parameter);
     IEnumerable<Chapter> GetChaptersWithParameter(string modelName, Parameter parameter);
     IEnumerable<IEnumerable<Parameter>> GetAllDataLogSubChapters(string modelName, string viewName, string dataLogName);
-    string GetDataLogName(string cpModelName, string dataLogNumber);
+    string GetDataLogName(string modelName, string dataLogNumber);
     HashSet<ModbusFunction> GetFunctions(string modelName);
     ModbusFunction GetFunction(string functionDesignator, string modelName);
 }
